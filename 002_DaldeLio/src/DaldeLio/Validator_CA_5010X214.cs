@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IxreNix.DaldeLio.EDI_Components;
+
+namespace DaldeLio
+{
+    /// <summary>
+    /// Validates 005010X214 claim status transactions with the shared base checks, then drops
+    /// ignored error codes.
+    /// </summary>
+    public class Validator_CA_5010X214 : Validator
+    {
+        internal static Dictionary<CommonSegmentEnum, SegmentStandard> CommonSegmentStandards;
+        internal static TransactionSetStandard ts;
+        public static LoopTreeRoot StandardLoopTreeRoot;
+        /// <summary>
+        /// Runs once per type, so every instance shares the same loaded standard and linked segment
+        /// standards.
+        /// </summary>
+        static Validator_CA_5010X214()
+        {
+            LoadAPF();
+        }
+
+        public static void LoadAPF()
+        {
+            Console.WriteLine("[Validator_CA_5010X214] Loading APF...");
+            APFFactory.Initialize(APFFileEnum.ClaimCA_5010X214, null);
+            ts = APFFactory.GetOrInitialize<TransactionSetStandard>(APFFileEnum.ClaimCA_5010X214);
+
+            // A missing standard fails the type initializer, so every later use of this class also
+            // throws.
+            if (ts == null)
+                throw new Exception("Validator_CA_5010X214 was not loaded correctly!");
+
+            CommonSegmentStandards = CommonSegmentStandardFactory.GetSegmentStandardDictionary(CommonSegmentStandardTypeEnum.ClaimCA_5010X214);
+            // Links GS to the first segment of the transaction set so order checking expects the
+            // set to start right after GS.
+            CommonSegmentStandards[CommonSegmentEnum.GS].PreExpectedSegmentsIdsAfter.Add(ts.AllSegments.First().UniqueId);
+            CommonSegmentStandards[CommonSegmentEnum.GS].PreExpectedSegmentsAfter.Add(ts.AllSegments.First());
+
+            var STSegment = ts.AllSegments.First(s => s.ID == "ST");
+            // Takes the last SE, so SE points back to ST and another transaction set may follow.
+            var SESegment = ts.AllSegments.Last(s => s.ID == "SE");
+            SESegment.PreExpectedSegmentsIdsAfter.Add(STSegment.UniqueId);
+            SESegment.PreExpectedSegmentsAfter.Add(STSegment);
+            // Lets GE follow the final segment of the standard, closing the group after the last
+            // transaction set.
+            ts.AllSegments.Last().PreExpectedSegmentsAfter.Add(CommonSegmentStandards[CommonSegmentEnum.GE]);
+            ts.AllSegments.Last().PreExpectedSegmentsIdsAfter.Add(CommonSegmentStandards[CommonSegmentEnum.GE].UniqueId);
+
+            // Builds the loop tree after the links above, so the tree sees the patched
+            // expectations.
+            StandardLoopTreeRoot = GenerateLoopTreeRoot(ts, StandardLoopTreeRoot);
+        }
+
+        public Validator_CA_5010X214(Interchange interchange, IEnumerable<string> ignoredErrorCodes)
+        {
+            LastSegmentIndex = 0;
+            this.Errors = new List<EdiError>();
+            ProcessedCounts = new();
+            this.Interchange = interchange;
+            LastLx = 0;
+            RS = interchange.RS;
+            ES = interchange.ES;
+            CS = interchange.CS;
+            SS = interchange.SS;
+            // Instances take references to the static standards, so every validator sees the same
+            // objects.
+            ValidatorTs = ts;
+            ValidatorCommonSegmentStandards = CommonSegmentStandards;
+            ValidatorStandardLoopTreeRoot = StandardLoopTreeRoot;
+            this.IgnoredErrorCodes = ignoredErrorCodes;
+        }
+
+        public override async void ValidateInterchange()
+        {
+            base.ValidateInterchange();
+            // Filtering runs last so codes from every earlier check can be dropped.
+            Errors.FilterOn(IgnoredErrorCodes);
+        }
+
+        public override async void ValidateInterchangeLegacy()
+        {
+            base.ValidateInterchangeLegacy();
+            Errors.FilterOn(IgnoredErrorCodes);
+        }
+    }
+}
