@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using static DaldeLio.CommonSegments;
+using DaldeLio.CommonSegments;
 
 namespace DaldeLio
 {

@@ -1,4 +1,3 @@
-using EDIGenerator;
 using System.Linq;
 
 namespace DaldeLio.CommonSegments

@@ -1,5 +1,4 @@
 using System.Linq;
-using EDIGenerator;
 
 namespace DaldeLio.CommonSegments
 {

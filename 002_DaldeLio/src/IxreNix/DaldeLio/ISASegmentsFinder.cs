@@ -256,14 +256,14 @@ public static class ISASegmentsFinder
       if (!ValidQualifiers.Contains(receiverQualifier))
         receiverQualifier = "ZZ";
 
-      // Only letters and digits pass, so an ID with spaces, including trailing padding, takes the
-      // default. Valid IDs shorter than 15 characters are right-padded to 15, and longer ones are
-      // kept.
-      senderIdRaw = IsAlphanumeric(senderIdRaw) ? senderIdRaw.PadRight(15) :
-        "NOTPARSABLE   ";
+      // The space padding is trimmed before the check, then only letters and digits pass; any
+      // other ID takes the default. IDs are right-padded back to 15 characters, and longer ones
+      // are kept.
+      senderIdRaw = IsAlphanumeric(senderIdRaw.Trim()) ? senderIdRaw.Trim().PadRight(15) :
+        "NOTPARSABLE".PadRight(15);
 
-      receiverIdRaw = IsAlphanumeric(receiverIdRaw) ? receiverIdRaw.PadRight(15) :
-        "NOTPARSABLE   ";
+      receiverIdRaw = IsAlphanumeric(receiverIdRaw.Trim()) ? receiverIdRaw.Trim().PadRight(15) :
+        "NOTPARSABLE".PadRight(15);
 
       DateTime dateDummy;
       // An invalid or impossible date such as "240230" is replaced by today's local date. The time

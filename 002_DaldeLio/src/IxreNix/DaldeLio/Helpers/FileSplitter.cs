@@ -1,5 +1,6 @@
 using DaldeLio;
 using DaldeLio.CommonSegments;
+using DaldeLio.Interfaces;
 using IxreNix.Data;
 using System;
 using System.Collections.Concurrent;

@@ -1,0 +1,7 @@
+namespace DaldeLio
+{
+    public enum LogLevelEnum
+    {
+        Error
+    }
+}
