@@ -1,0 +1,48 @@
+using System;
+using IxreNix.AuroraModules.FTPLibrary;
+
+// Usage: <host> <port> <FTP|FTPS|SFTP|SSH> <user> <password> [pin]
+// pin (optional): the server certificate's SHA-1 thumbprint for FTPS, or the host key's base64 SHA-256 for SFTP/SSH.
+// Connects, lists "/" (over SSH by running "ls -la /") and prints the entries, or the error.
+if (args.Length < 5 || !Enum.TryParse(args[2], true, out ProtocolTypeEnum protocol))
+{
+    Console.Error.WriteLine("usage: FtpExample <host> <port> <FTP|FTPS|SFTP|SSH> <user> <password> [pin]");
+    return 2;
+}
+
+var info = new ServerInformation
+{
+    Host = args[0],
+    Port = int.Parse(args[1]),
+    Protocol = protocol,
+    Credentials = new UserPassCredentials { Username = args[3], Password = args[4] }
+};
+if (args.Length > 5)
+{
+    if (protocol == ProtocolTypeEnum.FTPS)
+        info.FtpsCertificateValidator = CertificateHelper.TrustOnlyThumbprint(args[5]);
+    else
+        info.SftpHostKeyValidator = info.SshHostKeyValidator = HostKeyHelper.TrustOnlySha256(args[5]);
+}
+
+try
+{
+    using var client = RemoteClientFactory.CreateClient(info);
+    client.Connect();
+    if (client is SshRemoteClient ssh)
+    {
+        Console.Write(ssh.ExecuteCommand("ls -la /"));
+    }
+    else
+    {
+        foreach (var item in client.ListDirectory("/"))
+            Console.WriteLine($"{(item.IsDirectory ? "d" : "-")} {item.Size,12} {item.ModifiedDate:yyyy-MM-dd HH:mm} {item.FullPath}");
+    }
+    client.Disconnect();
+    return 0;
+}
+catch (Exception ex)
+{
+    Console.WriteLine($"{protocol} {info.Host}:{info.GetPortOrDefault()} failed: {ex.GetType().Name}: {ex.Message}");
+    return 1;
+}
