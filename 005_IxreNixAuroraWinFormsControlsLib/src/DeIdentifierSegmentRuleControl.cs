@@ -384,7 +384,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
         /// <summary>
         /// Cells are locked and greyed on every paint, based on the row's ReplacementType. Only the
         /// column that matches the type can be edited: FixedValue for FixedValue, Generator for
-        /// Generated, and ValuesList for FromValuesList.
+        /// RandomGenerator, and ValuesList for RandomFromList.
         /// </summary>
         private void TargetRules_CellFormatting(object? sender, DataGridViewCellFormattingEventArgs e)
         {
@@ -397,8 +397,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             DataGridViewCell cell = TargetElementRuleDgv.Rows[e.RowIndex].Cells[e.ColumnIndex];
 
             bool fixedMode = row.ReplacementType == ReplacementType.FixedValue;
-            bool generatorMode = row.ReplacementType == ReplacementType.Generated;
-            bool valuesListMode = row.ReplacementType == ReplacementType.FromValuesList;
+            bool generatorMode = row.ReplacementType == ReplacementType.RandomGenerator;
+            bool valuesListMode = row.ReplacementType == ReplacementType.RandomFromList;
 
             if (columnName == "FixedValue")
             {
@@ -690,14 +690,14 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 
             public void OnReplacementTypeChanged()
             {
-                if (ReplacementType != ReplacementType.FromValuesList)
+                if (ReplacementType != ReplacementType.RandomFromList)
                 {
                     ValuesListKey = string.Empty;
                     Model.Replacement.Values = new List<string>();
                     OnPropertyChanged(nameof(ValuesPreview));
                 }
 
-                if (ReplacementType != ReplacementType.Generated)
+                if (ReplacementType != ReplacementType.RandomGenerator)
                 {
                     Generator = string.Empty;
                 }
@@ -711,12 +711,12 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             }
 
             /// <summary>
-            /// This takes effect only in FromValuesList mode. A blank or unknown key leaves the
+            /// This takes effect only in RandomFromList mode. A blank or unknown key leaves the
             /// current values unchanged but still refreshes the preview.
             /// </summary>
             public void ApplySelectedValueList()
             {
-                if (ReplacementType != ReplacementType.FromValuesList)
+                if (ReplacementType != ReplacementType.RandomFromList)
                 {
                     return;
                 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace IxreNix.AuroraWinFormsControlsLibrary
@@ -10,6 +12,20 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 		public static NodeTagWrapper ToNodeTagWrapper(this TreeNode node)
 		{
 			return (NodeTagWrapper)node.Tag;
+		}
+
+		/// <summary>
+		/// Yields items up to and including the first one for which stop is true; when none is,
+		/// yields them all.
+		/// </summary>
+		public static IEnumerable<T> TakeWhileIncluding<T>(this IEnumerable<T> source, Func<T, bool> stop)
+		{
+			foreach (var item in source)
+			{
+				yield return item;
+				if (stop(item))
+					yield break;
+			}
 		}
 	}
 }

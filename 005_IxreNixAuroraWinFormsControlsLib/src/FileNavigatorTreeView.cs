@@ -10,7 +10,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
     public partial class FileNavigatorTreeView : UserControl
     {
         private IxreNix.AuroraWinFormsControlsLibrary.InformationPanelControl.ErrorsDataGridViewPanel _errorsDataGridViewPanel ;
-        private DaldeLio.Validator _validator;
+        private global::DaldeLio.Validator _validator;
         private int _flatCollapseLevel = 3;
         private int _hierarchicalCollapseLevel = 5;
         private bool _showCollapseLevelTrackBar = true;

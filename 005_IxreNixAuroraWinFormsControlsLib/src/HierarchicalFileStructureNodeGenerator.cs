@@ -286,10 +286,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             // nested loops attach to the most recent instance of their parent
                             // loop.
                             topLevelNodes[loopStandard] = loopBuilder;
-                            // The segment that opens a loop is added without validation errors,
-                            // unlike the other segments, so errors on a loop's first segment are
-                            // not shown under that loop.
-                            loopBuilder.Nodes.Add(StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment));
+                            var openingNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment);
+                            if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(openingNode, segment, validator);
+                            loopBuilder.Nodes.Add(openingNode);
                             lastLoopCreated = loopStandard;
                         }
                         break;

@@ -24,3 +24,15 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 
 
 }
+
+namespace IxreNix.AuroraWinFormsControlsLibrary.Common
+{
+    /// <summary>
+    /// Indexes in the navigator's image list, as the flat view uses them for loop nodes.
+    /// </summary>
+    public enum FileImageType
+    {
+        Folder_Inactive = 8,
+        FolderOpen = 10,
+    }
+}

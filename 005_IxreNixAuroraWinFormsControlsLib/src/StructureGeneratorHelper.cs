@@ -1,4 +1,4 @@
-using IxreNix.DaldeLio;
+using DaldeLio;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -46,7 +46,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 		/// </summary>
 		public static void AddSpacerIfNeeded(TreeNodeCollection nodes, TreeNode lastNode, TreeNode currentNode)
 		{
-			TreeNode transparentSpacer = new TreeNode(" ")
+			// A TreeNode can sit in a tree only once, so every spacer is a node of its own.
+			TreeNode transparentSpacer() => new TreeNode(" ")
 			{
 				Tag = new NodeTagWrapper
 				{
@@ -64,15 +65,15 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 
 			// Detect the end of a segment and the start of another.
 			if (lastNode != null && lastNode.Text.StartsWith("[SE]") && currentNode != null && currentNode.Text.StartsWith("[ST]"))
-				nodes.Add(transparentSpacer);
+				nodes.Add(transparentSpacer());
 
 			// Detect the end of a group and the start of another.
 			if (lastNode != null && lastNode.Text.StartsWith("[GE]") && currentNode != null && currentNode.Text.StartsWith("[GS]"))
-				nodes.AddRange(new TreeNode[]{transparentSpacer, transparentSpacer});
+				nodes.AddRange(new TreeNode[]{transparentSpacer(), transparentSpacer()});
             
 			// Detect the end of an interchange and the start of another.
 			if (lastNode != null && lastNode.Text.StartsWith("[IEA]") && currentNode != null && currentNode.Text.StartsWith("[ISA]"))
-				nodes.AddRange(new TreeNode[]{transparentSpacer, transparentSpacer, transparentSpacer});
+				nodes.AddRange(new TreeNode[]{transparentSpacer(), transparentSpacer(), transparentSpacer()});
 		}
 
 		public static bool IsDescendant(LoopStandard currentLoop, LoopStandard potentialAncestor)

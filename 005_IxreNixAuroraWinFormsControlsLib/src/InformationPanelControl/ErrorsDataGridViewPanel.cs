@@ -243,14 +243,14 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.InformationPanelControl {
         }
 
         /// <summary>
-        /// Only field errors get a name. FieldIndex is a zero-based index into Elements, and an
-        /// out-of-range index gives an empty string.
+        /// Only field errors get a name. FieldIndex is the 1-based element position, and an
+        /// out-of-range position gives an empty string.
         /// </summary>
         private string GetElementName(EdiError error) {
             try {
                 if (error is EdiFieldError fieldError && fieldError.SegmentStandard?.Elements != null &&
-                    fieldError.FieldIndex >= 0 && fieldError.FieldIndex < fieldError.SegmentStandard.Elements.Count) {
-                    return fieldError.SegmentStandard.Elements[fieldError.FieldIndex]?.Name ?? string.Empty;
+                    fieldError.FieldIndex >= 1 && fieldError.FieldIndex <= fieldError.SegmentStandard.Elements.Count) {
+                    return fieldError.SegmentStandard.Elements[fieldError.FieldIndex - 1]?.Name ?? string.Empty;
                 }
             } catch (Exception) {
                 // ignore exceptions for unusual error types
@@ -261,9 +261,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.InformationPanelControl {
         private string GetElementID(EdiError error) {
             try {
                 if (error is EdiFieldError fieldError && fieldError.SegmentStandard?.Elements != null &&
-                    fieldError.FieldIndex >= 0 && fieldError.FieldIndex < fieldError.SegmentStandard.Elements.Count) {
+                    fieldError.FieldIndex >= 1 && fieldError.FieldIndex <= fieldError.SegmentStandard.Elements.Count) {
                     // The ID is the element formatted with "seg-index".
-                    return fieldError.SegmentStandard.Elements[fieldError.FieldIndex]?.ToString("seg-index") ?? string.Empty;
+                    return fieldError.SegmentStandard.Elements[fieldError.FieldIndex - 1]?.ToString("seg-index") ?? string.Empty;
                 }
             } catch (Exception) {
                 // ignore exceptions for unusual error types
