@@ -125,7 +125,7 @@ public class Validator_5010X220 : Validator
                     Errors.Add(
                         EdiErrorFactory.Snip3Line.Enrollments
                             .CreateQTYEmployeesAndDependentsTotalMismatchError(QTYs.First(s => s[1] == "TO"),
-                                Int32.Parse(QTYTO), Int32.Parse(QTYET), Int32.Parse(QTYDT)));
+                                Int32.Parse(QTYDT), Int32.Parse(QTYET), Int32.Parse(QTYTO)));
                 }
             }
         }
@@ -198,7 +198,7 @@ public class Validator_5010X220 : Validator
                     Errors.Add(
                         EdiErrorFactory.Snip3Line.Enrollments
                             .CreateQTYEmployeesAndDependentsTotalMismatchError(QTYs.First(s => s[1] == "TO"),
-                                Int32.Parse(QTYTO), Int32.Parse(QTYET), Int32.Parse(QTYDT)));
+                                Int32.Parse(QTYDT), Int32.Parse(QTYET), Int32.Parse(QTYTO)));
                 }
             }
         }

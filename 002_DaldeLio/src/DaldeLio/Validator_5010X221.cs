@@ -92,7 +92,7 @@ namespace DaldeLio
                     // are ignored.
                     if (!string.IsNullOrEmpty(bpr[11]) && !string.IsNullOrEmpty(trn[4]))
                         if (bpr[11].Trim() != trn[4].Trim())
-                            EdiErrorFactory.Snip4Line.CreateSemanticRuleBPR11NotEqualTRNError(trn);
+                            Errors.Add(EdiErrorFactory.Snip4Line.CreateSemanticRuleBPR11NotEqualTRNError(trn));
 
                 }
             }
@@ -114,7 +114,7 @@ namespace DaldeLio
                 {
                     if (!string.IsNullOrEmpty(bpr[11]) && !string.IsNullOrEmpty(trn[4]))
                         if (bpr[11].Trim() != trn[4].Trim())
-                            EdiErrorFactory.Snip4Line.CreateSemanticRuleBPR11NotEqualTRNError(trn);
+                            Errors.Add(EdiErrorFactory.Snip4Line.CreateSemanticRuleBPR11NotEqualTRNError(trn));
 
                 }
             }
