@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Text;
-using IxreNix.DaldeLio.Attributes;
 using Newtonsoft.Json;
 
 namespace DaldeLio

@@ -3,7 +3,7 @@ namespace IxreNix.DaldeLio.CodeSets
     /// <summary>
     /// Each member names one reference code table the parser loads from CSV.
     /// </summary>
-    public enum CsvFile
+    public enum CsvFileEnum
     {
         ICD10_Diags,
         ICD10_Procs,

@@ -35,6 +35,8 @@ namespace IxreNix.DaldeLio.EDI_Components
             InitializeCommonSegments(CommonSegmentStandardTypeEnum.ClaimCA_5010X214);
             InitializeCommonSegments(CommonSegmentStandardTypeEnum.ClaimAttachments_6020X316);
             InitializeCommonSegments(CommonSegmentStandardTypeEnum.PremiumPayment_5010X218);
+            InitializeCommonSegments(CommonSegmentStandardTypeEnum.ServiceReview_5010X217_Request);
+            InitializeCommonSegments(CommonSegmentStandardTypeEnum.ServiceReview_5010X217_Response);
         }
 
         /// <summary>
@@ -232,7 +234,7 @@ namespace IxreNix.DaldeLio.EDI_Components
                     break;
 
                 case CommonSegmentStandardTypeEnum.ClaimAttachments_6020X316:
-                    ss.Elements[0].AllowedValues = new List<string>() { "XX" };
+                    ss.Elements[0].AllowedValues = new List<string>() { "PI" };
                     ss.Elements[7].AllowedValues = new List<string>() { "006020X316" };
                     break;
 
@@ -243,7 +245,7 @@ namespace IxreNix.DaldeLio.EDI_Components
 
                 case CommonSegmentStandardTypeEnum.ServiceReview_5010X217_Request:
                 case CommonSegmentStandardTypeEnum.ServiceReview_5010X217_Response:
-                    ss.Elements[0].AllowedValues = new List<string>() { "XX" };
+                    ss.Elements[0].AllowedValues = new List<string>() { "HI" };
                     ss.Elements[7].AllowedValues = new List<string>() { "005010X217" };
                     break;
 
