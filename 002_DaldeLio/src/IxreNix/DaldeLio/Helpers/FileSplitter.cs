@@ -315,7 +315,7 @@ namespace IxreNix.DaldeLio.Helpers
                         using (var contentHandler = new CommonEDIHandler())
                         using (var parser = new LazyParserLite(contentHandler, 512))
                         {
-                            var result = parser.Parse(metadata.TransactionSetString); //Returns bool
+                            var result = parser.ParseString(metadata.TransactionSetString); //Returns bool
                             var interchange = contentHandler.Interchanges.FirstOrDefault();
                             // A piece that yields no interchange is dropped from both lists
                             // without any record.
@@ -376,7 +376,7 @@ namespace IxreNix.DaldeLio.Helpers
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = await parser.ParseAsync(interchangeStr);
+                    var result = await parser.ParseStringAsync(interchangeStr);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
@@ -408,7 +408,7 @@ namespace IxreNix.DaldeLio.Helpers
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = parser.Parse(interchangeStr);
+                    var result = parser.ParseString(interchangeStr);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
