@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DaldeLio;
+using IxreNix.DaldeLio.Helpers;
+using IxreNix.Licensing;
+using Xunit;
+
+namespace UnitTests._002
+{
+    public class SplitterTests
+    {
+        private const string Isa = "ISA*00*          *00*          *ZZ*SENDER         *ZZ*RECEIVER       *240101*1200*^*00501*";
+        private const string Gs = "GS*HC*SENDER*RECEIVER*20240101*1200*";
+
+        private static string[][] Set(string controlNumber) => new[]
+        {
+            new[] { "ST", "837", controlNumber, "005010X222A1" },
+            new[] { "BHT", "0019", "00", controlNumber, "20240101", "1200", "CH" },
+            new[] { "SE", "3", controlNumber }
+        };
+
+        private static Interchange Build(int sets) =>
+            EdiBuilder.Build("HC", "005010X222A1", Enumerable.Range(1, sets).Select(i => Set($"000{i}")).ToArray());
+
+        private static string Piece(string icn, string gcn, string stcn, string bht02) =>
+            $"{Isa}{icn}*0*T*:~{Gs}{gcn}*X*005010X222A1~ST*837*{stcn}*005010X222A1~BHT*0019*00*{bht02}*20240101*1200*CH~SE*3*{stcn}~GE*1*{gcn}~IEA*1*{icn}~";
+
+        [Fact]
+        public void SplitGivesOneInterchangePerTransactionSet()
+        {
+            var interchange = Build(2);
+
+            var pieces = interchange.SplitInterchangeToTransactionsets(false, false, false);
+
+            Assert.Equal(new[] { Piece("000000001", "1", "0001", "0001"), Piece("000000001", "1", "0002", "0002") },
+                pieces.Select(p => p.TransactionSetString));
+            Assert.Equal(("000000001", "1", "0002"), (pieces[1].Metadata.OriginalInterchangeControlNumber,
+                pieces[1].Metadata.OriginalGroupControlNumber, pieces[1].Metadata.OriginalTransactionSetControlNumber));
+            Assert.Equal(pieces.Select(p => p.TransactionSetString), interchange.SplitInterchangeToTransactionsetsStr(false, false, false));
+            Assert.Equal(pieces.Select(p => p.TransactionSetString), interchange.SplitInterchangeToTransactionsetsStrAsync(false, false, false).Result);
+            Assert.Equal(pieces.Select(p => p.TransactionSetString).OrderBy(s => s),
+                interchange.SplitInterchangeToTransactionsetsAsync(false, false, false).Result.Select(p => p.TransactionSetString).OrderBy(s => s));
+
+            var renumbered = interchange.SplitInterchangeToTransactionsetsStr(true, true, true);
+            string icn = renumbered[1].Substring(Isa.Length, 9);
+            Assert.NotEqual("000000001", icn);
+            Assert.Equal(Piece(icn, "000000001", "000000001", "0002"), renumbered[1]);
+            // The source interchange keeps its numbers.
+            Assert.Equal("0002", interchange.FunctionalGroups[0].TransactionSets[1].ST.TransactionSetControlNumber);
+        }
+
+        [Fact]
+        public void RebatchingCutsTheSetsIntoInterchangesOfTheBatchSize()
+        {
+            var interchange = Build(3);
+
+            var batches = FileSplitter.BuildAndBatchTransactionSets(interchange.FunctionalGroups[0].TransactionSets, interchange,
+                updateTransactionSetControlNumber: true, batchMaxCount: 2);
+
+            Assert.Equal(2, batches.Count);
+            Assert.Contains("~ST*837*000000002*005010X222A1~BHT*0019*00*0002*", batches[0]);
+            Assert.EndsWith("~SE*3*000000002~GE*2*1~IEA*1*000000001~", batches[0]);
+            Assert.Contains("~ST*837*000000001*005010X222A1~BHT*0019*00*0003*", batches[1]);
+            Assert.EndsWith("~GE*1*1~IEA*1*000000001~", batches[1]);
+        }
+
+        [Fact]
+        public void SplitReparseAndValidateIsRefusedWithoutLicence()
+        {
+            var refused = Assert.Throws<TypeInitializationException>(() =>
+                FileSplitter.ProcessAndValidateInterchanges(new List<Interchange> { Build(2) }, false, false, false));
+            Assert.IsType<LicenseException>(refused.InnerException);
+        }
+    }
+}
