@@ -95,10 +95,9 @@ namespace DaldeLio
             void Identify(Segment segment)
             {
                 if (segment == null) return;
-                var candidates = last == null ? new List<SegmentStandard> { common[CommonSegmentEnum.ISA] } : candidatesOf(last).ToList();
-                if (last != null && last.ParentLoop?.AllSegments.FirstOrDefault() != last && !candidates.Contains(last))
-                    candidates.Add(last); // a repeat beyond MaxRepetition is reported as such below
-                var standard = Best(candidates, segment);
+                var candidates = last == null ? new List<SegmentStandard> { common[CommonSegmentEnum.ISA] } : candidatesOf(last);
+                // The last standard again (unless it heads a loop): a repeat beyond MaxRepetition is reported as such below.
+                var standard = Best(last != null && last.ParentLoop?.AllSegments.FirstOrDefault() != last ? candidates.Append(last) : candidates, segment);
                 bool expected = standard != null, moved = expected;
                 if (!expected)
                 {
@@ -362,10 +361,10 @@ namespace DaldeLio
             foreach (var segment in Interchange.FunctionalGroups.SelectMany(g => g.TransactionSets).SelectMany(s => s.Segments))
             {
                 var elements = segment.SegmentStandard?.Elements;
-                if (elements == null || elements.Count < 2) continue;
+                if (elements == null) continue;
                 switch (segment.ID)
                 {
-                    case "REF":
+                    case "REF" when elements.Count > 1:
                         var id = segment[2];
                         Func<Segment, ElementStandard, EdiError> create = null;
                         switch (segment[1])
