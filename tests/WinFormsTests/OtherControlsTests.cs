@@ -14,18 +14,12 @@ namespace WinFormsTests
 {
     public class OtherControlsTests
     {
-        private static readonly string[][] SmallSet =
-        {
-            new[] { "ST", "837", "0001", "005010X222A1" },
-            new[] { "BHT", "0019", "00", "1", "20240101", "1200", "CH" },
-            new[] { "SE", "3", "0001" },
-        };
-
         [Fact]
         public void FileSummary_ShowsTotalsAndControlNumbersOfTwoInterchanges()
         {
-            var first = EdiBuilder.Build("HC", "005010X222A1", SmallSet);
-            var second = EdiBuilder.Build("HC", "005010X222A1", SmallSet, SmallSet);
+            var sample = GuideSamples.Professional837;
+            var first = sample.Build();
+            var second = EdiBuilder.Build(sample.Gs01, sample.Gs08, sample.Set, sample.Set);
             var summary = new FileSummary { Dock = DockStyle.Fill };
             using (Host.Show(summary))
             {
