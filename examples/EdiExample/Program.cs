@@ -31,21 +31,22 @@ catch (Exception ex)
     Console.WriteLine($"  refused: {ex.GetBaseException().Message}");
 }
 
-var interchange = Build837P("CLAIM1", "CLAIM2");
+// The second claim's service line charges 90 of the claim's 100.
+var interchange = Build837P(("CLAIM1", "100"), ("CLAIM2", "90"));
 var validator = Validator.GetValidator(interchange);
 validator.ValidateInterchange();
 Console.WriteLine($"Validating the 837P built in code with {validator.GetType().Name}: {validator.Errors.Count} error(s)");
 foreach (var error in validator.Errors)
-    Console.WriteLine($"  line {error.Segment?.LineNumber}: {error}");
+    Console.WriteLine($"  line {error.Segment?.LineNumber} [{error.ComputeErrorCode()}]: {error}");
 
 Console.WriteLine("Split per transaction set:");
 foreach (var piece in interchange.SplitInterchangeToTransactionsets(false, false, false))
     Console.WriteLine($"  {piece.Metadata}: {piece.TransactionSetString}");
 return 0;
 
-// One interchange with one 837P transaction set per claim ID, joined as CommonEDIHandler joins
-// parsed segments.
-static Interchange Build837P(params string[] claimIds)
+// One interchange with one 837P transaction set per claim (ID and service line charge), joined as
+// CommonEDIHandler joins parsed segments.
+static Interchange Build837P(params (string Id, string LineCharge)[] claims)
 {
     int line = 1;
     var interchange = new Interchange(1, ('^', '*', ':', '~'), "built-837P.edi");
@@ -58,7 +59,7 @@ static Interchange Build837P(params string[] claimIds)
     };
     interchange.FunctionalGroups.Add(group);
 
-    for (int i = 0; i < claimIds.Length; i++)
+    for (int i = 0; i < claims.Length; i++)
     {
         string controlNumber = $"{i + 1:D4}";
         var set = new TransactionSet();
@@ -69,8 +70,8 @@ static Interchange Build837P(params string[] claimIds)
             "NM1*41*2*SUBMITTER*****46*TGJ23", "PER*IC*JERRY*TE*3055552222", "NM1*40*2*PAYER*****46*66783JJT",
             "HL*1**20*1", "NM1*85*2*BILLING PROVIDER*****XX*1234567893", "N3*123 MAIN STREET", "N4*MIAMI*FL*33111", "REF*EI*123456789",
             "HL*2*1*22*0", "SBR*P*18*******CI", "NM1*IL*1*DOE*JOHN****MI*123456789", "N3*1 ELM ST", "N4*MIAMI*FL*33111",
-            "DMG*D8*19700101*M", "NM1*PR*2*PAYER*****PI*12345", $"CLM*{claimIds[i]}*100***11:B:1*Y*A*Y*Y", "HI*ABK:J459",
-            "LX*1", "SV1*HC:99213*100*UN*1***1", "DTP*472*D8*20240101", $"SE*23*{controlNumber}"
+            "DMG*D8*19700101*M", "NM1*PR*2*PAYER*****PI*12345", $"CLM*{claims[i].Id}*100***11:B:1*Y*A*Y*Y", "HI*ABK:J459",
+            "LX*1", $"SV1*HC:99213*{claims[i].LineCharge}*UN*1***1", "DTP*472*D8*20240101", $"SE*23*{controlNumber}"
         })
         {
             var elements = text.Split('*');
@@ -83,7 +84,7 @@ static Interchange Build837P(params string[] claimIds)
         }
     }
 
-    group.GE = new GE_Segment(new[] { "GE", claimIds.Length.ToString(), "1" }, line++, 0, interchange, group, null, null);
+    group.GE = new GE_Segment(new[] { "GE", claims.Length.ToString(), "1" }, line++, 0, interchange, group, null, null);
     interchange.IEA = new IEA_Segment(new[] { "IEA", "1", "000000001" }, line, 0, interchange, null, null, null);
     return interchange;
 }
