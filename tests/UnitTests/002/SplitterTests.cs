@@ -66,6 +66,25 @@ namespace UnitTests._002
         }
 
         [Fact]
+        public void SplitOnLoopsGivesOneInterchangePerClaimOfAValidatedSet()
+        {
+            var interchange = GuideSamples.Professional837TwoClaims.Build();
+            Assert.Throws<Exception>(() => FileSplitterLoopLevel.SplitOnLoops(interchange, new[] { "2300" }));
+            var validator = Validator.GetValidator(interchange);
+            validator.ValidateInterchange();
+            Assert.Empty(validator.Errors);
+
+            var pieces = FileSplitterLoopLevel.SplitOnLoops(interchange, new[] { "2300" }, updateInterchangeControlNumber: false);
+
+            Assert.Equal(2, pieces.Count);
+            Assert.Contains("~HL*2*1*22*0~SBR*P*18*GRP01******CI~", pieces[0]);
+            Assert.EndsWith("~NM1*PR*2*PAYER*****PI*12345~CLM*CLM001*100***11:B:1*Y*A*Y*Y~HI*ABK:J449~LX*1~SV1*HC:99213*100*UN*1***1~" +
+                "DTP*472*D8*20240115~SE*23*000000001~GE*1*000000001~IEA*1*000000001~", pieces[0]);
+            Assert.EndsWith("~NM1*PR*2*PAYER*****PI*12345~CLM*CLM002*50***11:B:1*Y*A*Y*Y~HI*ABK:R51~LX*1~SV1*HC:99212*50*UN*1***1~" +
+                "DTP*472*D8*20240116~SE*23*000000001~GE*1*000000001~IEA*1*000000001~", pieces[1]);
+        }
+
+        [Fact]
         public void SplitReparseAndValidateIsRefusedWithoutLicence()
         {
             var refused = Assert.Throws<TypeInitializationException>(() =>
