@@ -92,17 +92,32 @@ namespace DaldeLio
             ProcessedCounts.Clear();
             LastSegmentIndex = -1;
 
+            // Loops of the standard still open in the tree: a segment can only go into open loops, or
+            // open a loop with its header, so no loop node is ever left without its first segment.
+            int Open(List<LoopStandard> chain)
+            {
+                int open = 0;
+                while (open < chain.Count && open + 1 < path.Count && path[open + 1].Data.UniqueId == chain[open].UniqueId) open++;
+                return open;
+            }
+            bool Placeable(SegmentStandard s)
+            {
+                var chain = Chain(s);
+                int open = Open(chain);
+                return open == chain.Count || open == chain.Count - 1 && IsHeader(s);
+            }
+
             void Identify(Segment segment)
             {
                 if (segment == null) return;
-                var candidates = last == null ? new List<SegmentStandard> { common[CommonSegmentEnum.ISA] } : candidatesOf(last);
+                var candidates = last == null ? new List<SegmentStandard> { common[CommonSegmentEnum.ISA] } : candidatesOf(last).Where(Placeable).ToList();
                 // The last standard again (unless it heads a loop): a repeat beyond MaxRepetition is reported as such below.
-                var standard = Best(last != null && last.ParentLoop?.AllSegments.FirstOrDefault() != last ? candidates.Append(last) : candidates, segment);
+                var standard = Best(last != null && !IsHeader(last) ? candidates.Append(last) : candidates, segment);
                 bool expected = standard != null, moved = expected;
                 if (!expected)
                 {
                     // Resynchronise forward in the standard; else name it after any standard with its ID.
-                    standard = Best(ValidatorTs.AllSegments.Skip(ValidatorTs.AllSegments.IndexOf(last) + 1).Where(s => !s.NotUsed), segment)
+                    standard = Best(ValidatorTs.AllSegments.Skip(ValidatorTs.AllSegments.IndexOf(last) + 1).Where(s => !s.NotUsed && Placeable(s)), segment)
                         ?? common.Values.FirstOrDefault(s => s.ID == segment.ID);
                     moved = standard != null;
                     standard = standard ?? Best(ValidatorTs.AllSegments, segment)
@@ -111,23 +126,18 @@ namespace DaldeLio
                 segment.SegmentStandard = standard;
                 if (!expected)
                     Errors.Add(Snip1.CreateUnexpectedSegmentError(segment, last, candidates));
-
-                var chain = standard.GetLoopParentsHierarchy();
-                chain.Reverse();
-                bool header = chain.Count > 0 && chain.Last().AllSegments.FirstOrDefault() == standard;
                 if (!moved)
                 {
                     path.Last().TopLevelSegments.Add(new KeyValuePair<SegmentStandard, Segment>(standard, segment));
                     return;
                 }
-                for (int i = 0; i < chain.Count; i++)
-                {
-                    if (!(header && i == chain.Count - 1) && i + 1 < path.Count && path[i + 1].Data.UniqueId == chain[i].UniqueId)
-                        continue;
-                    path.RemoveRange(i + 1, path.Count - i - 1);
-                    path.Add(path[i].AddChild(chain[i]));
-                }
-                path.RemoveRange(chain.Count + 1, path.Count - chain.Count - 1);
+
+                var loops = Chain(standard);
+                bool header = IsHeader(standard);
+                int depth = Math.Min(Open(loops), header ? loops.Count - 1 : loops.Count);
+                path.RemoveRange(depth + 1, path.Count - depth - 1);
+                if (depth < loops.Count)
+                    path.Add(path[depth].AddChild(loops[depth]));
                 path.Last().TopLevelSegments.Add(new KeyValuePair<SegmentStandard, Segment>(standard, segment));
 
                 ProcessedCounts[standard.UniqueId] = !header && ReferenceEquals(previous, standard) ? ProcessedCounts[standard.UniqueId] + 1 : 1;
@@ -186,6 +196,15 @@ namespace DaldeLio
             CheckSituationalRules();
             CheckCodeSets();
         }
+
+        static List<LoopStandard> Chain(SegmentStandard standard)
+        {
+            var chain = standard.GetLoopParentsHierarchy();
+            chain.Reverse();
+            return chain;
+        }
+
+        static bool IsHeader(SegmentStandard standard) => standard.ParentLoop != null && standard.ParentLoop.AllSegments.FirstOrDefault() == standard;
 
         /// <summary>
         /// The candidate with the segment's ID, chosen by CanBeIdentifiedUsingAllowedValues when
