@@ -146,10 +146,13 @@ namespace DaldeLio
                 previous = last = standard;
                 LastSegmentIndex = ValidatorTs.AllSegments.IndexOf(standard);
 
+                // LX01 counts from 1 within each occurrence of the loop that holds the LX loops.
+                if (header && standard.ParentLoop.AllTopLevelLoops.Any(l => l.AllSegments.FirstOrDefault()?.ID == "LX"))
+                    LastLx = 0;
                 if (segment.ID == "LX")
                 {
                     int.TryParse(segment[1], out var lx);
-                    if (lx != 1 && lx != LastLx + 1)
+                    if (lx != LastLx + 1)
                         Errors.Add(Snip1.CreateIncorrectLXCountError(segment, segment[1], (LastLx + 1).ToString()));
                     LastLx = lx;
                 }
