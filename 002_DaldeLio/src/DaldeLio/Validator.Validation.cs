@@ -80,6 +80,12 @@ namespace DaldeLio
             }
         }
 
+        /// <summary>
+        /// One pass over ISA, each group (GS, its transaction sets, GE) and IEA: each segment is
+        /// identified among candidatesOf(the last standard identified), placed in FileLoopTreeRoot
+        /// and checked; then loop structure and semantic rules per set, the envelope, the fixed
+        /// SNIP4 rules and the code sets.
+        /// </summary>
         void Validate(Func<SegmentStandard, List<SegmentStandard>> candidatesOf)
         {
             var delimiters = (CS, ES, RS, SS);
@@ -88,7 +94,7 @@ namespace DaldeLio
             var path = new List<LoopTreeNode> { root };
             var common = ValidatorCommonSegmentStandards;
             var rules = ValidatorTs.GetAllUniqueSubEntities().OfType<SemanticRule>().Where(r => !r.NotUsed).Distinct().ToList();
-            SegmentStandard last = null, previous = null;
+            SegmentStandard last = null;
             ProcessedCounts.Clear();
             LastSegmentIndex = -1;
 
@@ -140,10 +146,10 @@ namespace DaldeLio
                     path.Add(path[depth].AddChild(loops[depth]));
                 path.Last().TopLevelSegments.Add(new KeyValuePair<SegmentStandard, Segment>(standard, segment));
 
-                ProcessedCounts[standard.UniqueId] = !header && ReferenceEquals(previous, standard) ? ProcessedCounts[standard.UniqueId] + 1 : 1;
+                ProcessedCounts[standard.UniqueId] = !header && ReferenceEquals(last, standard) ? ProcessedCounts[standard.UniqueId] + 1 : 1;
                 if (int.TryParse(standard.MaxRepetition, out var max) && ProcessedCounts[standard.UniqueId] > max)
                     Errors.Add(Snip2.CreateSegmentExceededMaxRepetitionError(segment, ProcessedCounts[standard.UniqueId]));
-                previous = last = standard;
+                last = standard;
                 LastSegmentIndex = ValidatorTs.AllSegments.IndexOf(standard);
 
                 // LX01 counts from 1 within each occurrence of the loop that holds the LX loops.
