@@ -1,12 +1,11 @@
 using System;
 using IxreNix.AuroraModules.FTPLibrary;
 
-// Usage: <host> <port> <FTP|FTPS|SFTP|SSH> <user> <password> [pin]
-// pin (optional): the server certificate's SHA-1 thumbprint for FTPS, or the host key's base64 SHA-256 for SFTP/SSH.
+// Usage: <host> <port> <FTP|FTPS|SFTP|SSH> <user> <password>
 // Connects, lists "/" (over SSH by running "ls -la /") and prints the entries, or the error.
 if (args.Length < 5 || !Enum.TryParse(args[2], true, out ProtocolTypeEnum protocol))
 {
-    Console.Error.WriteLine("usage: FtpExample <host> <port> <FTP|FTPS|SFTP|SSH> <user> <password> [pin]");
+    Console.Error.WriteLine("usage: FtpExample <host> <port> <FTP|FTPS|SFTP|SSH> <user> <password>");
     return 2;
 }
 
@@ -17,14 +16,6 @@ var info = new ServerInformation
     Protocol = protocol,
     Credentials = new UserPassCredentials { Username = args[3], Password = args[4] }
 };
-if (args.Length > 5)
-{
-    if (protocol == ProtocolTypeEnum.FTPS)
-        info.FtpsCertificateValidator = CertificateHelper.TrustOnlyThumbprint(args[5]);
-    else
-        info.SftpHostKeyValidator = info.SshHostKeyValidator = HostKeyHelper.TrustOnlySha256(args[5]);
-}
-
 try
 {
     using var client = RemoteClientFactory.CreateClient(info);
