@@ -50,9 +50,8 @@ static Interchange Build837P(params (string Id, string LineCharge)[] claims)
 {
     int line = 1;
     var interchange = new Interchange(1, ('^', '*', ':', '~'), "built-837P.edi");
-    interchange.ISA = new ISA_Segment(("ISA*00*          *00*          *ZZ*SUBMITTER      *ZZ*PAYER          *" +
-        "240101*1023*^*00501*000000001*0*T*:").Split('*'), line++, 0, interchange, null, null, null);
-    var group = new FunctionalGroup(interchange, new GS_Segment("GS*HC*SUBMITTER*PAYER*20240101*1023*1*X*005010X222A1".Split('*'),
+    interchange.ISA = new ISA_Segment(new[] { "ISA", "00", "          ", "00", "          ", "ZZ", "SUBMITTER      ", "ZZ", "PAYER          ", "240101", "1023", "^", "00501", "000000001", "0", "T", ":" }, line++, 0, interchange, null, null, null);
+    var group = new FunctionalGroup(interchange, new GS_Segment(new[] { "GS", "HC", "SUBMITTER", "PAYER", "20240101", "1023", "1", "X", "005010X222A1" },
         line++, 0, interchange, null, null, null))
     {
         X12VersionString = "005010X222A1", VersionNumber = "5010", TransactionType = "222", Addendum = "A1"
@@ -64,17 +63,33 @@ static Interchange Build837P(params (string Id, string LineCharge)[] claims)
         string controlNumber = $"{i + 1:D4}";
         var set = new TransactionSet();
         group.TransactionSets.Add(set);
-        foreach (var text in new[]
+        foreach (var elements in new[]
         {
-            $"ST*837*{controlNumber}*005010X222A1", "BHT*0019*00*244579*20240101*1023*CH",
-            "NM1*41*2*SUBMITTER*****46*TGJ23", "PER*IC*JERRY*TE*3055552222", "NM1*40*2*PAYER*****46*66783JJT",
-            "HL*1**20*1", "NM1*85*2*BILLING PROVIDER*****XX*1234567893", "N3*123 MAIN STREET", "N4*MIAMI*FL*33111", "REF*EI*123456789",
-            "HL*2*1*22*0", "SBR*P*18*******CI", "NM1*IL*1*DOE*JOHN****MI*123456789", "N3*1 ELM ST", "N4*MIAMI*FL*33111",
-            "DMG*D8*19700101*M", "NM1*PR*2*PAYER*****PI*12345", $"CLM*{claims[i].Id}*100***11:B:1*Y*A*Y*Y", "HI*ABK:J459",
-            "LX*1", $"SV1*HC:99213*{claims[i].LineCharge}*UN*1***1", "DTP*472*D8*20240101", $"SE*23*{controlNumber}"
+            new[] { "ST", "837", controlNumber, "005010X222A1" },
+            new[] { "BHT", "0019", "00", "244579", "20240101", "1023", "CH" },
+            new[] { "NM1", "41", "2", "SUBMITTER", "", "", "", "", "46", "TGJ23" },
+            new[] { "PER", "IC", "JERRY", "TE", "3055552222" },
+            new[] { "NM1", "40", "2", "PAYER", "", "", "", "", "46", "66783JJT" },
+            new[] { "HL", "1", "", "20", "1" },
+            new[] { "NM1", "85", "2", "BILLING PROVIDER", "", "", "", "", "XX", "1234567893" },
+            new[] { "N3", "123 MAIN STREET" },
+            new[] { "N4", "MIAMI", "FL", "33111" },
+            new[] { "REF", "EI", "123456789" },
+            new[] { "HL", "2", "1", "22", "0" },
+            new[] { "SBR", "P", "18", "", "", "", "", "", "", "CI" },
+            new[] { "NM1", "IL", "1", "DOE", "JOHN", "", "", "", "MI", "123456789" },
+            new[] { "N3", "1 ELM ST" },
+            new[] { "N4", "MIAMI", "FL", "33111" },
+            new[] { "DMG", "D8", "19700101", "M" },
+            new[] { "NM1", "PR", "2", "PAYER", "", "", "", "", "PI", "12345" },
+            new[] { "CLM", claims[i].Id, "100", "", "", "11:B:1", "Y", "A", "Y", "Y" },
+            new[] { "HI", "ABK:J459" },
+            new[] { "LX", "1" },
+            new[] { "SV1", "HC:99213", claims[i].LineCharge, "UN", "1", "", "", "1" },
+            new[] { "DTP", "472", "D8", "20240101" },
+            new[] { "SE", "23", controlNumber },
         })
         {
-            var elements = text.Split('*');
             set.Segments.Add(new Segment(elements, line, 0, interchange, group, set, null));
             if (elements[0] == "ST")
                 set.ST = new ST_Segment(elements, line, 0, interchange, group, set, null);
