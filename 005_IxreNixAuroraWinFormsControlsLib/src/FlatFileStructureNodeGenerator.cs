@@ -91,9 +91,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             {
                 string id = segmentKvp.Key.ID;
                 LoopStandard parentLoop = segmentKvp.Key.ParentLoop;
-                // The first group's transaction type is used for every segment, so a file whose
-                // groups carry different types is labelled by the first one.
-                string transactionType = interchange.FunctionalGroups[0].TransactionType;
+                // The first transaction set's ID (ST01) is used for every segment, so a file whose
+                // sets carry different IDs is labelled by the first one.
+                string transactionType = interchange.FunctionalGroups[0].TransactionSets[0].ST.TransactionSetIdentifierCode;
                 // These are reset to null for each segment, so enrollmentNode and
                 // hierarchyLevelNode only point at a node made while handling the same segment.
                 TreeNode typeNode = null;

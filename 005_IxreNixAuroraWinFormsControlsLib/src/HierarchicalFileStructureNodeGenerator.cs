@@ -69,10 +69,10 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             {
                 string segmentID = segment.Key.ID;
                 LoopStandard loopStandard = segment.Key.ParentLoop;
-                // Every transaction set is labelled with the first functional group's type, even
-                // when the interchange holds several groups. An interchange with no functional
-                // groups throws here.
-                string transactionType = interchange.FunctionalGroups[0].TransactionType;
+                // Every transaction set is labelled with the ID (ST01) of the first transaction set,
+                // even when the interchange holds several groups. An interchange with no functional
+                // groups or transaction sets throws here.
+                string transactionType = interchange.FunctionalGroups[0].TransactionSets[0].ST.TransactionSetIdentifierCode;
 
                 switch (segmentID)
                 {

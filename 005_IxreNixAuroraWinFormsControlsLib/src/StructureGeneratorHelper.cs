@@ -127,9 +127,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 			var segmentStandardID = segment.Key.ID;
 			var segmentLineNumber = segment.Value.LineNumber;
 			var parentLoop = segment.Key.ParentLoop;
-			// The whole interchange is labelled by the transaction type of its first functional
-			// group. An interchange with no functional groups throws here.
-			var transactionType = interchange.FunctionalGroups[0].TransactionType;
+			// The whole interchange is labelled by the ID (ST01) of its first transaction set. An
+			// interchange with no functional groups or transaction sets throws here.
+			var transactionType = interchange.FunctionalGroups[0].TransactionSets[0].ST.TransactionSetIdentifierCode;
 			TreeNode newNode = null;
 			TreeNode enrollmentNode = null;
 			TreeNode hierarchyingNode = null;

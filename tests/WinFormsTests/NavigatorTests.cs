@@ -36,7 +36,7 @@ namespace WinFormsTests
                 var root = Root(navigator);
                 var top = Texts(root.Nodes);
                 Assert.StartsWith("built.edi", root.Text);
-                Assert.Equal(new[] { "[ISA] Interchange (000000001)", "[GS] Functional Group (1)", "[ST] 222 Transaction Set (0001)" }, top.Take(3));
+                Assert.Equal(new[] { "[ISA] Interchange (000000001)", "[GS] Functional Group (1)", "[ST] 837 Transaction Set (0001)" }, top.Take(3));
                 Assert.Equal(new[] { "[SE] Transaction Set Trailer (0001)", "[GE] Functional Group Trailer (1)", "[IEA] Interchange Control Trailer (000000001)" },
                     top.Skip(top.Count - 3));
                 var claim = All(root.Nodes).Single(n => n.Text == "[CLM] Claim 2, ID = CLM002");
@@ -59,10 +59,25 @@ namespace WinFormsTests
                 var isa = Root(navigator).Nodes[0];
                 Assert.Equal(new[] { "[GS] Functional Group (1)", "Interchange Control Trailer (IEA)" }, Texts(isa.Nodes));
                 var gs = isa.Nodes[0];
-                Assert.Equal(new[] { "[ST] 222 Transaction Set (0001)", "Functional Group Trailer (GE)" }, Texts(gs.Nodes));
+                Assert.Equal(new[] { "[ST] 837 Transaction Set (0001)", "Functional Group Trailer (GE)" }, Texts(gs.Nodes));
                 var claim = All(gs.Nodes[0].Nodes).Single(n => n.Text == "[CLM] Claim 2, ID = CLM002");
                 Assert.Equal("[Loop: 2300] Claim Information", claim.Parent.Text);
                 Assert.Contains("does not balance", claim.Nodes.Cast<TreeNode>().Single().Text);
+            }
+        }
+
+        [Fact]
+        public void Flat_LabelsAnEnrollmentBySetId()
+        {
+            var validator = DaldeLio.Validator.GetValidator(UnitTests.GuideSamples.Enrollment834.Build());
+            validator.ValidateInterchange();
+            var navigator = Navigator(NavigatorType.Flat);
+            using (Host.Show(navigator))
+            {
+                navigator.validator = validator;
+
+                Assert.Equal("[ST] 834 Transaction Set (0001)", Root(navigator).Nodes[2].Text);
+                Assert.Contains(All(Root(navigator).Nodes), n => n.Text == "[INS] Enrollment 1");
             }
         }
 

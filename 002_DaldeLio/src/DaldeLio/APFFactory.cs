@@ -94,6 +94,7 @@ namespace DaldeLio
         {
             // Parents first: ordinals, paths and variable names are computed from them.
             SetParents(ts, ts.Children, null);
+            if (string.IsNullOrEmpty(ts.VariableName)) ts.VariableName = ts.GenerateVariableName();
             var loops = ts.GetAllLoops(true);
             var segments = ts.GetAllSegments(true);
 

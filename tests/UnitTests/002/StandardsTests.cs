@@ -154,6 +154,7 @@ namespace UnitTests._002
 
             var missing = Assert.Single(errors, e => e.ErrorCodeEnum == ErrorCodeEnum.MandatoryLoopMissing && e.Description.Contains("1000B"));
             Assert.Equal(1, missing.Segment.LineNumber);
+            Assert.EndsWith("is missing! near ROOT near Line 1", missing.Description);
             var repeated = Assert.Single(errors, e => e.ErrorCodeEnum == ErrorCodeEnum.LoopMaxRepetitionExceeded);
             Assert.Contains("1000A", repeated.Description);
             Assert.Equal(3, repeated.Segment.LineNumber);
