@@ -17,7 +17,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
                 using var sha256 = SHA256.Create();
                 var hash = sha256.ComputeHash(hostKey);
                 var actualBase64 = Convert.ToBase64String(hash);
-                var accept = string.Equals(actualBase64, expectedSha256Base64, StringComparison.OrdinalIgnoreCase);
+                var accept = string.Equals(actualBase64, expectedSha256Base64, StringComparison.Ordinal);
 
                 // Log for diagnostics
                 Console.WriteLine($"[SFTP] HostKeyCallback => ActualSHA256={actualBase64}, Expected={expectedSha256Base64}, Accept={accept}.");

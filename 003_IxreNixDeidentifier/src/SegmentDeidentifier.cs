@@ -333,9 +333,9 @@ namespace IxreNix.Deidentifier
             {
                 string targetValue = seed.Replacement[position];
 
-                // Every non-empty replacement element becomes a fixed-value target, even one equal
-                // to the original.
-                if (targetValue.Length > 0)
+                // Every non-empty replacement element that differs from the original becomes a
+                // fixed-value target.
+                if (targetValue.Length > 0 && !string.Equals(targetValue, seed.Original[position], StringComparison.Ordinal))
                 {
                     targets[position] = targetValue;
                 }

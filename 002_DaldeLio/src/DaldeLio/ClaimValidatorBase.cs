@@ -55,10 +55,9 @@ public abstract class ClaimValidatorBase : Validator
             foreach (var loop in loopSegments)
             {
                 var clmSegment = loop.First(s => s.ID == "CLM");
-                // Decimal.Parse throws on an empty or non-numeric CLM02, and that aborts the whole
-                // check, while a bad service line amount below is only skipped. The parse uses the
-                // current culture.
-                var clmAmt = Decimal.Parse(clmSegment[2]);
+                // An empty or non-numeric CLM02 counts as zero, like a bad service line amount
+                // below. The parse uses the current culture.
+                Decimal.TryParse(clmSegment[2], out var clmAmt);
                 var serviceLinesSum = new decimal();
                 // Only these three service line types count. Any other line type in the loop adds
                 // nothing to the sum.

@@ -71,6 +71,12 @@ public class Validator_5010X220 : Validator
 
             foreach (var QTY in QTYs)
             {
+                // A blank or non-numeric QTY02 is left to the base pass's error, with no count check.
+                if (!Int32.TryParse(QTY[2], out var qty02))
+                {
+                    continue;
+                }
+
                 // Each QTY02 is compared with the number of INS segments in the same set: DT with
                 // INS01 = N (dependents), ET with INS01 = Y (subscribers), and TO with every INS.
                 switch (QTY[1])
@@ -78,33 +84,31 @@ public class Validator_5010X220 : Validator
                     case "DT":
                     {
                         var dtCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "N");
-                        // Int32.Parse throws on a blank or non-numeric QTY02, which ends the
-                        // validation before errors are filtered.
-                        if (Int32.Parse(QTY[2]) != dtCounts)
+                        if (qty02 != dtCounts)
                         {
                             Errors.Add(
                                 EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfDependentsError(QTY,
-                                    Int32.Parse(QTY[2]), dtCounts));
+                                    qty02, dtCounts));
                         }
                         break;
                     }  
                     case "ET":
                     {
                         var dtCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "Y");
-                        if (Int32.Parse(QTY[2]) != dtCounts)
+                        if (qty02 != dtCounts)
                         {
-                            Errors.Add(EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfEmployeesError(QTY, Int32.Parse(QTY[2]), dtCounts));
+                            Errors.Add(EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfEmployeesError(QTY, qty02, dtCounts));
                         }
                         break;
                     }  
                     case "TO":
                     {
                         var dtCounts = set.Segments.Count(s => s.ID == "INS");
-                        if (Int32.Parse(QTY[2]) != dtCounts)
+                        if (qty02 != dtCounts)
                         {
                             Errors.Add(
                                 EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfMembersError(QTY,
-                                    Int32.Parse(QTY[2]), dtCounts));
+                                    qty02, dtCounts));
                         }
                         break;
                     }  
@@ -113,19 +117,20 @@ public class Validator_5010X220 : Validator
             }
             
             // The total is cross-checked only when exactly three QTYs are present. For example, TO
-            // 5 against ET 2 plus DT 3 passes, while TO 6 fails. First throws if the three QTYs do
-            // not include TO, DT and ET.
+            // 5 against ET 2 plus DT 3 passes, while TO 6 fails; it is skipped when one of the three
+            // does not parse. First throws if the three QTYs do not include TO, DT and ET.
             if (QTYs.Count() == 3)
             {
                 var QTYTO = QTYs.First(s => s[1] == "TO")[2];
                 var QTYDT = QTYs.First(s => s[1] == "DT")[2];
                 var QTYET = QTYs.First(s => s[1] == "ET")[2];
-                if (Int32.Parse(QTYTO) != Int32.Parse(QTYDT) + Int32.Parse(QTYET))
+                if (Int32.TryParse(QTYTO, out var to) && Int32.TryParse(QTYDT, out var dt) && Int32.TryParse(QTYET, out var et)
+                    && to != dt + et)
                 {
                     Errors.Add(
                         EdiErrorFactory.Snip3Line.Enrollments
                             .CreateQTYEmployeesAndDependentsTotalMismatchError(QTYs.First(s => s[1] == "TO"),
-                                Int32.Parse(QTYDT), Int32.Parse(QTYET), Int32.Parse(QTYTO)));
+                                dt, et, to));
                 }
             }
         }
@@ -149,38 +154,44 @@ public class Validator_5010X220 : Validator
 
             foreach (var QTY in QTYs)
             {
+                // A blank or non-numeric QTY02 is left to the base pass's error, with no count check.
+                if (!Int32.TryParse(QTY[2], out var qty02))
+                {
+                    continue;
+                }
+
                 switch (QTY[1])
                 {
                     case "DT":
                     {
                         var dtCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "N");
-                        if (Int32.Parse(QTY[2]) != dtCounts)
+                        if (qty02 != dtCounts)
                         {
                             Errors.Add(
                                 EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfDependentsError(QTY,
-                                    Int32.Parse(QTY[2]), dtCounts));
+                                    qty02, dtCounts));
                         }
                         break;
                     }  
                     case "ET":
                     {
                         var dtCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "Y");
-                        if (Int32.Parse(QTY[2]) != dtCounts)
+                        if (qty02 != dtCounts)
                         {
                             Errors.Add(
                                 EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfEmployeesError(QTY,
-                                    Int32.Parse(QTY[2]), dtCounts));
+                                    qty02, dtCounts));
                         }
                         break;
                     }  
                     case "TO":
                     {
                         var dtCounts = set.Segments.Count(s => s.ID == "INS");
-                        if (Int32.Parse(QTY[2]) != dtCounts)
+                        if (qty02 != dtCounts)
                         {
                             Errors.Add(
                                 EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfMembersError(QTY,
-                                    Int32.Parse(QTY[2]), dtCounts));
+                                    qty02, dtCounts));
                         }
                         break;
                     }  
@@ -193,12 +204,13 @@ public class Validator_5010X220 : Validator
                 var QTYTO = QTYs.First(s => s[1] == "TO")[2];
                 var QTYDT = QTYs.First(s => s[1] == "DT")[2];
                 var QTYET = QTYs.First(s => s[1] == "ET")[2];
-                if (Int32.Parse(QTYTO) != Int32.Parse(QTYDT) + Int32.Parse(QTYET))
+                if (Int32.TryParse(QTYTO, out var to) && Int32.TryParse(QTYDT, out var dt) && Int32.TryParse(QTYET, out var et)
+                    && to != dt + et)
                 {
                     Errors.Add(
                         EdiErrorFactory.Snip3Line.Enrollments
                             .CreateQTYEmployeesAndDependentsTotalMismatchError(QTYs.First(s => s[1] == "TO"),
-                                Int32.Parse(QTYDT), Int32.Parse(QTYET), Int32.Parse(QTYTO)));
+                                dt, et, to));
                 }
             }
         }

@@ -258,7 +258,7 @@ namespace DaldeLio
                     // Balance: CLP03 (charge) ≈ CLP04 (paid) + line CAS + claim CAS
                     if (!NearlyEqual(clp03, clp04 + sumSvcCas + sumAllCasAmounts))
                     {
-                        Errors.Add(EdiErrorFactory.Snip3Line.Claims.ClaimPaymentBalancingError(clp, claimId, clp03, clp04 + sumAllCasAmounts, sumSvcCas));
+                        Errors.Add(EdiErrorFactory.Snip3Line.Claims.ClaimPaymentBalancingError(clp, claimId, clp03, clp04, sumSvcCas + sumAllCasAmounts));
                     }
 
                     // CLP03 (charge) vs sum SVC02 (charges)

@@ -109,7 +109,7 @@ namespace DaldeLio
                     {
                         Errors.Add(EdiErrorFactory.Snip4Line.CreateHL01NotInSequenceViolation(segment));
                     }
-                    else if (hl01Int == 1 && prevHL01 != null)
+                    else if (prevHL01 == null && hl01Int != 1)
                     {
                         Errors.Add(EdiErrorFactory.Snip4Line.CreateFirstHL01DoesntStartAtOneViolation(segment));
                     }
@@ -136,9 +136,9 @@ namespace DaldeLio
                             currentParentHL01 = hl01;
                             break;
                         case "23":
-                            // A 23 must follow a 22 directly; a second 23 in a row is reported as
-                            // an orphan.
-                            if (lastHL03 != "22")
+                            // A 23 must follow its 22 or another 23 of the same 22 (2000D repeats);
+                            // the HL02 check below ties it to that 22.
+                            if (lastHL03 != "22" && lastHL03 != "23")
                             {
                                 Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL03OrphanDependent(segment));
                             }
@@ -264,15 +264,15 @@ namespace DaldeLio
         }
 
         /// <summary>
-        /// A 2000C list holds one HL, and its level is 22, so this lookup for a 23 HL never finds
-        /// one.
+        /// A TRN in 2000C is reported when the subscriber is not the patient, that is when the 22 HL
+        /// has child levels (HL04 = "1").
         /// </summary>
         private void ValidateTRN2000C(List<Segment> loop)
         {
             var trnSegment = loop.FirstOrDefault(s => s.ID == "TRN");
             if (trnSegment != null)
             {
-                var hlSegment = loop.FirstOrDefault(s => s.ID == "HL" && s[3].ToString() == "23");
+                var hlSegment = loop.FirstOrDefault(s => s.ID == "HL" && s[3].ToString() == "22" && s[4].ToString() == "1");
                 if (hlSegment != null)
                 {
                     Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidTRNIn2000CWhenSubscriberIsNotPatient(trnSegment));

@@ -26,12 +26,14 @@ namespace UnitTests._001
         }
 
         [Fact]
-        public void HostKeyPinAcceptsOnlyTheKeyWithItsSha256()
+        public void HostKeyPinAcceptsOnlyTheKeyWithItsExactSha256()
         {
             byte[] hostKey = { 0, 0, 0, 11, 115, 115, 104, 45, 101, 100, 50, 53, 53, 49, 57, 1, 2, 3 };
-            var validator = HostKeyHelper.TrustOnlySha256(Convert.ToBase64String(SHA256.HashData(hostKey)));
+            string pin = Convert.ToBase64String(SHA256.HashData(hostKey));
+            var validator = HostKeyHelper.TrustOnlySha256(pin);
 
             Assert.True(validator(hostKey));
+            Assert.False(HostKeyHelper.TrustOnlySha256(pin.ToUpperInvariant())(hostKey));
             Assert.False(validator(new byte[] { 9, 9, 9 }));
         }
     }

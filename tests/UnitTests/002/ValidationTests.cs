@@ -129,15 +129,21 @@ namespace UnitTests._002
             ["ZIP code"] = (GuideSamples.Professional837, Set("N4", 0, 3, "00000"), s => At(s, "N4"), ErrorCodeEnum.SemanticRuleZipCodeNotValidError, null),
             ["country"] = (GuideSamples.Professional837, s => s[At(s, "N4")] = new[] { "N4", "TORONTO", "ON", "M5V", "XQ" }, s => At(s, "N4"), ErrorCodeEnum.SemanticRuleCountryCodeNotValidError, null),
             ["claim balancing"] = (GuideSamples.Professional837, Set("CLM", 0, 2, "99"), s => At(s, "CLM"), ErrorCodeEnum.ClaimsBalancingError, null),
+            ["claim amount not a number"] = (GuideSamples.Professional837, Set("CLM", 0, 2, "ABC"), s => At(s, "CLM"), ErrorCodeEnum.ClaimsBalancingError, null),
             ["billing provider PO box"] = (GuideSamples.Professional837, Set("N3", 0, 1, "PO BOX 12"), s => At(s, "N3"), ErrorCodeEnum.SemanticRuleBillingProviderN3POError, null),
             ["CRC count"] = (GuideSamples.Professional837, s => s.InsertRange(At(s, "SV1") + 1, Enumerable.Range(0, 4).Select(_ => new[] { "CRC", "ZZ", "Y", "L1" })), s => At(s, "CRC"), ErrorCodeEnum.InvalidCRCSegmentsCountInTheSame2400Loop, null),
             ["HL hierarchy"] = (GuideSamples.Professional837, Set("HL", 1, 1, "3"), s => At(s, "HL", 1), ErrorCodeEnum.HL01NotInSequenceViolation, null),
             ["835 payment balancing"] = (GuideSamples.Payment835, Set("BPR", 0, 2, "140"), s => At(s, "BPR"), ErrorCodeEnum.PaymentHeaderMismatch, null),
             ["835 BPR11 and TRN04"] = (GuideSamples.Payment835, s => { s[At(s, "BPR")][11] = "A1"; s[At(s, "TRN")] = s[At(s, "TRN")].Append("B2").ToArray(); }, s => At(s, "TRN"), ErrorCodeEnum.SemanticRuleBPR11NotEqualTRN, null),
+            ["835 claim and line adjustments"] = (GuideSamples.Payment835, s => { s[At(s, "CLP")][3] = "250"; s.Insert(At(s, "CLP") + 1, new[] { "CAS", "CO", "45", "20" }); },
+                s => At(s, "CLP"), ErrorCodeEnum.ClaimPaymentBalancingError, "Paid amount (150) plus adjustments (70)"),
+            ["834 QTY not a number"] = (GuideSamples.Enrollment834, Set("QTY", 2, 2, "A"), s => At(s, "QTY", 2), ErrorCodeEnum.NumericFieldHasInvalidValue, null),
             ["834 QTY totals"] = (GuideSamples.Enrollment834, Set("QTY", 0, 2, "2"), s => At(s, "QTY"), ErrorCodeEnum.QTYEmployeesAndDependentsTotalMismatch,
                 "number of members 2 isn't equal to total of employee 1 plus total number of dependents 0"),
             ["270 EQ missing"] = (GuideSamples.EligibilityRequest270, s => s.RemoveAt(At(s, "EQ")), s => At(s, "HL"), ErrorCodeEnum.MissingMandatoryEQSegmentViolation, null),
             ["270 HL sequence"] = (GuideSamples.EligibilityRequest270, Set("HL", 2, 1, "4"), s => At(s, "HL", 2), ErrorCodeEnum.HL01NotInSequenceViolation, null),
+            ["270 first HL01"] = (GuideSamples.EligibilityRequest270, s => { for (int i = 0; i < 3; i++) s[At(s, "HL", i)][1] = (i + 2).ToString(); },
+                s => At(s, "HL"), ErrorCodeEnum.FirstHL01DoesntStartAtOneViolation, null),
             ["271 orphan dependent"] = (GuideSamples.EligibilityResponse271, Set("HL", 2, 3, "23"), s => At(s, "HL", 2), ErrorCodeEnum.InvalidHL03OrphanDependent, null),
         };
 
@@ -156,6 +162,26 @@ namespace UnitTests._002
             var validator = Validate(sample, interchange);
 
             AssertReported(validator, code, SetSegments(interchange)[at(set)], text);
+        }
+
+        [Fact]
+        public void EligibilityRequestDependentsRepeatUnderASubscriberWhoIsNotThePatient()
+        {
+            var sample = GuideSamples.EligibilityRequest270;
+            var set = sample.Set.ToList();
+            set[At(set, "HL", 2)][4] = "1";
+            set.InsertRange(set.Count - 1, new[]
+            {
+                new[] { "HL", "4", "3", "23", "0" }, new[] { "NM1", "03", "1", "DOE", "JANE" }, new[] { "EQ", "30" },
+                new[] { "HL", "5", "3", "23", "0" }, new[] { "NM1", "03", "1", "DOE", "JIM" }, new[] { "EQ", "30" },
+            });
+            set[^1][1] = set.Count.ToString();
+            var interchange = EdiBuilder.Build(sample.Gs01, sample.Gs08, set.ToArray());
+
+            var validator = Validate(sample, interchange);
+
+            AssertReported(validator, ErrorCodeEnum.InvalidTRNIn2000CWhenSubscriberIsNotPatient, SetSegments(interchange)[At(set, "TRN")]);
+            Assert.DoesNotContain(validator.Errors, e => e.ErrorCodeEnum == ErrorCodeEnum.InvalidHL03OrphanDependent);
         }
 
         [Theory]
