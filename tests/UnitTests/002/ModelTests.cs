@@ -77,8 +77,9 @@ namespace UnitTests._002
             string path = Path.GetTempFileName();
             try
             {
+                // The second ISA ends exactly where the first 4096-character read ends.
                 File.WriteAllText(path,
-                    Isa("ZZ", "SUBMITTER", "240101", "000000001") + body + "000000001~\n" +
+                    (Isa("ZZ", "SUBMITTER", "240101", "000000001") + body + "000000001~\n").PadRight(3991) +
                     Isa("30", "123456789", "240102", "000000002") + body + "000000002~\n" +
                     Isa("XX", "SUB MITTER", "241399", "00000000A") + body + "00000000A~");
 

@@ -85,6 +85,37 @@ namespace UnitTests._002
         }
 
         [Fact]
+        public void SplitOnLoopsNumbersEachPiecesHLsFromOneAndLeavesTheSourceAlone()
+        {
+            // The 837P sample with a copy of its segments from index 'from' on (up to SE) appended,
+            // each HL of the copy given the numbers in 'hls' (HL01, HL02).
+            static Interchange Repeated(int from, params (string, string)[] hls)
+            {
+                var set = GuideSamples.Professional837.Set.ToList();
+                var copy = set.Skip(from).Take(set.Count - 1 - from).Select(s => (string[])s.Clone()).ToList();
+                foreach (var (hl, (hl01, hl02)) in copy.Where(s => s[0] == "HL").Zip(hls))
+                    (hl[1], hl[2]) = (hl01, hl02);
+                set.InsertRange(set.Count - 1, copy);
+                set[^1][1] = set.Count.ToString();
+                var interchange = EdiBuilder.Build("HC", "005010X222A1", set.ToArray());
+                Validator.GetValidator(interchange).ValidateInterchange();
+                return interchange;
+            }
+
+            var twoSubscribers = Repeated(10, ("3", "1"));
+            var pieces = FileSplitterLoopLevel.SplitOnLoops(twoSubscribers, new[] { "2000B" });
+            Assert.Contains("~HL*1**20*1~NM1*85*", pieces[1]);
+            Assert.Contains("~HL*2*1*22*0~SBR*", pieces[1]);
+            Assert.Equal(new[] { "1", "2", "3" }, twoSubscribers.Segments.Where(s => s.ID == "HL").Select(s => s[1]));
+
+            var twoProviders = Repeated(5, ("3", ""), ("4", "3"));
+            pieces = FileSplitterLoopLevel.SplitOnLoops(twoProviders, new[] { "2000A", "2000B" });
+            Assert.Equal(2, pieces.Count);
+            Assert.Contains("~HL*1**20*1~NM1*85*", pieces[1]);
+            Assert.Contains("~HL*2*1*22*0~SBR*", pieces[1]);
+        }
+
+        [Fact]
         public void SplitReparseAndValidateIsRefusedWithoutLicence()
         {
             var refused = Assert.Throws<TypeInitializationException>(() =>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using DaldeLio;
@@ -203,7 +204,10 @@ namespace UnitTests._002
         [Fact]
         public void CodeSetsLoadFromEmbeddedCsvs()
         {
-            CsvLoader.Instance.StartLoading(new Dictionary<string, int>
+            // A program's own load of one code set, then a request such as the validator's.
+            var loader = (CsvLoader)Activator.CreateInstance(typeof(CsvLoader), nonPublic: true);
+            loader.StartLoading(new Dictionary<string, int> { { nameof(CsvFileEnum.States), 0 } });
+            loader.StartLoading(new Dictionary<string, int>
             {
                 { nameof(CsvFileEnum.States), 0 },
                 { nameof(CsvFileEnum.ZipCodes), 0 },
@@ -211,16 +215,16 @@ namespace UnitTests._002
                 { nameof(CsvFileEnum.Subdivisions_ISO_3166_2), 0 },
                 { "NoSuchCodeSet", 0 }
             });
-            CsvLoader.Instance.WaitUntilLoaded();
+            loader.WaitUntilLoaded();
 
-            Assert.Contains("ny", CsvLoader.Instance.GetValues(CsvFileEnum.States));
-            Assert.Contains("on", CsvLoader.Instance.GetValues(CsvFileEnum.States));
-            var zips = CsvLoader.Instance.GetValues(CsvFileEnum.ZipCodes);
+            Assert.Contains("ny", loader.GetValues(CsvFileEnum.States));
+            Assert.Contains("on", loader.GetValues(CsvFileEnum.States));
+            var zips = loader.GetValues(CsvFileEnum.ZipCodes);
             Assert.Contains("00502", zips);
             Assert.Contains("90210", zips);
             Assert.DoesNotContain("00000", zips);
-            Assert.Contains("us", CsvLoader.Instance.GetValues(CsvFileEnum.CountryCodes_ISO_3166_1));
-            Assert.Contains("on", CsvLoader.Instance.GetValues(CsvFileEnum.Subdivisions_ISO_3166_2));
+            Assert.Contains("us", loader.GetValues(CsvFileEnum.CountryCodes_ISO_3166_1));
+            Assert.Contains("on", loader.GetValues(CsvFileEnum.Subdivisions_ISO_3166_2));
         }
     }
 }

@@ -176,8 +176,9 @@ public static class ISASegmentsFinder
       searchStartIndex = isaIndex + 1;
     }
 
-    // Keep the last 105 characters, if any, as unprocessed part for future parsing
-    remainingContent = content.Substring(Math.Max(content.Length - MaxISALength, 0));
+    // Keep the last 104 characters, if any, as unprocessed part for future parsing; an ISA that
+    // starts earlier was complete and has been parsed here
+    remainingContent = content.Substring(Math.Max(content.Length - (MaxISALength - 1), 0));
 
     return parsedISAs;
   }

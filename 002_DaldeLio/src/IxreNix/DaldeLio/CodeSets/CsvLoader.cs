@@ -47,14 +47,12 @@ namespace IxreNix.DaldeLio.CodeSets
 
 		public void StartLoading(Dictionary<string, CsvLoadRequest> filesToLoad)
 		{
-			// Only the first call starts loading. Later calls are ignored, even if they pass
-			// different files.
+			// Each call loads the files not loaded yet; the loading task covers every call made so
+			// far, so waiting on it waits for all of them.
 			lock (lockObject)
 			{
-				if (this.loadingTask == null)
-				{
-					this.loadingTask = Task.Run(() => LoadDataAsync(filesToLoad));
-				}
+				var load = Task.Run(() => LoadDataAsync(filesToLoad));
+				this.loadingTask = this.loadingTask == null ? load : Task.WhenAll(this.loadingTask, load);
 			}
 		}
 

@@ -131,7 +131,7 @@ namespace IxreNix.DaldeLio.Helpers
                     foreach (var group in splitGroups)
                     {
                         // HL numbering is rebuilt only when the transaction set has HL segments;
-                        // the group's HL segments are edited in place.
+                        // the group's HL segments are replaced by renumbered clones.
                         if (st.Segments.Any(s => s.ID == "HL"))
                             HandleHLIndexing(segmentsBefore, group);
 
@@ -204,18 +204,17 @@ namespace IxreNix.DaldeLio.Helpers
             var lastHl = segmentsBefore.LastOrDefault(s => s.ID == "HL");
             _ = int.TryParse(lastHl?.Elements[1], out var lastHlSeg);
             
-            // A header without numbered HL segments leaves the group unchanged.
-            if (lastPntSeg == 0 && lastHlSeg == 0) 
-                return;
-            
-            var resortedSegmentIds = group.Where(s => s.ID == "HL").ToList();
-            
-            for (int i = 0; i < resortedSegmentIds.Count(); i++)
+            // Without numbered HL segments in the header, numbering starts at 1 and the first HL
+            // has no parent.
+            for (int i = 0; i < group.Count; i++)
             {
-                var segment = resortedSegmentIds[i];
+                if (group[i].ID != "HL")
+                    continue;
+                // The source interchange keeps its own HL segments.
+                var segment = group[i] = group[i].Clone();
                 
                 segment[1] = (++lastHlSeg).ToString();
-                segment[2] = lastPntSeg.ToString();
+                segment[2] = lastPntSeg == 0 ? "" : lastPntSeg.ToString();
 
                 // An HL whose child code is 1 becomes the parent for the HLs after it.
                 if (segment[4] == "1")
