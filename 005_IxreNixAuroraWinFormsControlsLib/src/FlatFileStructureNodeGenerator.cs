@@ -266,7 +266,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                 interchangeNode.Nodes.Add(typeNode);
                             }
                         }
-                        else if (parentLoop == lastLoop) // If the loop is the same as the last one, add it to the last node
+                        else if (parentLoop == lastLoop && parentLoop.AllSegments.FirstOrDefault() != segmentKvp.Key) // If the loop is the same as the last one and the segment does not open a new instance of it, add it to the last node
                         {
                             if (displaySegments)
                             {

@@ -15,14 +15,18 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
     {
         private static int _claimCounter;
         private static bool _searchForSegment;
+        private static TreeNode _enrollmentNode;
+        private static TreeNode _hierarchyingNode;
 
         internal static TreeNode GenerateTreeView(Validator validator, bool displayLoops, bool displaySegments, bool displayValidationErrors)
         {
-            // Both fields are static and passed by ref into node creation, so they carry state
+            // These fields are static and passed by ref into node creation, so they carry state
             // between segments; resetting here keeps one generation from leaking into the next.
             // Because the fields are shared, concurrent generations would interfere.
             _claimCounter = 0; // Reset for each tree generation
             _searchForSegment = false;
+            _enrollmentNode = null;
+            _hierarchyingNode = null;
 
             var interchange = validator.Interchange;
             // The displayLoops and displaySegments flags are passed through but not read while the
@@ -253,21 +257,21 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                         // set, or are dropped if no ST has been seen yet.
                         if (loopStandard == null)
                         {
-                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment);
+                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyingNode);
                             if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(segmentNode, segment, validator);
-                            transactionSetBuilder?.Nodes.Add(segmentNode);
+                            if (segmentNode.Parent == null) transactionSetBuilder?.Nodes.Add(segmentNode);
                         }
-                        else if (loopStandard == lastLoopCreated)
+                        else if (loopStandard == lastLoopCreated && loopStandard.AllSegments.FirstOrDefault() != segment.Key)
                         {
-                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment);
+                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyingNode);
                             if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(segmentNode, segment, validator);
-                            loopBuilder?.Nodes.Add(segmentNode);
+                            if (segmentNode.Parent == null) loopBuilder?.Nodes.Add(segmentNode);
                         }
                         else
                         {
                             var correctParent = StructureGeneratorHelper.FindCorrectParentNode(loopStandard, topLevelNodes, transactionSetBuilder);
-                            // A segment whose loop differs from the last one starts a new loop
-                            // node; the parent is chosen from loops already opened in this
+                            // A segment whose loop differs from the last one, or that opens a new
+                            // instance of it, starts a new loop node; the parent is chosen from loops already opened in this
                             // transaction set, falling back to the transaction set node, and if no
                             // parent is found the loop node is built but left unattached.
                             loopBuilder = new TreeNode($"[Loop: {loopStandard.ID}] {segment.Key.Name}")
@@ -286,9 +290,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             // nested loops attach to the most recent instance of their parent
                             // loop.
                             topLevelNodes[loopStandard] = loopBuilder;
-                            var openingNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment);
+                            var openingNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyingNode);
                             if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(openingNode, segment, validator);
-                            loopBuilder.Nodes.Add(openingNode);
+                            if (openingNode.Parent == null) loopBuilder.Nodes.Add(openingNode);
                             lastLoopCreated = loopStandard;
                         }
                         break;

@@ -122,7 +122,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 		}
 
 		public static TreeNode CreateSegmentNode(Interchange interchange, KeyValuePair<SegmentStandard, Segment> segment,
-			ref int claimCounter, ref bool searchForSegment)
+			ref int claimCounter, ref bool searchForSegment, ref TreeNode enrollmentNode, ref TreeNode hierarchyingNode)
 		{
 			var segmentStandardID = segment.Key.ID;
 			var segmentLineNumber = segment.Value.LineNumber;
@@ -131,8 +131,6 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 			// interchange with no functional groups or transaction sets throws here.
 			var transactionType = interchange.FunctionalGroups[0].TransactionSets[0].ST.TransactionSetIdentifierCode;
 			TreeNode newNode = null;
-			TreeNode enrollmentNode = null;
-			TreeNode hierarchyingNode = null;
 
 			switch (segmentStandardID)
 			{
@@ -203,7 +201,6 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 						{
 							enrollmentNode.Text =
 								$"[INS] Enrollment {claimCounter}, Subscriber ID = {segment.Value[2]}";
-							enrollmentNode.Tag = segment;
 						}
 
 						newNode = new TreeNode("[REF] Reference Subscriber ID = " + segment.Value[2])

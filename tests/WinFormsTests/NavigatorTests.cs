@@ -81,6 +81,53 @@ namespace WinFormsTests
             }
         }
 
+        private static DaldeLio.Validator Validated(UnitTests.GuideSample sample, params string[][] appended)
+        {
+            var set = sample.Set.ToList();
+            set.InsertRange(set.Count - 1, appended);
+            set[set.Count - 1][1] = set.Count.ToString();
+            var validator = DaldeLio.Validator.GetValidator(UnitTests.EdiBuilder.Build(sample.Gs01, sample.Gs08, set.ToArray()));
+            validator.ValidateInterchange();
+            return validator;
+        }
+
+        [Theory]
+        [InlineData(NavigatorType.Flat)]
+        [InlineData(NavigatorType.Hierarchical)]
+        public void BothViews_ShowEachRepetitionOfALoopInItsOwnNode(NavigatorType style)
+        {
+            var validator = Validated(UnitTests.GuideSamples.Professional837,
+                new[] { "LX", "2" }, new[] { "SV1", "HC:99212", "50", "UN", "1", "", "", "1" });
+            var navigator = Navigator(style);
+            using (Host.Show(navigator))
+            {
+                navigator.validator = validator;
+
+                var serviceLines = All(Root(navigator).Nodes).Where(n => n.Text.StartsWith("[Loop: 2400]")).ToList();
+                Assert.Equal(new[] { "[LX] Service Line Number", "[LX] Service Line Number" }, serviceLines.Select(n => n.Nodes[0].Text));
+                Assert.All(serviceLines, n => Assert.Single(n.Nodes.Cast<TreeNode>(), s => s.Text.StartsWith("[SV1]")));
+            }
+        }
+
+        [Fact]
+        public void Hierarchical_LabelsAnEnrollmentByItsSubscriberAndPutsATraceUnderItsLevel()
+        {
+            var navigator = Navigator(NavigatorType.Hierarchical);
+            using (Host.Show(navigator))
+            {
+                navigator.validator = Validated(UnitTests.GuideSamples.Enrollment834);
+
+                var enrollment = All(Root(navigator).Nodes).Single(n => n.Text.StartsWith("[INS]"));
+                Assert.Equal("[INS] Enrollment 1, Subscriber ID = 123456789", enrollment.Text);
+                Assert.Equal(NodeType.Segment, Assert.IsType<NodeTagWrapper>(enrollment.Tag).NodeType);
+
+                navigator.validator = Validated(UnitTests.GuideSamples.EligibilityRequest270);
+
+                var trace = All(Root(navigator).Nodes).Single(n => n.Text.StartsWith("[TRN]"));
+                Assert.Equal("22", ((KeyValuePair<DaldeLio.SegmentStandard, DaldeLio.Segment>)trace.Parent.ToNodeTagWrapper().NodeTag).Value[3]);
+            }
+        }
+
         [Fact]
         public void ToggleNavigation_RebuildsTheTreeInTheOtherStyle()
         {
