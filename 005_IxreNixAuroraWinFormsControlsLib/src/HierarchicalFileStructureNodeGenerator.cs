@@ -271,9 +271,10 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                         {
                             var correctParent = StructureGeneratorHelper.FindCorrectParentNode(loopStandard, topLevelNodes, transactionSetBuilder);
                             // A segment whose loop differs from the last one, or that opens a new
-                            // instance of it, starts a new loop node; the parent is chosen from loops already opened in this
-                            // transaction set, falling back to the transaction set node, and if no
-                            // parent is found the loop node is built but left unattached.
+                            // instance of it, starts a new loop node; the parent is chosen from
+                            // loops already opened in this transaction set, falling back to the
+                            // transaction set node, and if no parent is found the loop node is
+                            // built but left unattached.
                             loopBuilder = new TreeNode($"[Loop: {loopStandard.ID}] {segment.Key.Name}")
                             {
                                 Tag = new NodeTagWrapper

@@ -63,8 +63,30 @@ public class Validator_5010X220 : Validator
     public override async void ValidateInterchange()
     {
         base.ValidateInterchange();
-        // Runs after the base validation. The QTY checks apply separately within each transaction
-        // set.
+        // Runs after the base validation.
+        ValidateQTYs();
+        
+        // Filtering runs last, so the QTY errors added above are also subject to the ignored
+        // codes.
+        Errors.FilterOn(IgnoredErrorCodes);
+    }
+
+    /// <summary>
+    /// This performs the same QTY checks as ValidateInterchange, but after the legacy base
+    /// validation.
+    /// </summary>
+    public override async void ValidateInterchangeLegacy()
+    {
+        base.ValidateInterchangeLegacy();
+        ValidateQTYs();
+        Errors.FilterOn(IgnoredErrorCodes);
+    }
+
+    /// <summary>
+    /// The QTY checks apply separately within each transaction set.
+    /// </summary>
+    private void ValidateQTYs()
+    {
         foreach (var set in Interchange.FunctionalGroups.SelectMany(fg => fg.TransactionSets))
         {
             var QTYs = set.Segments.Where(s => s.ID == "QTY");
@@ -134,87 +156,5 @@ public class Validator_5010X220 : Validator
                 }
             }
         }
-        
-        // Filtering runs last, so the QTY errors added above are also subject to the ignored
-        // codes.
-        Errors.FilterOn(IgnoredErrorCodes);
-    }
-
-    /// <summary>
-    /// This performs the same QTY checks as ValidateInterchange, but after the legacy base
-    /// validation.
-    /// </summary>
-    public override async void ValidateInterchangeLegacy()
-    {
-        base.ValidateInterchangeLegacy();
-        
-        foreach (var set in Interchange.FunctionalGroups.SelectMany(fg => fg.TransactionSets))
-        {
-            var QTYs = set.Segments.Where(s => s.ID == "QTY");
-
-            foreach (var QTY in QTYs)
-            {
-                // A blank or non-numeric QTY02 is left to the base pass's error, with no count check.
-                if (!Int32.TryParse(QTY[2], out var qty02))
-                {
-                    continue;
-                }
-
-                switch (QTY[1])
-                {
-                    case "DT":
-                    {
-                        var dtCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "N");
-                        if (qty02 != dtCounts)
-                        {
-                            Errors.Add(
-                                EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfDependentsError(QTY,
-                                    qty02, dtCounts));
-                        }
-                        break;
-                    }  
-                    case "ET":
-                    {
-                        var dtCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "Y");
-                        if (qty02 != dtCounts)
-                        {
-                            Errors.Add(
-                                EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfEmployeesError(QTY,
-                                    qty02, dtCounts));
-                        }
-                        break;
-                    }  
-                    case "TO":
-                    {
-                        var dtCounts = set.Segments.Count(s => s.ID == "INS");
-                        if (qty02 != dtCounts)
-                        {
-                            Errors.Add(
-                                EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfMembersError(QTY,
-                                    qty02, dtCounts));
-                        }
-                        break;
-                    }  
-                }
-                
-            }
-            
-            if (QTYs.Count() == 3)
-            {
-                var QTYTO = QTYs.First(s => s[1] == "TO")[2];
-                var QTYDT = QTYs.First(s => s[1] == "DT")[2];
-                var QTYET = QTYs.First(s => s[1] == "ET")[2];
-                if (Int32.TryParse(QTYTO, out var to) && Int32.TryParse(QTYDT, out var dt) && Int32.TryParse(QTYET, out var et)
-                    && to != dt + et)
-                {
-                    Errors.Add(
-                        EdiErrorFactory.Snip3Line.Enrollments
-                            .CreateQTYEmployeesAndDependentsTotalMismatchError(QTYs.First(s => s[1] == "TO"),
-                                dt, et, to));
-                }
-            }
-        }
-        
-        Errors.FilterOn(IgnoredErrorCodes);
     }
 }
