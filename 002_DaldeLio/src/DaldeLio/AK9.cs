@@ -67,10 +67,6 @@ namespace DaldeLio
                         [Description("Implementation Convention Not Supported")]
                         ImplementationConventionNotSupported
                     }
-                    /// <summary>
-                    /// ImplementationConventionNotSupported has no entry here, so setting it in any
-                    /// slot makes ToString throw KeyNotFoundException.
-                    /// </summary>
                     public static Dictionary<FunctionalGroupSyntaxErrorCodeEnum, string> FunctionalGroupSyntaxErrorCodeDictionary = new Dictionary<FunctionalGroupSyntaxErrorCodeEnum, string>()
                     {
                         {
@@ -156,6 +152,10 @@ namespace DaldeLio
                         {
                             FunctionalGroupSyntaxErrorCodeEnum.S4SSecurityStartSegmentMissing,
                             "26"
+                        },
+                        {
+                            FunctionalGroupSyntaxErrorCodeEnum.ImplementationConventionNotSupported,
+                            "I6"
                         }
                     };
                     public enum FunctionalGroupAcknowledgmentCodeEnum

@@ -76,5 +76,12 @@ namespace UnitTests._002
                 ik5, new AK2("*", "837", "0001"));
             Assert.Equal("AK2*837*0001~IK3*NM1*12**8~IK4*3:0*66*7*XX~IK5*R*5**3", loop.ToString());
         }
+
+        [Fact]
+        public void Ak9WritesImplementationConventionNotSupportedAsI6()
+        {
+            Assert.Equal("AK9*R*1*1*0*I6", new AK9("*", AK9.FunctionalGroupAcknowledgmentCodeEnum.Rejected, 1, 1, 0,
+                AK9.FunctionalGroupSyntaxErrorCodeEnum.ImplementationConventionNotSupported).ToString());
+        }
     }
 }
