@@ -9,8 +9,8 @@ namespace DaldeLio
             public static partial class Components
             {
                 /// <summary>
-                /// IK4 reports an element-level error. The position is built as element:component,
-                /// and the component part is dropped when it is empty.
+                /// IK4 reports an element-level error. The position is built as
+                /// element:component:repetition, and empty trailing parts are dropped.
                 /// </summary>
                 public class IK4 : SegmentGeneratorBase
                 {
@@ -149,9 +149,9 @@ namespace DaldeLio
                     }
                     public override string ToString()
                     {
-                        // Trim removes the separator only at the ends, so "3:" becomes "3". A "0"
-                        // component, as the generator passes it, is kept: "3:0".
-                        var elementPositionInSegment_s = string.Join(CompositeSeparator, new string[] { ElementPositionInSegment, ComponentDataElementPositionInComposite}).Trim(CompositeSeparator.ToCharArray());
+                        // Trim removes the separator only at the ends, so "3::" becomes "3". A "0"
+                        // component or repetition, as the generator passes them, is kept: "3:0:0".
+                        var elementPositionInSegment_s = string.Join(CompositeSeparator, new string[] { ElementPositionInSegment, ComponentDataElementPositionInComposite, RepeatingDataElementPosition}).Trim(CompositeSeparator.ToCharArray());
                         return GenerateSegment(new string[] {
                                                         this.SegmentID,
                                                         elementPositionInSegment_s,
