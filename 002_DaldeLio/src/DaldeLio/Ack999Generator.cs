@@ -139,14 +139,13 @@ namespace DaldeLio
                                                     "SE",
                                                     "1",
                                                     "0001"});
-                        // GE01 is the transaction set count times the number of groups that share
-                        // this group's GS01 code. For example, 3 sets and 2 matching groups give
-                        // 6.
+                        // GE01 is 1, the one 999 set of the reply group; GE02 repeats the reply's
+                        // GS06.
                         GE = new GE_Segment(functionalGroup.Interchange.Delimiters.ElementSeparator.ToString(),
                                                 new string[]{
                                                     "GE",
-                                                    (functionalGroup.TransactionSets.Count * functionalGroup.Interchange.FunctionalGroups.Count(f => f.GS.Elements[1]==functionalGroup.GS.Elements[1])).ToString(),
-                                                    functionalGroup.GS.Elements[6]});
+                                                    "1",
+                                                    GS_ID});
                         IEA = GenerateIEASegment(functionalGroup, ISA);
                         // Elements[ISA06] holds the swapped sender ID, which is the same value
                         // GenerateISASegment returns through its out parameter.
