@@ -300,14 +300,10 @@ namespace DaldeLio
                         }
                         else if (error is EDIParser.Validation.ElementBelowMinimumLengthError || error is InvalidNumericSeparatorLengthError)
                         {
-                            // This cast throws InvalidCastException for an
-                            // InvalidNumericSeparatorLengthError that is not also an
-                            // ElementBelowMinimumLengthError.
-                            var err = (EDIParser.Validation.ElementBelowMinimumLengthError)error;
                             return new List<Loop2110>() { new Loop2110(Fg.Interchange.Delimiters.SegmentTerminator.ToString(),
                                         new IK4(ElementSeparator,
                                                 Fg.Interchange.Delimiters.ComponentElementSeparator.ToString(),
-                                                err.Element.Index.ToString(),
+                                                ((Element)error.Element).Index.ToString(),
                                                 "0",
                                                 "0",
                                                 "0",
