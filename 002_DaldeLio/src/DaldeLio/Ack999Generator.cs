@@ -338,9 +338,8 @@ namespace DaldeLio
                         int count = transactionSet.Segments.Count(s => (s != transactionSet.ST) && (s.ID != "SE")) + 2; int SECount = ((InterchangeNumberOfSegments)(((SE_Segment)transactionSet.SE).NumberOfIncludedSegments)).value;
                         UInt32? SE01 = ((InterchangeControlNumber_SE)(((SE_Segment)transactionSet.SE).TransactionSetControlNumber))?.value;
                         string TK = ((InterchangeControlNumber_ST)transactionSet.ST.Elements[2]).value;
-                        // This reads the decrypted MAC segment without a null check, so a
-                        // transaction set without MAC data throws here.
-                        string STC = ((InterchangeControlNumber_ST)transactionSet.MAC.DecryptedMACFieldSegment.Elements[0]).value;
+                        // STC is null for a transaction set without MAC data.
+                        string STC = ((InterchangeControlNumber_ST)transactionSet.MAC?.DecryptedMACFieldSegment?.Elements[0])?.value;
 
                         IK5.TransactionSetAcknowledgmentCodeEnum code;
                         if (errors.Any(e => e.Segment.TransactionSet == transactionSet))
@@ -359,12 +358,12 @@ namespace DaldeLio
                             err = "4";
                         }
 
-                        if(TK != SE01.ToString())
+                        if(!UInt32.TryParse(TK, out var stControlNumber) || stControlNumber != SE01)
                         {
                             err += "3";
                         }
 
-                        if (STC != MAC.ToString())
+                        if (STC != null && (!int.TryParse(STC, out var macControlNumber) || macControlNumber != MAC))
                         {
                             err += "16";
                         }
@@ -372,11 +371,11 @@ namespace DaldeLio
                         // accept when the remaining errors are ignored or within the allowed count
                         if (code == IK5.TransactionSetAcknowledgmentCodeEnum.Rejected && errors != null)
                         {
-                            // Rejection is overridden only when the remaining non-segment errors
-                            // for this set are within MaximumAllowedErrorsCount. With 0, only an
-                            // empty remainder is accepted.
+                            // Rejection is overridden only when the remaining errors for this set,
+                            // segment errors included, are within MaximumAllowedErrorsCount. With 0,
+                            // only an empty remainder is accepted.
                             var nonStruct = FilterErrorsByIgnoredCodes(errors)
-                                             .Where(e => !(e is SegmentError) && e.Segment?.TransactionSet == transactionSet)
+                                             .Where(e => e.Segment?.TransactionSet == transactionSet)
                                              .ToList();
                             // IgnoredErrorCodes is never null after construction, so this
                             // condition is always true.
@@ -388,10 +387,11 @@ namespace DaldeLio
                             }
                         }
 
-                        // An accepted set carries the code none, which serializes to an empty
-                        // element; the mismatch codes still go in elements 2–4.
+                        // A set with a count, control number or MAC mismatch is rejected. A set
+                        // accepted by its errors carries the code none, which serializes to an
+                        // empty element; the mismatch codes go in elements 2–4.
                         var response = new IK5(Fg.Interchange.Delimiters.ElementSeparator.ToString(),
-                                               code,
+                                               err != "" ? IK5.TransactionSetAcknowledgmentCodeEnum.Rejected : code,
                                                code == IK5.TransactionSetAcknowledgmentCodeEnum.Accepted ? IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.none : IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.SegmentsInError);
                         if (err.Contains("4"))
                             response.ImplementationTransactionSetSyntaxErrorCode2 = IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.SegmentCountMismatch;
