@@ -403,14 +403,14 @@ namespace DaldeLio
                     }
 
                     /// <summary>
-                    /// Sums transaction sets across all groups sharing this GS01 code, and counts
-                    /// how many of their GE01 values equal that sum.
+                    /// Counts the transaction sets of this group, and compares its GE01 with that
+                    /// count.
                     /// </summary>
                     public AK9 GenerateAK9Segment(FunctionalGroup transactionSet, List<IPositionalEDIError> errors)
                     {
                         string CpE = transactionSet.Interchange.Delimiters.ElementSeparator.ToString();
                         var FG = transactionSet.Interchange.FunctionalGroups.Where(f => f.GS.Elements[1] == transactionSet.GS.Elements[1]);
-                        int TSCount = FG.Sum(f => f.TransactionSets.Count); int?[] GECounts = FG.Select(f => ((InterchangeNumberOfTransactionSets)((GE_Segment)f.GE).NumberOfTransactionSetsIncluded).value).ToArray();
+                        int TSCount = transactionSet.TransactionSets.Count; int?[] GECounts = FG.Select(f => ((InterchangeNumberOfTransactionSets)((GE_Segment)f.GE).NumberOfTransactionSetsIncluded).value).ToArray();
                         int count = TSCount;
                         int GECount = GECounts.Where(i => count == i).Count();
                         FunctionalGroupSyntaxErrorCodeEnum FunctionalGroupSyntaxError;
@@ -465,9 +465,7 @@ namespace DaldeLio
                             var geCount = ((InterchangeNumberOfTransactionSets)((GE_Segment)transactionSet.GE).NumberOfTransactionSetsIncluded).value;
                             var geControl = ((GSNumber_GE)((GE_Segment)transactionSet.GE).FunctionGroupControlNumber).value;
                             var gsControl = ((GSNumber_GS)transactionSet.GS.Elements[6]).value;
-                            // geCount is compared with GECount, which is the number of matching
-                            // groups, not the number of transaction sets.
-                            if (geCount == GECount)
+                            if (geCount == count)
                                 GE01_Matches = "y";
                             if (geControl == gsControl)
                                 GE02_Matches = true;
@@ -496,14 +494,14 @@ namespace DaldeLio
                                 }
                             }
 
-                            // Accept the functional group when the remaining errors are ignored or within the allowed count.
-                            if (code == FunctionalGroupAcknowledgmentCodeEnum.Rejected)
+                            // Accept the functional group when the remaining errors are ignored or within the allowed count;
+                            // a GE01 or GE02 mismatch stays rejected.
+                            if (code == FunctionalGroupAcknowledgmentCodeEnum.Rejected && GE01_Matches == "y" && GE02_Matches)
                             {
-                                // The remainder here is counted across the whole interchange, not
-                                // just this group, so errors in other groups count toward the
-                                // threshold.
+                                // The remainder is counted over this group's transaction sets,
+                                // segment errors included.
                                 var remaining = FilterErrorsByIgnoredCodes(errors)
-                                                   .Where(e => !(e is SegmentError) && e.Segment.Interchange == transactionSet.Interchange)
+                                                   .Where(e => transactionSet.TransactionSets.Contains(e.Segment.TransactionSet))
                                                    .ToList();
                                 if (IgnoredErrorCodes != null || MaximumAllowedErrorsCount > 0)
                                 {
@@ -519,9 +517,8 @@ namespace DaldeLio
                         int NumberOfTransactionSetsIncluded, NumberOfReceivedTransactionSets, NumberOfAcceptedTransactionSets;
                         NumberOfTransactionSetsIncluded = TSCount;
                         NumberOfReceivedTransactionSets = TSCount;
-                        // A transaction set with several errors is subtracted once because of
-                        // Distinct; SegmentError entries never reduce the accepted count.
-                        NumberOfAcceptedTransactionSets = TSCount - errors.Where(x => x.GetType() != typeof(SegmentError)).Select(x => x.Segment.TransactionSet).Distinct().Count();
+                        // The accepted sets are those of this group whose IK5 is Accepted.
+                        NumberOfAcceptedTransactionSets = transactionSet.TransactionSets.Count(ts => GenerateIK5(ts, errors).TransactionSetAcknowledgmentCode == IK5.TransactionSetAcknowledgmentCodeEnum.Accepted);
 
                         var response = new AK9(CpE,
                                                code,
