@@ -32,7 +32,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
         // Accept any FTPS certificate when no validator is set.
         public bool AllowInsecureFtps { get; set; }
 
-        // Host key checks (raw key blob => trust), e.g. HostKeyHelper.TrustOnlySha256.
+        // Host key checks (raw key blob => trust), e.g. HostKeyHelper.TrustOnlySha256; null = no host key is trusted.
         public Func<byte[], bool>? SftpHostKeyValidator { get; set; }
         public Func<byte[], bool>? SshHostKeyValidator { get; set; }
 

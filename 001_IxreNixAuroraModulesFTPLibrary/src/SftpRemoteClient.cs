@@ -145,6 +145,16 @@ namespace IxreNix.AuroraModules.FTPLibrary
                     e.CanTrust = accept;
                 };
             }
+            else
+            {
+                // Without a validator no host key is trusted, as FTPS refuses to connect without a
+                // certificate validator; a pin such as HostKeyHelper.TrustOnlySha256 must be set.
+                client.HostKeyReceived += (s, e) =>
+                {
+                    LogError("[SFTP] HostKeyReceived => Accept=False: no SftpHostKeyValidator is set.");
+                    e.CanTrust = false;
+                };
+            }
 
             // Perform the actual connection
             try

@@ -306,6 +306,16 @@ namespace IxreNix.AuroraModules.FTPLibrary
                     e.CanTrust = accept;
                 };
             }
+            else
+            {
+                // Without a validator no host key is trusted, as FTPS refuses to connect without a
+                // certificate validator; a pin such as HostKeyHelper.TrustOnlySha256 must be set.
+                client.HostKeyReceived += (s, e) =>
+                {
+                    LogError("[SSH] HostKeyReceived => Accept=False: no SshHostKeyValidator is set.");
+                    e.CanTrust = false;
+                };
+            }
 
             // Perform the actual connect
             client.Connect();
