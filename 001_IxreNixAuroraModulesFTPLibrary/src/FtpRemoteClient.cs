@@ -853,18 +853,18 @@ namespace IxreNix.AuroraModules.FTPLibrary
             => Task.Run(() => DownloadDirectoryRecursively(remoteDir, localDir));
 
         /// <summary>
-        /// At most maxConcurrency uploads are in flight: the loop waits for a slot before starting
-        /// each task, and finally releases the slot even when an upload fails. maxConcurrency must
-        /// be at least 1, and a negative value makes the SemaphoreSlim constructor throw. Only the
-        /// file name is kept, so two local files with the same name map to one remote path and one
-        /// overwrites the other.
+        /// One upload is in flight at a time, whatever maxConcurrency, because every task drives the
+        /// one FtpClient and its control connection carries one transfer at a time: the loop waits
+        /// for the slot before starting each task, and finally releases the slot even when an
+        /// upload fails. Only the file name is kept, so two local files with the same name map to
+        /// one remote path and one overwrites the other.
         /// </summary>
         public async Task UploadManyFilesAsync(IEnumerable<string> localPaths, string remoteDir, int maxConcurrency = 4)
         {
             EnsureConnected();
             LogInformation($"[FTP/FTPS] UploadManyFilesAsync => '{remoteDir}', concurrency={maxConcurrency}");
 
-            var sem = new SemaphoreSlim(maxConcurrency);
+            var sem = new SemaphoreSlim(1);
             var tasks = new List<Task>();
 
             foreach (var localPath in localPaths)
@@ -900,7 +900,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
             EnsureConnected();
             LogInformation($"[FTP/FTPS] DownloadManyFilesAsync => '{localDir}', concurrency={maxConcurrency}");
 
-            var sem = new SemaphoreSlim(maxConcurrency);
+            var sem = new SemaphoreSlim(1);
             var tasks = new List<Task>();
 
             foreach (var remotePath in remotePaths)
