@@ -378,7 +378,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
             LogInformation($"[SFTP] UploadFileWithProgress totalBytes={totalBytes}.");
 
             using var fsLocal = File.OpenRead(localPath);
-            using var sftpStream = client!.OpenWrite(remotePath);
+            using var sftpStream = client!.Open(remotePath, FileMode.Create, FileAccess.Write);
             byte[] buffer = new byte[64 * 1024];
             int read;
 
@@ -627,7 +627,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
             EnsureConnected();
             LogInformation($"[SFTP] UploadStream('{remotePath}')");
 
-            using var sftpFile = client!.OpenWrite(remotePath);
+            using var sftpFile = client!.Open(remotePath, FileMode.Create, FileAccess.Write);
             source.CopyTo(sftpFile);
         }
 
@@ -955,7 +955,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
             EnsureConnected();
             await Task.Run(() =>
             {
-                using var sftpFile = client!.OpenWrite(remotePath);
+                using var sftpFile = client!.Open(remotePath, FileMode.Create, FileAccess.Write);
                 source.CopyTo(sftpFile);
             });
         }
