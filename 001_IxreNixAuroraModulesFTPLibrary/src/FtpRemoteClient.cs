@@ -125,6 +125,9 @@ namespace IxreNix.AuroraModules.FTPLibrary
                 client = new FtpClient(info.Host!, port);
             }
 
+            // The new client is closed by the next Dispose, also after an earlier Disconnect.
+            disposed = false;
+
             // Set a connection timeout
             client.Config.ConnectTimeout = info.TimeoutMs;
 
@@ -201,7 +204,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
         {
             LogInformation("[FTPS/FTP] Disconnect() called.");
             // Disconnect goes through Dispose, so the disposed flag is set and a later Dispose
-            // does nothing.
+            // does nothing until Connect makes a new client.
             Dispose();
         }
 

@@ -134,6 +134,8 @@ namespace IxreNix.AuroraModules.FTPLibrary
             {
                 OperationTimeout = TimeSpan.FromMilliseconds(info.TimeoutMs)
             };
+            // The new client is closed by the next Dispose, also after an earlier Disconnect.
+            disposed = false;
 
             // If the user provided a custom SFTP host key validator, hook it up
             if (info.SftpHostKeyValidator != null)

@@ -295,6 +295,8 @@ namespace IxreNix.AuroraModules.FTPLibrary
             {
                 KeepAliveInterval = TimeSpan.FromMilliseconds(info.TimeoutMs)
             };
+            // The new client is closed by the next Dispose, also after an earlier Disconnect.
+            disposed = false;
 
             // Use the host key validator if provided
             if (info.SshHostKeyValidator != null)
