@@ -285,7 +285,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
             }
 
             // Build the ConnectionInfo
-            var connectionInfo = new ConnectionInfo(info.Host, info.Port, username, authMethods.ToArray())
+            var connectionInfo = new ConnectionInfo(info.Host, info.GetPortOrDefault(), username, authMethods.ToArray())
             {
                 Timeout = TimeSpan.FromMilliseconds(info.TimeoutMs)
             };
