@@ -134,17 +134,15 @@ namespace IxreNix.AuroraModules.FTPLibrary
             // Passive vs. Active
             if (info.UsePassive)
             {
-                // DisableEpsv picks the variant: PASVEX instead of PASV in passive mode, and
-                // AutoActive instead of AutoPassive otherwise.
+                // DisableEpsv picks the variant: PASVEX instead of PASV in passive mode. Active mode
+                // has no EPSV, so it is AutoActive either way.
                 client.Config.DataConnectionType = info.DisableEpsv
                     ? FtpDataConnectionType.PASVEX
                     : FtpDataConnectionType.PASV;
             }
             else
             {
-                client.Config.DataConnectionType = info.DisableEpsv
-                    ? FtpDataConnectionType.AutoActive
-                    : FtpDataConnectionType.AutoPassive;
+                client.Config.DataConnectionType = FtpDataConnectionType.AutoActive;
             }
 
             // FTPS if needed
