@@ -149,21 +149,20 @@ namespace DaldeLio
                 $" The value should be in the format of {(value.Length == 6 ? "YYMMDD" : "YYYYMMDD")}", fieldIndex, subFieldIndex, EDIGenerator.Ack999Line.Components.IK4.ImplementationDataElementSyntaxErrorCodeEnum.InvalidDate, errorCodeEnum: ErrorCodeEnum.DateSubFieldHasInvalidValue);
             /// <summary>
             /// The hint is the prefix of "HHmmssffffff" matching the value's length; for example, a
-            /// 4-character value gives "HHmm". A value longer than 12 characters makes Substring
-            /// throw ArgumentOutOfRangeException, and a null value throws as well.
+            /// 4-character value gives "HHmm". A value longer than 12 characters gives the whole
+            /// "HHmmssffffff", and a null value throws.
             /// </summary>
             public static EdiError CreateTimeFieldHasInvalidValueError(Segment segment, ElementStandard element, string value, int fieldIndex) =>
                 EdiFieldErrorInitializer(segment, $"Field " +
                 $"{element.ToString("seg-index-f")} with value \"{value}\" has invalid format!\r\n" +
-                $" The value should be in the format of {"HHmmssffffff".Substring(0, value.Length)}", fieldIndex, EDIGenerator.Ack999Line.Components.IK4.ImplementationDataElementSyntaxErrorCodeEnum.InvalidTime, errorCodeEnum: ErrorCodeEnum.TimeFieldHasInvalidValue);
+                $" The value should be in the format of {"HHmmssffffff".Substring(0, Math.Min(value.Length, 12))}", fieldIndex, EDIGenerator.Ack999Line.Components.IK4.ImplementationDataElementSyntaxErrorCodeEnum.InvalidTime, errorCodeEnum: ErrorCodeEnum.TimeFieldHasInvalidValue);
             /// <summary>
-            /// Same prefix rule as the field version. The value length must stay between 0 and 12,
-            /// or building the error itself throws.
+            /// Same prefix rule as the field version.
             /// </summary>
             public static EdiError CreateTimeSubFieldHasInvalidValueError(Segment segment, ElementStandard element, string value, int fieldIndex, int subFieldIndex) =>
                 EdiSubFieldErrorInitializer(segment, $"Sub Field " +
                 $"{element.ToString("seg-index-f")} with value \"{value}\" has invalid format!\r\n" +
-                $" The value should be in the format of {"HHmmssffffff".Substring(0, value.Length)}", fieldIndex, subFieldIndex, EDIGenerator.Ack999Line.Components.IK4.ImplementationDataElementSyntaxErrorCodeEnum.InvalidTime, errorCodeEnum: ErrorCodeEnum.TimeSubFieldHasInvalidValue);
+                $" The value should be in the format of {"HHmmssffffff".Substring(0, Math.Min(value.Length, 12))}", fieldIndex, subFieldIndex, EDIGenerator.Ack999Line.Components.IK4.ImplementationDataElementSyntaxErrorCodeEnum.InvalidTime, errorCodeEnum: ErrorCodeEnum.TimeSubFieldHasInvalidValue);
             /// <summary>
             /// LX sequence problems are reported as UnexpectedSegment at segment level. Both values
             /// are taken as strings and quoted verbatim.

@@ -39,6 +39,21 @@ namespace UnitTests._002
         }
 
         [Fact]
+        public void TimeErrorsAreBuiltForValuesLongerThanTwelveCharacters()
+        {
+            var bht = Segment(new[] { "BHT", "0019", "00", "1", "20240101", "1200000000000" }, 2);
+            var time = new ElementStandard { ID = "337", Name = "Time", Type = ElementTypeEnum.TM, ParentSegment = bht.SegmentStandard };
+            bht.SegmentStandard.Elements = new List<ElementStandard> { null, null, null, null, time };
+
+            var field = EdiErrorFactory.Snip1Line.CreateTimeFieldHasInvalidValueError(bht, time, bht[5], 5);
+            var subField = EdiErrorFactory.Snip1Line.CreateTimeSubFieldHasInvalidValueError(bht, time, bht[5], 5, 1);
+
+            Assert.Equal((ErrorCodeEnum.TimeFieldHasInvalidValue, ErrorCodeEnum.TimeSubFieldHasInvalidValue), (field.ErrorCodeEnum, subField.ErrorCodeEnum));
+            Assert.EndsWith("format of HHmmssffffff", field.Description);
+            Assert.EndsWith("format of HHmmssffffff", subField.Description);
+        }
+
+        [Fact]
         public void ErrorCollectionDropsIgnoredCodesAndFindsErrorsByLine()
         {
             var isaError = EdiErrorFactory.Snip2Line.CreateISA13NotPostiveIntegerError(Isa);
