@@ -21,7 +21,7 @@ namespace DaldeLio
         public char SS;
         public string FileName;
         private List<FunctionalGroup> _functionalGroups = new List<FunctionalGroup>();
-        private Lazy<List<Segment>> _segments;
+        private Func<List<Segment>> _segments;
         public int InterchangeStartLineNumber { get; }
 
         public List<FunctionalGroup> FunctionalGroups
@@ -61,7 +61,7 @@ namespace DaldeLio
             }
         }
 
-        public List<Segment> Segments => _segments.Value;
+        public List<Segment> Segments => _segments();
 
         private bool _disposed = false;
         private uint _cachedHash = 0; // Stores the cached hash value
@@ -78,17 +78,17 @@ namespace DaldeLio
             CS = Separators.ComponentSeperator;
             SS = Separators.SegmentSeperator;
             FileName = fileName;
-            // The cache is created before anything can read Segments. The hash is then computed
-            // with ISA and IEA still null.
+            // Segments is set up before anything can read it. The hash is then computed with ISA
+            // and IEA still null.
             ResetSegmentsCache();
             CalculateHash();
         }
 
         private void ResetSegmentsCache()
         {
-            // Built on the first read of Segments and reused afterwards. Only the constructor
-            // creates it.
-            _segments = new Lazy<List<Segment>>(() => new Segment[] { ISA }.OfType<Segment>().Concat(FunctionalGroups.SelectMany(group => group.Segments)).Concat(new Segment[] { IEA }.OfType<Segment>()).ToList());
+            // Rebuilt on every read of Segments, as FunctionalGroup.Segments is, so later changes to
+            // ISA, IEA and the groups show. Only the constructor creates it.
+            _segments = () => new Segment[] { ISA }.OfType<Segment>().Concat(FunctionalGroups.SelectMany(group => group.Segments)).Concat(new Segment[] { IEA }.OfType<Segment>()).ToList();
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using DaldeLio;
+using DaldeLio.CommonSegments;
 using IxreNix.Data;
 using IxreNix.DaldeLio;
 using IxreNix.DaldeLio.Helpers;
@@ -66,6 +67,22 @@ namespace UnitTests._002
             interchange.InvalidateHash();
 
             Assert.NotEqual(before, interchange.CalculateHash());
+        }
+
+        [Fact]
+        public void InterchangeSegmentsFollowLaterEnvelopeAndGroupChanges()
+        {
+            var interchange = Build();
+            Assert.Equal(7, interchange.Segments.Count);
+
+            var iea = new IEA_Segment(new[] { "IEA", "2", "000000001" }, 10, 0, interchange, null, null, null);
+            interchange.IEA = iea;
+            var gs = new GS_Segment(new[] { "GS", "HC", "SENDER", "RECEIVER", "20240101", "1200", "2", "X", "005010X222A1" }, 8, 0, interchange, null, null, null);
+            interchange.FunctionalGroups.Add(new FunctionalGroup(interchange, gs));
+
+            Assert.Equal(8, interchange.Segments.Count);
+            Assert.Same(gs, interchange.Segments[^2]);
+            Assert.Same(iea, interchange.Segments[^1]);
         }
 
         [Fact]
