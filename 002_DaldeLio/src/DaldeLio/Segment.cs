@@ -61,7 +61,7 @@ namespace DaldeLio
         public override string ToString()
         {
             string delim2 = "*";
-            int totalCapacity = Elements.Sum(e => e.Length) + (Elements.Count - 1) * delim2.Length + 2 + LineNumber.ToString().Length; // Adding brackets and line number
+            int totalCapacity = Elements.Sum(e => e.Length) + Math.Max(Elements.Count - 1, 0) * delim2.Length + 2 + LineNumber.ToString().Length; // Adding brackets and line number
             var combined = new char[totalCapacity];
 
             unsafe
@@ -118,7 +118,7 @@ namespace DaldeLio
         public string ToString(string delimiter)
         {
             // The buffer is sized exactly, so the characters copied below must add up to this sum.
-            int totalCapacity = Elements.Sum(e => e.Length) + (Elements.Count - 1) * delimiter.Length;
+            int totalCapacity = Elements.Sum(e => e.Length) + Math.Max(Elements.Count - 1, 0) * delimiter.Length;
             var combined = new char[totalCapacity];
 
             unsafe
@@ -161,7 +161,7 @@ namespace DaldeLio
         {
             // Interchange must be set. Elements are joined with the file's element separator.
             string delim2 = this.Interchange.ES.ToString();
-            int totalCapacity = Elements.Sum(e => e.Length) + (Elements.Count - 1) * delim2.Length;
+            int totalCapacity = Elements.Sum(e => e.Length) + Math.Max(Elements.Count - 1, 0) * delim2.Length;
             var combined = new char[totalCapacity];
 
             unsafe

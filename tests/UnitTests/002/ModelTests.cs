@@ -86,6 +86,15 @@ namespace UnitTests._002
         }
 
         [Fact]
+        public void DisposedSegmentPrintsItsLineAlone()
+        {
+            var segment = new Segment(new[] { "BHT", "0019" }, 7, 0, null, null, null, null);
+            segment.Dispose();
+            Assert.Equal("[7]", segment.ToString());
+            Assert.Equal("", segment.ToString("*"));
+        }
+
+        [Fact]
         public void FindISASegmentsSalvagesEveryInterchangeOfAFile()
         {
             static string Isa(string senderQualifier, string sender, string date, string controlNumber) =>
