@@ -260,9 +260,10 @@ namespace DaldeLio
                 {
                     if (!st.CanRead) throw new IOException("Stream is not readable");
                     // 105 characters is the length of an ISA header without its terminator;
-                    // shorter input cannot hold one.
-                    if (st.Length < 105) throw new IOException("Stream is too short");
+                    // shorter input cannot hold one. Only a seekable stream has a Length to check.
+                    if (st.CanSeek && st.Length < 105) throw new IOException("Stream is too short");
 
+                    Array.Clear(buffer, 0, buffer.Length); // Clear what an earlier parse left
                     ReadCharsCountTotal = await sr.ReadAsync(buffer, 0, chunkSize); //read chunkSizel from the start of file
 
                     // Parse all batches in this EDI file
@@ -301,19 +302,18 @@ namespace DaldeLio
                                 ISA = new char[105 - ISAstr.Length];
                                 Array.Copy(buffer, currentSeekPosition, ISA, 0, ISA.Length);
                                 currentSeekPosition += ISA.Length;
-                                trash_in_ISA += ISAstr.Count(c => BytesBlockTrash.Contains(c));
+                                trash_in_ISA += ISA.Count(c => BytesBlockTrash.Contains(c));
                                 ISAstr += new string(ISA);
                                 foreach (char c in BytesBlockTrash) //deleting problematic characters (\r, \n, etc)
                                     ISAstr = ISAstr.Replace(c.ToString(), string.Empty);
                             }
                         }
 
-                        // Delimiters come from fixed 1-based positions of the raw header at
-                        // ISA_Location: 83, 104 and 105. So RS, ES and CS are buffer[ISA_Location
-                        // + 82], [+ 103] and [+ 104].
-                        Handler.RS = RS = buffer[83 + ISA_Location - 1];
-                        Handler.ES = ES = buffer[104 + ISA_Location - 1];
-                        Handler.CS = CS = buffer[105 + ISA_Location - 1];
+                        // Delimiters come from fixed 1-based positions of the cleaned header:
+                        // 83, 104 and 105. So RS, ES and CS are ISAstr[82], [103] and [104].
+                        Handler.RS = RS = ISAstr[83 - 1];
+                        Handler.ES = ES = ISAstr[104 - 1];
+                        Handler.CS = CS = ISAstr[105 - 1];
                         // The character right after the header, shifted by the count of removed
                         // characters, becomes SS. A CR or LF there makes '\n' the terminator, so
                         // files with one segment per line split on line feeds.
@@ -447,8 +447,9 @@ namespace DaldeLio
                 using (sr = new StreamReader(st))
                 {
                     if (!st.CanRead) throw new IOException("Stream is not readable");
-                    if (st.Length < 105) throw new IOException("Stream is too short");
+                    if (st.CanSeek && st.Length < 105) throw new IOException("Stream is too short");
 
+                    Array.Clear(buffer, 0, buffer.Length); // Clear what an earlier parse left
                     ReadCharsCountTotal = sr.Read(buffer, 0, chunkSize); //read chunkSizel from the start of file
 
                     // Parse all batches in this EDI file
@@ -477,16 +478,16 @@ namespace DaldeLio
                                 ISA = new char[105 - ISAstr.Length];
                                 Array.Copy(buffer, currentSeekPosition, ISA, 0, ISA.Length);
                                 currentSeekPosition += ISA.Length;
-                                trash_in_ISA += ISAstr.Count(c => BytesBlockTrash.Contains(c));
+                                trash_in_ISA += ISA.Count(c => BytesBlockTrash.Contains(c));
                                 ISAstr += new string(ISA);
                                 foreach (char c in BytesBlockTrash) //deleting problematic characters (\r, \n, etc)
                                     ISAstr = ISAstr.Replace(c.ToString(), string.Empty);
                             }
                         }
 
-                        Handler.RS = RS = buffer[83 + ISA_Location - 1];
-                        Handler.ES = ES = buffer[104 + ISA_Location - 1];
-                        Handler.CS = CS = buffer[105 + ISA_Location - 1];
+                        Handler.RS = RS = ISAstr[83 - 1];
+                        Handler.ES = ES = ISAstr[104 - 1];
+                        Handler.CS = CS = ISAstr[105 - 1];
                         Handler.SS = SS = NLCR.Contains(buffer[ISA_Location + 105 + trash_in_ISA]) ? '\n' : buffer[ISA_Location + 105 + trash_in_ISA];
 
 
@@ -569,87 +570,78 @@ namespace DaldeLio
         }
         private async Task<bool> ReadMoreAsync(Stream st, StreamReader sr, int readCharsCountTotal)
         {
-            // Any exception makes this return false, which callers treat as end of data. That
-            // includes st.Length on a stream that cannot seek.
-            try
+            // Only the end of the data returns false; a read error reaches the caller's handler.
+            // The unconsumed characters from currentSeekPosition to the end are moved to index
+            // 0, the rest is zeroed, and the gap is filled from the reader. Example: with a
+            // 512 chunk and seek position 500, 12 characters are kept and up to 500 are read
+            // after them.
+            int lenRemaining = buffer.Length - currentSeekPosition;
+
+            // Check if remaining + rest of file < chunk size, handle below
+            if (st.CanSeek && lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
             {
-                // The unconsumed characters from currentSeekPosition to the end are moved to index
-                // 0, the rest is zeroed, and the gap is filled from the reader. Example: with a
-                // 512 chunk and seek position 500, 12 characters are kept and up to 500 are read
-                // after them.
-                int lenRemaining = buffer.Length - currentSeekPosition;
-
-                // Check if remaining + rest of file < chunk size, handle below
-                if (lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
+                char[] temp = new char[lenRemaining];
+                Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
+                buffer = new char[chunkSize];
+                Array.Copy(temp, 0, buffer, 0, lenRemaining);
+                if (lenRemaining < chunkSize)
                 {
-                    char[] temp = new char[lenRemaining];
-                    Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
-                    buffer = new char[chunkSize];
-                    Array.Copy(temp, 0, buffer, 0, lenRemaining);
-                    if (lenRemaining < chunkSize)
-                    {
-                        Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
-                    }
+                    Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
                 }
-                else
-                {
-                    Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
-                    int leftoverStart = lenRemaining;
-                    if (leftoverStart < buffer.Length)
-                    {
-                        Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
-                    }
-                }
-
-                // Requests exactly enough to bring the buffer back to chunkSize characters; fewer
-                // may arrive near the end.
-                int readCount = await sr.ReadAsync(buffer, lenRemaining, chunkSize - lenRemaining); // Supplement to chunkSize
-
-                // On a zero read the seek position is left as it was while the kept data already
-                // sits at the front, so callers set currentSeekPosition to 0 themselves.
-                if (readCount == 0) return false; // We've read everything!
-                readCharsCountTotal += readCount;
-                currentSeekPosition = 0;
-                return true;
             }
-            catch { return false; } // return false if we cannot read more into the buffer (e.g. we've come to the end of the file)
+            else
+            {
+                Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
+                int leftoverStart = lenRemaining;
+                if (leftoverStart < buffer.Length)
+                {
+                    Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
+                }
+            }
+
+            // Requests exactly enough to bring the buffer back to chunkSize characters; fewer
+            // may arrive near the end.
+            int readCount = await sr.ReadAsync(buffer, lenRemaining, chunkSize - lenRemaining); // Supplement to chunkSize
+
+            // On a zero read the seek position is left as it was while the kept data already
+            // sits at the front, so callers set currentSeekPosition to 0 themselves.
+            if (readCount == 0) return false; // We've read everything!
+            readCharsCountTotal += readCount;
+            currentSeekPosition = 0;
+            return true;
         }
         private bool ReadMore(Stream st, StreamReader sr, int readCharsCountTotal)
         {
-            try
+            int lenRemaining = buffer.Length - currentSeekPosition;
+
+            // Check if remaining + rest of file < chunk size, handle below
+            if (st.CanSeek && lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
             {
-                int lenRemaining = buffer.Length - currentSeekPosition;
-
-                // Check if remaining + rest of file < chunk size, handle below
-                if (lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
+                char[] temp = new char[lenRemaining];
+                Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
+                buffer = new char[chunkSize];
+                Array.Copy(temp, 0, buffer, 0, lenRemaining);
+                if (lenRemaining < chunkSize)
                 {
-                    char[] temp = new char[lenRemaining];
-                    Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
-                    buffer = new char[chunkSize];
-                    Array.Copy(temp, 0, buffer, 0, lenRemaining);
-                    if (lenRemaining < chunkSize)
-                    {
-                        Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
-                    }
+                    Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
                 }
-                else
-                {
-                    Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
-                    int leftoverStart = lenRemaining;
-                    if (leftoverStart < buffer.Length)
-                    {
-                        Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
-                    }
-                }
-
-                int readCount = sr.Read(buffer, lenRemaining, chunkSize - lenRemaining); // Non-Async version
-
-                if (readCount == 0) return false; // We've read everything!
-                readCharsCountTotal += readCount;
-                currentSeekPosition = 0;
-                return true;
             }
-            catch { return false; } // return false if we cannot read more into the buffer (e.g. we've come to the end of the file)
+            else
+            {
+                Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
+                int leftoverStart = lenRemaining;
+                if (leftoverStart < buffer.Length)
+                {
+                    Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
+                }
+            }
+
+            int readCount = sr.Read(buffer, lenRemaining, chunkSize - lenRemaining); // Non-Async version
+
+            if (readCount == 0) return false; // We've read everything!
+            readCharsCountTotal += readCount;
+            currentSeekPosition = 0;
+            return true;
         }
         public void Dispose()
         {
