@@ -356,10 +356,11 @@ namespace DaldeLio
 
                                     // An IEA closes the interchange. The buffer is refilled and
                                     // the reset loop starts over, searching for the next ISA in
-                                    // the shifted data.
+                                    // the shifted data, also when the stream had nothing more
+                                    // but the data kept holds another ISA.
                                     if (segmentArr[0] == "IEA")
                                     {
-                                        if (await ReadMoreAsync(st, sr, ReadCharsCountTotal)) goto Reset; //seek start of next batch, if any, and reset loop
+                                        if (await ReadMoreAsync(st, sr, ReadCharsCountTotal) || new string(buffer).Contains("ISA")) goto Reset; //seek start of next batch, if any, and reset loop
                                         // ReadMoreAsync returned false, but any data it kept was
                                         // moved to the front, so the remainder step below reads
                                         // from position 0.
@@ -517,10 +518,11 @@ namespace DaldeLio
 
                                     if (segmentArr[0] == "IEA")
                                     {
-                                        // With no more data, the seek position is reset to 0 and
-                                        // only the segment loop is left. The outer read loop then
-                                        // calls ReadMore once more before ending.
-                                        if (!ReadMore(st, sr, ReadCharsCountTotal)) { currentSeekPosition = 0; break; }
+                                        // With no more data and no other ISA kept, the seek
+                                        // position is reset to 0 and only the segment loop is left.
+                                        // The outer read loop then calls ReadMore once more before
+                                        // ending.
+                                        if (!ReadMore(st, sr, ReadCharsCountTotal) && !new string(buffer).Contains("ISA")) { currentSeekPosition = 0; break; }
                                         goto Reset;
                                     }
                                 }
