@@ -572,78 +572,87 @@ namespace DaldeLio
         }
         private async Task<bool> ReadMoreAsync(Stream st, StreamReader sr, int readCharsCountTotal)
         {
-            // Only the end of the data returns false; a read error reaches the caller's handler.
-            // The unconsumed characters from currentSeekPosition to the end are moved to index
-            // 0, the rest is zeroed, and the gap is filled from the reader. Example: with a
-            // 512 chunk and seek position 500, 12 characters are kept and up to 500 are read
-            // after them.
-            int lenRemaining = buffer.Length - currentSeekPosition;
-
-            // Check if remaining + rest of file < chunk size, handle below
-            if (st.CanSeek && lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
+            // Only the end of the stream makes this return false, which callers treat as end of
+            // data; a read error reaches the caller's handler.
+            try
             {
-                char[] temp = new char[lenRemaining];
-                Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
-                buffer = new char[chunkSize];
-                Array.Copy(temp, 0, buffer, 0, lenRemaining);
-                if (lenRemaining < chunkSize)
-                {
-                    Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
-                }
-            }
-            else
-            {
-                Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
-                int leftoverStart = lenRemaining;
-                if (leftoverStart < buffer.Length)
-                {
-                    Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
-                }
-            }
+                // The unconsumed characters from currentSeekPosition to the end are moved to index
+                // 0, the rest is zeroed, and the gap is filled from the reader. Example: with a
+                // 512 chunk and seek position 500, 12 characters are kept and up to 500 are read
+                // after them.
+                int lenRemaining = buffer.Length - currentSeekPosition;
 
-            // Requests exactly enough to bring the buffer back to chunkSize characters; fewer
-            // may arrive near the end.
-            int readCount = await sr.ReadAsync(buffer, lenRemaining, chunkSize - lenRemaining); // Supplement to chunkSize
+                // Check if remaining + rest of file < chunk size, handle below
+                if (st.CanSeek && lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
+                {
+                    char[] temp = new char[lenRemaining];
+                    Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
+                    buffer = new char[chunkSize];
+                    Array.Copy(temp, 0, buffer, 0, lenRemaining);
+                    if (lenRemaining < chunkSize)
+                    {
+                        Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
+                    }
+                }
+                else
+                {
+                    Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
+                    int leftoverStart = lenRemaining;
+                    if (leftoverStart < buffer.Length)
+                    {
+                        Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
+                    }
+                }
 
-            // On a zero read the seek position is left as it was while the kept data already
-            // sits at the front, so callers set currentSeekPosition to 0 themselves.
-            if (readCount == 0) return false; // We've read everything!
-            readCharsCountTotal += readCount;
-            currentSeekPosition = 0;
-            return true;
+                // Requests exactly enough to bring the buffer back to chunkSize characters; fewer
+                // may arrive near the end.
+                int readCount = await sr.ReadAsync(buffer, lenRemaining, chunkSize - lenRemaining); // Supplement to chunkSize
+
+                // On a zero read the seek position is left as it was while the kept data already
+                // sits at the front, so callers set currentSeekPosition to 0 themselves.
+                if (readCount == 0) return false; // We've read everything!
+                readCharsCountTotal += readCount;
+                currentSeekPosition = 0;
+                return true;
+            }
+            catch (EndOfStreamException) { return false; } // return false if we cannot read more into the buffer (we've come to the end of the file)
         }
         private bool ReadMore(Stream st, StreamReader sr, int readCharsCountTotal)
         {
-            int lenRemaining = buffer.Length - currentSeekPosition;
-
-            // Check if remaining + rest of file < chunk size, handle below
-            if (st.CanSeek && lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
+            try
             {
-                char[] temp = new char[lenRemaining];
-                Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
-                buffer = new char[chunkSize];
-                Array.Copy(temp, 0, buffer, 0, lenRemaining);
-                if (lenRemaining < chunkSize)
-                {
-                    Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
-                }
-            }
-            else
-            {
-                Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
-                int leftoverStart = lenRemaining;
-                if (leftoverStart < buffer.Length)
-                {
-                    Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
-                }
-            }
+                int lenRemaining = buffer.Length - currentSeekPosition;
 
-            int readCount = sr.Read(buffer, lenRemaining, chunkSize - lenRemaining); // Non-Async version
+                // Check if remaining + rest of file < chunk size, handle below
+                if (st.CanSeek && lenRemaining + (st.Length - readCharsCountTotal) < chunkSize)
+                {
+                    char[] temp = new char[lenRemaining];
+                    Array.Copy(buffer, currentSeekPosition, temp, 0, lenRemaining);
+                    buffer = new char[chunkSize];
+                    Array.Copy(temp, 0, buffer, 0, lenRemaining);
+                    if (lenRemaining < chunkSize)
+                    {
+                        Array.Clear(buffer, lenRemaining, chunkSize - lenRemaining); // Clear the leftovers
+                    }
+                }
+                else
+                {
+                    Array.Copy(buffer, currentSeekPosition, buffer, 0, lenRemaining);
+                    int leftoverStart = lenRemaining;
+                    if (leftoverStart < buffer.Length)
+                    {
+                        Array.Clear(buffer, leftoverStart, buffer.Length - leftoverStart); // Clear the leftovers
+                    }
+                }
 
-            if (readCount == 0) return false; // We've read everything!
-            readCharsCountTotal += readCount;
-            currentSeekPosition = 0;
-            return true;
+                int readCount = sr.Read(buffer, lenRemaining, chunkSize - lenRemaining); // Non-Async version
+
+                if (readCount == 0) return false; // We've read everything!
+                readCharsCountTotal += readCount;
+                currentSeekPosition = 0;
+                return true;
+            }
+            catch (EndOfStreamException) { return false; } // return false if we cannot read more into the buffer (we've come to the end of the file)
         }
         public void Dispose()
         {
