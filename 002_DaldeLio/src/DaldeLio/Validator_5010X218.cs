@@ -84,16 +84,16 @@ public class Validator_5010X218 : Validator
     }
     
     /// <summary>
-    /// async void runs synchronously here, since it contains no await. Exceptions still cannot be
-    /// awaited by the caller. Ignored codes are filtered only after all rules have run.
+    /// Runs synchronously, and an exception from a check reaches the caller. Ignored codes are
+    /// filtered only after all rules have run.
     /// </summary>
-    public override async void ValidateInterchange()
+    public override void ValidateInterchange()
     {
         base.ValidateInterchange();
         Errors.FilterOn(IgnoredErrorCodes);
     }
 
-    public override async void ValidateInterchangeLegacy()
+    public override void ValidateInterchangeLegacy()
     {
         base.ValidateInterchangeLegacy();
         Errors.FilterOn(IgnoredErrorCodes);

@@ -60,7 +60,7 @@ public class Validator_5010X220 : Validator
         IgnoredErrorCodes = ignoredErrorCodes;
     }
     
-    public override async void ValidateInterchange()
+    public override void ValidateInterchange()
     {
         base.ValidateInterchange();
         // Runs after the base validation.
@@ -75,7 +75,7 @@ public class Validator_5010X220 : Validator
     /// This performs the same QTY checks as ValidateInterchange, but after the legacy base
     /// validation.
     /// </summary>
-    public override async void ValidateInterchangeLegacy()
+    public override void ValidateInterchangeLegacy()
     {
         base.ValidateInterchangeLegacy();
         ValidateQTYs();

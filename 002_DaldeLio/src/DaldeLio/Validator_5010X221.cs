@@ -75,7 +75,7 @@ namespace DaldeLio
             IgnoredErrorCodes = ignoredErrorCodes;
         }
 
-        public override async void ValidateInterchange()
+        public override void ValidateInterchange()
         {
             // The base structural pass runs first; the checks after it and the ignored-code filter
             // add to and prune the same Errors list.
@@ -101,7 +101,7 @@ namespace DaldeLio
             // subject to the ignore list.
             Errors.FilterOn(this.IgnoredErrorCodes);
         }
-        public override async void ValidateInterchangeLegacy()
+        public override void ValidateInterchangeLegacy()
         {
             base.ValidateInterchangeLegacy();
             // Payload-level checks

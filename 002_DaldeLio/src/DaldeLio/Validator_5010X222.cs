@@ -63,7 +63,7 @@ namespace DaldeLio
             IgnoredErrorCodes = ignoredErrorCodes;
         }
 
-        public override async void ValidateInterchange()
+        public override void ValidateInterchange()
         {
             // Claim checks run after the structural pass and before filtering, so the ignore list
             // covers all of them.
@@ -75,7 +75,7 @@ namespace DaldeLio
             Errors.FilterOn(IgnoredErrorCodes);
         }
 
-        public override async void ValidateInterchangeLegacy()
+        public override void ValidateInterchangeLegacy()
         {
             base.ValidateInterchangeLegacy();
             ValidateClaimBalancing();

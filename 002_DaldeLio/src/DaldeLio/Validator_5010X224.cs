@@ -62,7 +62,7 @@ namespace DaldeLio
             IgnoredErrorCodes = ignoredErrorCodes;
         }
 
-        public override async void ValidateInterchange()
+        public override void ValidateInterchange()
         {
             // Claim checks run after the structural pass and before filtering, so the ignore list
             // covers all of them.
@@ -74,7 +74,7 @@ namespace DaldeLio
             Errors.FilterOn(IgnoredErrorCodes);
         }
 
-        public override async void ValidateInterchangeLegacy()
+        public override void ValidateInterchangeLegacy()
         {
             base.ValidateInterchangeLegacy();
             ValidateClaimBalancing();

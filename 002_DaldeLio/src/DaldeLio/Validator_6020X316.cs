@@ -75,14 +75,14 @@ namespace DaldeLio
             this.IgnoredErrorCodes = ignoredErrorCodes;
         }
 
-        public override async void ValidateInterchange()
+        public override void ValidateInterchange()
         {
             base.ValidateInterchange();
             // Filtering runs last so codes from every earlier check can be dropped.
             Errors.FilterOn(IgnoredErrorCodes);
         }
 
-        public override async void ValidateInterchangeLegacy()
+        public override void ValidateInterchangeLegacy()
         {
             base.ValidateInterchangeLegacy();
             Errors.FilterOn(IgnoredErrorCodes);

@@ -63,7 +63,7 @@ namespace DaldeLio
             this.IgnoredErrorCodes = ignoredErrorCodes;
         }
 
-        public override async void ValidateInterchange()
+        public override void ValidateInterchange()
         {
             base.ValidateInterchange();
             // Both extra checks run before filtering, so their codes can be dropped as well.
@@ -72,7 +72,7 @@ namespace DaldeLio
             Errors.FilterOn(IgnoredErrorCodes);
         }
 
-        public override async void ValidateInterchangeLegacy()
+        public override void ValidateInterchangeLegacy()
         {
             base.ValidateInterchangeLegacy();
             ValidateHL();

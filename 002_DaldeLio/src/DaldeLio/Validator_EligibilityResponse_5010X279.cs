@@ -63,7 +63,7 @@ namespace DaldeLio
             this.IgnoredErrorCodes = ignoredErrorCodes;
         }
 
-        public override async void ValidateInterchange()
+        public override void ValidateInterchange()
         {
             base.ValidateInterchange();
 
@@ -173,7 +173,7 @@ namespace DaldeLio
         /// <summary>
         /// Uses the same HL rules as the main path, after the legacy base checks.
         /// </summary>
-        public override async void ValidateInterchangeLegacy()
+        public override void ValidateInterchangeLegacy()
         {
             base.ValidateInterchangeLegacy();
             foreach (var ts in Interchange.FunctionalGroups.SelectMany(fg => fg.TransactionSets))

@@ -114,7 +114,7 @@ namespace DaldeLio
         /// Most current Interchange validation workflow.
         /// Use this instead of ValidateInterchangeLegacy()
         /// </summary>
-        public override async void ValidateInterchange()
+        public override void ValidateInterchange()
         {
  
             //Schedules work based on the standard loops that are pre-defined in the Vaidation classes.
@@ -128,7 +128,7 @@ namespace DaldeLio
         /// <summary>
         /// Use this instead of ValidateInterchange()
         /// </summary>
-        public override async void ValidateInterchangeLegacy()
+        public override void ValidateInterchangeLegacy()
         {
 
             //Schedules work based on the standard loops that are pre-defined in the Vaidation classes.

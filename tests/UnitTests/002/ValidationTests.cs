@@ -184,6 +184,22 @@ namespace UnitTests._002
             Assert.DoesNotContain(validator.Errors, e => e.ErrorCodeEnum == ErrorCodeEnum.InvalidHL03OrphanDependent);
         }
 
+        /// <summary>
+        /// An amount the 835 balancing cannot read ends the validation with an exception the caller
+        /// can catch.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PaymentAmountThatDoesNotParseThrowsToTheCaller(bool legacy)
+        {
+            var sample = GuideSamples.Payment835;
+            var set = sample.Set.ToList();
+            set[At(set, "CLP")][3] = "ABC";
+
+            Assert.Throws<FormatException>(() => Validate(sample, EdiBuilder.Build(sample.Gs01, sample.Gs08, set.ToArray()), legacy: legacy));
+        }
+
         [Theory]
         [InlineData(1, "99", ErrorCodeEnum.ISA01NotValid)]
         [InlineData(6, "SENDER", ErrorCodeEnum.ISA06InvalidSenderId)]
