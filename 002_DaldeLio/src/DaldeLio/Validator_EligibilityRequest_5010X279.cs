@@ -87,8 +87,9 @@ namespace DaldeLio
         {
             foreach (var ts in Interchange.FunctionalGroups.SelectMany(fg => fg.TransactionSets))
             {
-                // Null marks the first HL of the set; both trackers reset for every set.
+                // Null marks the first HL of the set; the trackers reset for every set.
                 string? prevHL01 = null;
+                string lastHL02 = null;
                 string lastHL03 = null;
                 string currentParentHL01 = null;
 
@@ -119,15 +120,17 @@ namespace DaldeLio
                         case "20":
                             break;
                         case "21":
-                            // Only the segment right before is compared, not HL02, so a 21 after
-                            // any other level is reported.
-                            if (lastHL03 != "20")
+                            // Only the segment right before is compared, not HL02: a 21 follows the
+                            // source or a previous receiver's subscriber or dependent levels.
+                            if (lastHL03 != "20" && lastHL03 != "22" && lastHL03 != "23")
                             {
                                 Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL02ReceiverMustReferenceSource(segment));
                             }
                             break;
                         case "22":
-                            if (lastHL03 == "23")
+                            // A 23 right before is reported only when its HL02 points to this 22;
+                            // a dependent of the previous subscriber may precede the next one.
+                            if (lastHL03 == "23" && lastHL02 == hl01)
                             {
                                 Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL03DependentPrecedesSubscriber(segment));
                             }
@@ -161,6 +164,7 @@ namespace DaldeLio
                     }
 
                     prevHL01 = hl01;
+                    lastHL02 = hl02;
                     lastHL03 = hl03;
                 }
             }
@@ -215,11 +219,10 @@ namespace DaldeLio
                     }
                 }
 
-                // Reported against the first HL. If the set has no HL this First call throws
-                // instead of adding an error.
+                // Reported against the first HL, or against the first segment of a set with no HL.
                 if (!ts.Segments.Any(s => s.ID == "EQ"))
                 {
-                    Errors.Add(EdiErrorFactory.Snip4Line.CreateMissingMandatoryEQSegmentViolation(ts.Segments.First(s => s.ID == "HL")));
+                    Errors.Add(EdiErrorFactory.Snip4Line.CreateMissingMandatoryEQSegmentViolation(ts.Segments.FirstOrDefault(s => s.ID == "HL") ?? ts.Segments.First()));
                 }
             }
         }

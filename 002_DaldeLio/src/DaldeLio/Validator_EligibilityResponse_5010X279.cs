@@ -123,14 +123,17 @@ namespace DaldeLio
                     switch (HL03)
                     {
                         case "21":
-                            // Only the previous HL's level is compared, not HL02.
-                            if (LastHL03 != "20")
+                            // Only the previous HL's level is compared, not HL02: a 21 follows the
+                            // source or a previous receiver's subscriber or dependent levels.
+                            if (LastHL03 != "20" && LastHL03 != "22" && LastHL03 != "23")
                             {
                                 Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL02ReceiverMustReferenceSource(segment));
                             }
                             break;
                         case "22":
-                            if (LastHL03 == "23")
+                            // A 23 right before is reported only when its HL02 points to this 22;
+                            // a dependent of the previous subscriber may precede the next one.
+                            if (LastHL03 == "23" && LastHL02 == HL01)
                             {
                                 Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL03DependentPrecedesSubscriber(segment));
                             }
@@ -227,13 +230,13 @@ namespace DaldeLio
                     switch (HL03)
                     {
                         case "21":
-                            if (LastHL03 != "20")
+                            if (LastHL03 != "20" && LastHL03 != "22" && LastHL03 != "23")
                             {
                                 Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL02ReceiverMustReferenceSource(segment));
                             }
                             break;
                         case "22":
-                            if (LastHL03 == "23")
+                            if (LastHL03 == "23" && LastHL02 == HL01)
                             {
                                 Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL03DependentPrecedesSubscriber(segment));
                             }

@@ -141,6 +141,7 @@ namespace UnitTests._002
             ["834 QTY totals"] = (GuideSamples.Enrollment834, Set("QTY", 0, 2, "2"), s => At(s, "QTY"), ErrorCodeEnum.QTYEmployeesAndDependentsTotalMismatch,
                 "number of members 2 isn't equal to total of employee 1 plus total number of dependents 0"),
             ["270 EQ missing"] = (GuideSamples.EligibilityRequest270, s => s.RemoveAt(At(s, "EQ")), s => At(s, "HL"), ErrorCodeEnum.MissingMandatoryEQSegmentViolation, null),
+            ["270 neither HL nor EQ"] = (GuideSamples.EligibilityRequest270, s => s.RemoveAll(e => e[0] == "HL" || e[0] == "EQ"), s => 0, ErrorCodeEnum.MissingMandatoryEQSegmentViolation, null),
             ["270 HL sequence"] = (GuideSamples.EligibilityRequest270, Set("HL", 2, 1, "4"), s => At(s, "HL", 2), ErrorCodeEnum.HL01NotInSequenceViolation, null),
             ["270 first HL01"] = (GuideSamples.EligibilityRequest270, s => { for (int i = 0; i < 3; i++) s[At(s, "HL", i)][1] = (i + 2).ToString(); },
                 s => At(s, "HL"), ErrorCodeEnum.FirstHL01DoesntStartAtOneViolation, null),
@@ -182,6 +183,36 @@ namespace UnitTests._002
 
             AssertReported(validator, ErrorCodeEnum.InvalidTRNIn2000CWhenSubscriberIsNotPatient, SetSegments(interchange)[At(set, "TRN")]);
             Assert.DoesNotContain(validator.Errors, e => e.ErrorCodeEnum == ErrorCodeEnum.InvalidHL03OrphanDependent);
+        }
+
+        /// <summary>
+        /// A subscriber with a dependent, then a second subscriber, then a second receiver with its
+        /// own subscriber: a valid hierarchy whose HL order draws no error.
+        /// </summary>
+        [Theory]
+        [InlineData(APFFileEnum.EligibilityRequest_5010X279A1, false)]
+        [InlineData(APFFileEnum.EligibilityRequest_5010X279A1, true)]
+        [InlineData(APFFileEnum.EligibilityResponse_5010X279A1, false)]
+        [InlineData(APFFileEnum.EligibilityResponse_5010X279A1, true)]
+        public void EligibilitySubscribersAndReceiversRepeatAfterDependents(APFFileEnum standard, bool legacy)
+        {
+            var sample = Sample(standard);
+            var set = sample.Set.ToList();
+            set[At(set, "HL", 2)][4] = "1";
+            var (receiver, subscriber, last) = (set[At(set, "NM1", 1)], set[At(set, "NM1", 2)], set[^2]);
+            set.InsertRange(set.Count - 1, new[]
+            {
+                new[] { "HL", "4", "3", "23", "0" }, new[] { "NM1", "03", "1", "DOE", "JANE" }, last,
+                new[] { "HL", "5", "2", "22", "0" }, subscriber, last,
+                new[] { "HL", "6", "1", "21", "1" }, receiver,
+                new[] { "HL", "7", "6", "22", "0" }, subscriber, last,
+            });
+            set[^1][1] = set.Count.ToString();
+
+            var validator = Validate(sample, EdiBuilder.Build(sample.Gs01, sample.Gs08, set.ToArray()), legacy: legacy);
+
+            Assert.DoesNotContain(validator.Errors, e => e.ErrorCodeEnum is ErrorCodeEnum.InvalidHL03DependentPrecedesSubscriber
+                or ErrorCodeEnum.InvalidHL02ReceiverMustReferenceSource);
         }
 
         /// <summary>
