@@ -140,12 +140,12 @@ public class Validator_5010X220 : Validator
             
             // The total is cross-checked only when exactly three QTYs are present. For example, TO
             // 5 against ET 2 plus DT 3 passes, while TO 6 fails; it is skipped when one of the three
-            // does not parse. First throws if the three QTYs do not include TO, DT and ET.
+            // does not parse or the three QTYs do not include TO, DT and ET.
             if (QTYs.Count() == 3)
             {
-                var QTYTO = QTYs.First(s => s[1] == "TO")[2];
-                var QTYDT = QTYs.First(s => s[1] == "DT")[2];
-                var QTYET = QTYs.First(s => s[1] == "ET")[2];
+                var QTYTO = QTYs.FirstOrDefault(s => s[1] == "TO")?[2];
+                var QTYDT = QTYs.FirstOrDefault(s => s[1] == "DT")?[2];
+                var QTYET = QTYs.FirstOrDefault(s => s[1] == "ET")?[2];
                 if (Int32.TryParse(QTYTO, out var to) && Int32.TryParse(QTYDT, out var dt) && Int32.TryParse(QTYET, out var et)
                     && to != dt + et)
                 {

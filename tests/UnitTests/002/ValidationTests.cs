@@ -216,6 +216,24 @@ namespace UnitTests._002
         }
 
         /// <summary>
+        /// With TO, ET and ET the total is not cross-checked, and the ET count is still compared.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EnrollmentQtyOfARepeatedTypeIsCheckedAlone(bool legacy)
+        {
+            var sample = GuideSamples.Enrollment834;
+            var set = sample.Set.ToList();
+            set[At(set, "QTY", 2)] = new[] { "QTY", "ET", "2" };
+            var interchange = EdiBuilder.Build(sample.Gs01, sample.Gs08, set.ToArray());
+
+            var validator = Validate(sample, interchange, legacy: legacy);
+
+            AssertReported(validator, ErrorCodeEnum.QTYIncorrectNumberOfEmployees, SetSegments(interchange)[At(set, "QTY", 2)]);
+        }
+
+        /// <summary>
         /// An amount the 835 balancing cannot read ends the validation with an exception the caller
         /// can catch.
         /// </summary>
