@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using IxreNix.DaldeLio.EDI_Components;
 using Segment = DaldeLio.Segment;
 
@@ -111,19 +112,19 @@ public abstract class ClaimValidatorBase : Validator
                 var  n3Pair = twenty10AALoop.AllSegments.First(seg => seg.Key.ID == "N3");
                 SegmentStandard n3Standard = n3Pair.Key;
                 Segment n3Segment = n3Pair.Value;
-                // The match is a case-insensitive substring test, so short terms such as "lb" or
-                // "p.o" also match inside ordinary words. Any hit in an address line is reported.
+                // The match is case-insensitive and a term must not touch a letter on either side,
+                // so "lb" matches "LB 12" but not "ELBOW". Any hit in an address line is reported.
                 var poTerms = new List<string> { "po box", "p.o. box", "p o box", "post office box",
                     "p.o.b.", "p.o", "p.o.", "lockbox", "lock box", "lb", "drawer" };
                 // The element count guards both indexers, so an N3 with one address line checks
                 // only N301. Each line that matches gets its own error, tied to its own element
                 // standard.
-                if (n3Segment.Elements.Count() > 1 && poTerms.Any(poval => n3Segment[1].ToLower().Contains(poval)))
+                if (n3Segment.Elements.Count() > 1 && poTerms.Any(poval => Regex.IsMatch(n3Segment[1].ToLower(), $"(?<![a-z]){Regex.Escape(poval)}(?![a-z])")))
                 {
                     Errors.Add(EdiErrorFactory.Snip4Line.CreateSemanticRuleBillingProviderN3POError(n3Segment, 
                         n3Standard.Elements[0]));
                 }
-                if (n3Segment.Elements.Count() > 2 && poTerms.Any(poval => n3Segment[2].ToLower().Contains(poval)))
+                if (n3Segment.Elements.Count() > 2 && poTerms.Any(poval => Regex.IsMatch(n3Segment[2].ToLower(), $"(?<![a-z]){Regex.Escape(poval)}(?![a-z])")))
                 {
                     Errors.Add(EdiErrorFactory.Snip4Line.CreateSemanticRuleBillingProviderN3POError(n3Segment, 
                         n3Standard.Elements[1]));

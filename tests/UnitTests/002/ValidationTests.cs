@@ -250,6 +250,20 @@ namespace UnitTests._002
         }
 
         [Theory]
+        [InlineData("123 ELBOW LN")]
+        [InlineData("1 ALBANY AVE")]
+        public void BillingProviderStreetWithAPoTermInsideAWordIsNoPoBox(string street)
+        {
+            var sample = GuideSamples.Professional837;
+            var set = sample.Set.ToList();
+            set[At(set, "N3")][1] = street;
+
+            var validator = Validate(sample, EdiBuilder.Build(sample.Gs01, sample.Gs08, set.ToArray()));
+
+            Assert.DoesNotContain(validator.Errors, e => e.ErrorCodeEnum == ErrorCodeEnum.SemanticRuleBillingProviderN3POError);
+        }
+
+        [Theory]
         [InlineData(1, "99", ErrorCodeEnum.ISA01NotValid)]
         [InlineData(6, "SENDER", ErrorCodeEnum.ISA06InvalidSenderId)]
         [InlineData(9, "241301", ErrorCodeEnum.ISA09InvalidDateFormat)]
