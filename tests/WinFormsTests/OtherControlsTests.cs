@@ -37,6 +37,24 @@ namespace WinFormsTests
         }
 
         [Fact]
+        public void FileSummary_CopyAfterTheListIsEmptied_CopiesTheShownLabels()
+        {
+            var summary = new FileSummary { Dock = DockStyle.Fill };
+            using (var form = Host.Show(summary))
+            using (var closer = new Timer { Interval = 100, Enabled = true })
+            {
+                summary.interchanges = new List<Interchange> { GuideSamples.Professional837.Build() };
+                summary.interchanges = new List<Interchange>();
+                // Closes the "copied" message box, which runs its own message loop.
+                closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != form).ToList().ForEach(f => f.Close());
+
+                ((Button)summary.Controls.Find("copyBtn", true)[0]).PerformClick();
+
+                Assert.StartsWith("File Name: built.edi", Clipboard.GetText());
+            }
+        }
+
+        [Fact]
         public void RuleControl_ShowsTheFirstSeedRuleAndWritesEditsIntoIt()
         {
             var rule = DefaultSeedProvider.LoadDefaultRules().First();

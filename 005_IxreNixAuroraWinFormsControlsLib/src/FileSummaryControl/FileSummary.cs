@@ -141,8 +141,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.FileSummaryControl
 
         private void copyBtn_Click(object sender, EventArgs e)
         {
-            // Rebuilt from the current interchanges rather than read from _labelsData.
-            var labelsData = GenerateLabelsData();
+            // Copies the labels shown, which an empty or null interchanges list leaves in place.
+            var labelsData = _labelsData;
             var textToCopy = string.Join(Environment.NewLine, labelsData.Select(l => $"{l.Item1}{l.Item2}"));
             Clipboard.SetText(textToCopy);
             MessageBox.Show($@"Data copied to clipboard!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
