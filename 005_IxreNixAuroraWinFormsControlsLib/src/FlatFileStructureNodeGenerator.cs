@@ -293,7 +293,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                 }
                             }
                         }
-                        else if (displayLoops) // If the loop is different, create a new node and do hirerarchical linking
+                        else // If the loop is different, create a new node (when loops are shown) and do hirerarchical linking
                         {
                             // Reverse to top level
                             while (nodeStack.Count > 1)
@@ -305,8 +305,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             }
 
                             TreeNode parentNode = nodeStack.Peek();
-                            // The segment that opens the loop gives the loop node its text.
-                            lastNode = new TreeNode($"[Loop: {parentLoop.ID}] {segmentKvp.Key.Name}")
+                            // The segment that opens the loop gives the loop node its text. With loops
+                            // hidden, the loop's segments go straight under the parent node instead.
+                            lastNode = !displayLoops ? parentNode : new TreeNode($"[Loop: {parentLoop.ID}] {segmentKvp.Key.Name}")
                             {
                                 Tag = new NodeTagWrapper
                                 {
@@ -317,8 +318,11 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                 ImageIndex = 8,
                                 SelectedImageIndex = 10
                             };
-                            parentNode.Nodes.Add(lastNode);
-                            nodeStack.Push(lastNode);
+                            if (displayLoops)
+                            {
+                                parentNode.Nodes.Add(lastNode);
+                                nodeStack.Push(lastNode);
+                            }
 
                             if (displaySegments)
                             {
@@ -529,7 +533,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             }
 
                             // Updated only on this path, so the segments that follow in the same
-                            // loop instance go to the new loop node.
+                            // loop instance go to the new loop node, or to the parent node with loops hidden.
                             lastLoop = parentLoop;
                         }
                         break;

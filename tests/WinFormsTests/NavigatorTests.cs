@@ -164,6 +164,22 @@ namespace WinFormsTests
         }
 
         [Fact]
+        public void DisplayFlags_WithLoopsHiddenListTheSegmentsOfLoopsUnderTheRoot()
+        {
+            var navigator = Navigator(NavigatorType.Flat);
+            using (Host.Show(navigator))
+            {
+                navigator.DisplayLoops = false;
+                navigator.validator = claims.Validator;
+
+                var top = Texts(Root(navigator).Nodes);
+                Assert.DoesNotContain(All(Root(navigator).Nodes), n => n.ToNodeTagWrapper().NodeType == NodeType.Loop);
+                Assert.Contains("[CLM] Claim 2, ID = CLM002", top);
+                Assert.Equal(2, top.Count(t => t.StartsWith("[SV1]")));
+            }
+        }
+
+        [Fact]
         public void CollapseLevel_ExpandsThatManyLevelsAndSetsTheSlider()
         {
             var navigator = Navigator(NavigatorType.Flat);
