@@ -44,9 +44,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 		{
 			treeView.SelectedNode = node;
 
-			// The count runs from TopNode after selecting the node, which can already have
-			// scrolled the tree.
-			int offset = CalculateVerticalOffset(treeView.TopNode, node);
+			// The thumb position is absolute, so the rows are counted from the tree's first node,
+			// not from TopNode, which selecting the node can already have scrolled.
+			int offset = CalculateVerticalOffset(treeView.Nodes[0], node);
 			if (offset != 0)
 			{
 				// The high word carries the position and the low word carries the scroll code. For
