@@ -59,7 +59,7 @@ namespace DaldeLio
         /// Checks this composite, then direct components, rules and semantic rules in that order.
         /// The first match wins, and deeper levels are not searched.
         /// </summary>
-        public virtual IUniqueEntity? Find(string uniqueId)
+        public override IUniqueEntity? Find(string uniqueId)
         {
             if (UniqueId == uniqueId)
                 return this;
@@ -98,7 +98,7 @@ namespace DaldeLio
         /// Uses the same search order as Find but keeps every match, so a repeated id appears once
         /// per holder.
         /// </summary>
-        public virtual IEnumerable<IUniqueEntity> FindAll(string uniqueId)
+        public override IEnumerable<IUniqueEntity> FindAll(string uniqueId)
         {
             var list = new List<IUniqueEntity>();
             if (UniqueId == uniqueId)

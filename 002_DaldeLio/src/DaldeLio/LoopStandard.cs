@@ -76,8 +76,8 @@ namespace DaldeLio
 
         /// <summary>
         /// The backing fields below are excluded from serialization. They are filled on first read,
-        /// or by OnDeserialization, and are never invalidated afterwards, so changing Children
-        /// leaves them stale.
+        /// or by OnDeserialization, and are invalidated only by MoveChildUp and MoveChildDown, so
+        /// other changes to Children leave them stale.
         /// </summary>
         [JsonIgnore]
         [IgnoreDataMember]
@@ -378,7 +378,7 @@ namespace DaldeLio
                 loops.AddRange(child.GetLoops());
             }
 
-            return loops;
+            return loops.SkipWhile(x => x != l).Skip(1).ToList();
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace DaldeLio
 
         /// <summary>
         /// Swaps the part with its previous sibling. The first element, or a part not in the list,
-        /// is left unchanged. Caches are not refreshed.
+        /// is left unchanged. The caches of this loop and the loops above it are cleared.
         /// </summary>
         public void MoveChildUp(IEdiPart part)
         {
@@ -524,6 +524,7 @@ namespace DaldeLio
                 var temp = Children[index - 1];
                 Children[index - 1] = Children[index];
                 Children[index] = temp;
+                ClearCaches();
             }
         }
 
@@ -537,6 +538,17 @@ namespace DaldeLio
                 var temp = Children[index + 1];
                 Children[index + 1] = Children[index];
                 Children[index] = temp;
+                ClearCaches();
+            }
+        }
+
+        // The order of this loop's parts is also cached, flattened, by every loop above it.
+        void ClearCaches()
+        {
+            for (var loop = this; loop != null; loop = loop.ParentLoop)
+            {
+                loop._allSegments = loop._allTopLevelSegments = null;
+                loop._allLoops = loop._allTopLevelLoops = null;
             }
         }
 

@@ -50,6 +50,7 @@ namespace DaldeLio
 			{
 				if (_parentLoop == value) return;
 				_parentLoop = value;
+				_ParentUniqueId = null;
 
                 if(this?.TransactionSet != null)
                     this.TransactionSet.BustSegmentsNameCache = true;
@@ -61,8 +62,8 @@ namespace DaldeLio
         public string ParentUniqueId
         {
             // Prefers the explicitly stored id, so a value loaded from JSON survives until
-            // SetParent resolves it. Otherwise it falls back to the live parent's id, or an empty
-            // string.
+            // ParentLoop is set (as SetParent does), which clears it. Otherwise it falls back to
+            // the live parent's id, or an empty string.
             get { return string.IsNullOrEmpty(_ParentUniqueId) ? ParentLoop?.UniqueId ?? string.Empty : _ParentUniqueId; }
             set { _ParentUniqueId = value; }
         }

@@ -108,6 +108,42 @@ namespace UnitTests._002
         }
 
         [Fact]
+        public void CompositeHeldAsAnElementFindsItsComponents()
+        {
+            var composite = (CompositeElement)Seg("2300", "CLM").Elements[4];
+            ElementStandard element = composite;
+
+            Assert.Same(composite[1], element.Find(composite[1].UniqueId));
+            Assert.Equal(new IUniqueEntity[] { composite[1] }, element.FindAll(composite[1].UniqueId));
+        }
+
+        [Fact]
+        public void EditedLoopsKeepTheirOrderAndParentLinks()
+        {
+            var nm1 = Newtonsoft.Json.JsonConvert.DeserializeObject<SegmentStandard>("{\"ID\":\"NM1\",\"ParentUniqueId\":\"a removed loop\"}");
+            var first = new LoopStandard { ID = "2010A", Children = new List<IEdiPart> { nm1 } };
+            var second = new LoopStandard { ID = "2010B", Children = new List<IEdiPart> { new SegmentStandard { ID = "N3" } } };
+            var loop = new LoopStandard { ID = "2000", Children = new List<IEdiPart> { new SegmentStandard { ID = "HL" }, first, second } };
+            var outer = new LoopStandard { ID = "1000", Children = new List<IEdiPart> { loop } };
+            first.ParentLoop = loop;
+            second.ParentLoop = loop;
+            loop.ParentLoop = outer;
+            // The loaded segment moved into a loop.
+            nm1.ParentLoop = first;
+
+            Assert.Equal(first.UniqueId, nm1.ParentUniqueId);
+            Assert.Equal(new[] { "2010B" }, loop.GetAllLoopsAfter(first).Select(l => l.ID));
+            Assert.Equal(1, first.CalculateOrdinal());
+            Assert.Equal("HL NM1 N3", string.Join(" ", outer.AllSegments.Select(s => s.ID)));
+
+            loop.MoveChildDown(first);
+
+            Assert.Equal(2, first.CalculateOrdinal());
+            Assert.Equal("HL N3 NM1", string.Join(" ", outer.AllSegments.Select(s => s.ID)));
+            Assert.Empty(loop.GetAllLoopsAfter(first));
+        }
+
+        [Fact]
         public void PossibleNextSegments()
         {
             var ts = Claim;
