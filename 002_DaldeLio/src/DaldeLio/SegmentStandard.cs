@@ -137,7 +137,7 @@ namespace DaldeLio
                     if (compositeElement.Ordinal >= values.Length) continue;
                     // A composite's raw value is split on the validator's component separator.
                     var splittedValues = values[compositeElement.Ordinal].Split(validator.CS);
-                    if (element.Ordinal >= splittedValues.Length) continue;
+                    if (element.Ordinal > splittedValues.Length) continue;
                     // Component ordinals are used 1-based here, so ordinal 1 reads the first split
                     // piece.
                     var componentValue = splittedValues[element.Ordinal - 1];

@@ -164,6 +164,15 @@ namespace UnitTests._002
         }
 
         [Fact]
+        public void LastComponentOfACompositeAddsToTheScore()
+        {
+            var validator = Validator.GetValidator(GuideSamples.Professional837.Build());
+
+            // CLM05-2 "B" and CLM05-3 "1", the last of the three pieces, are allowed values.
+            Assert.Equal(2, Seg("2300", "CLM").CanBeIdentifiedUsingAllowedValues(new[] { "CLM", "CLAIM1", "100", "", "", "11:B:1" }, validator));
+        }
+
+        [Fact]
         public void StandardLoopTreeMirrorsTheLoops()
         {
             var ts = Claim;
