@@ -136,7 +136,8 @@ namespace DaldeLio
                         var list = repeatingList;
 
 
-                        return list.Select(v => new KeyValuePair<Segment, string>(s.Value, v));
+                        // Each repeat gives this component's piece, or an empty string when it is absent.
+                        return list.Select(v => new KeyValuePair<Segment, string>(s.Value, v.Split(delims.subelement).ElementAtOrDefault(element.Ordinal - 1) ?? string.Empty));
                     }
                     else
                     {
@@ -154,7 +155,7 @@ namespace DaldeLio
         }
 
         public List<KeyValuePair<SegmentStandard, Segment>> GetSegments(IUniqueEntity entity) =>
-            AllSegments.Where(c => c.Key.UniqueId == entity.UniqueId)
+            TopLevelSegments.Where(c => c.Key.UniqueId == entity.UniqueId)
             .ToList().Concat(Children.SelectMany(c => c.GetSegments(entity))).ToList();
 
         public List<KeyValuePair<SegmentStandard, string>> GetElementsWithStandards(ElementStandard element) =>
@@ -382,11 +383,11 @@ namespace DaldeLio
                 // CompositeElement is tested before ElementStandard, so a subject matching both
                 // takes the composite branch.
                 case CompositeElement composite:
-                    return Root.GetSegments(composite).Any();
+                    return Root.GetSegments(composite.ParentSegment).Any();
 
 
                 case ElementStandard element:
-                    return Root.GetSegments(element).Any();
+                    return Root.GetSegments(element.ParentSegment).Any();
 
                 case LoopStandard loop:
                     return Root.LoopExists(loop);

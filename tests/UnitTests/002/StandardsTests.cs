@@ -207,6 +207,27 @@ namespace UnitTests._002
             Assert.DoesNotContain(errors, e => e.ErrorCodeEnum == ErrorCodeEnum.MandatoryLoopMissing && e.Description.Contains("1000A"));
         }
 
+        [Fact]
+        public void FileTreeLooksUpSegmentsAndElementsBelowTheQueriedNode()
+        {
+            var ts = Claim;
+            var sbr = Seg("2000B", "SBR");
+            var clm = Seg("2300", "CLM");
+            var file = new LoopTreeRoot(ts, (':', '*', '^', '~'));
+            file.Root.TopLevelSegments.Add(Pair(ts.AllSegments[0], 1, "ST", "837", "0001"));
+            var subscriber = file.Root.AddChild(Loop("2000B"));
+            subscriber.TopLevelSegments.Add(Pair(sbr, 2, "SBR", "P", "18"));
+            subscriber.AddChild(Loop("2300")).TopLevelSegments.Add(Pair(clm, 3, "CLM", "CLAIM1", "100", "", "", "11:B:1"));
+
+            // From the root each segment counts once, and a component gives its own piece.
+            Assert.Single(file.Root.GetSegments(clm));
+            Assert.Equal(new[] { "P" }, file.Root.GetElementsWithSegments(sbr.Elements[0]).Select(p => p.Value));
+            Assert.Equal(new[] { "11" }, file.Root.GetElementsWithSegments(((CompositeElement)clm.Elements[4])[0]).Select(p => p.Value));
+            Assert.True(file.SemanticSubjectExists(sbr.Elements[0]));
+            Assert.True(file.SemanticSubjectExists(clm.Elements[4]));
+            Assert.False(file.SemanticSubjectExists(Seg("2010BA", "NM1").Elements[2]));
+        }
+
         [Theory]
         [InlineData(RuleTypeEnum.Required, new[] { 1, 2 }, "At least one of N301 and N302 is required.")]
         [InlineData(RuleTypeEnum.Conditional, new[] { 1, 2, 3 }, "If N301 is present, then both N302 and N303 are required.")]
