@@ -43,9 +43,10 @@ namespace DaldeLio
 
                 var clauseResults = rule.Premise.Clauses?.Select(clause => EvaluateClause(clause, scopeNode)).ToList();
 
-                // Only the first chain operator is read and applied to every pair, so a premise
-                // cannot mix And with Or. A single clause needs no operator at all.
-                var premiseResult = clauseResults?.Aggregate((a, b) => rule.Premise.Operators.First() == SemanticRuleClauseChainOperatorEnum.And ? a && b : a || b);
+                // Operators[i] joins the result so far to clause i+1, left to right. A single
+                // clause needs no operator at all.
+                var operatorIndex = 0;
+                var premiseResult = clauseResults?.Aggregate((a, b) => rule.Premise.Operators[operatorIndex++] == SemanticRuleClauseChainOperatorEnum.And ? a && b : a || b);
 
                 // If the current file loop or segment does not fit the premise, it is not applicable at all. Continue to the next loop or segment
                 if (premiseResult == false)
@@ -175,15 +176,15 @@ namespace DaldeLio
                         case SemanticRuleOperatorEnum.LessThanOrEqual:
                             return subjectIsValueNumeric && clauseObjectIsNumeric && subjectValueNumeric <= clauseObjectNumeric;
                         case SemanticRuleOperatorEnum.Contains:
-                            // These text operators run on the first value directly, so they depend
-                            // on the element having a value in this scope.
-                            return subjectFirstValue.Contains(clauseObjectString);
+                            // An element absent in this scope has no first value, so it neither
+                            // contains, starts nor ends with the object.
+                            return subjectFirstValue?.Contains(clauseObjectString) == true;
                         case SemanticRuleOperatorEnum.NotContains:
-                            return !subjectFirstValue.Contains(clauseObjectString);
+                            return subjectFirstValue?.Contains(clauseObjectString) != true;
                         case SemanticRuleOperatorEnum.StartsWith:
-                            return subjectFirstValue.StartsWith(clauseObjectString);
+                            return subjectFirstValue?.StartsWith(clauseObjectString) == true;
                         case SemanticRuleOperatorEnum.EndsWith:
-                            return subjectFirstValue.EndsWith(clauseObjectString);
+                            return subjectFirstValue?.EndsWith(clauseObjectString) == true;
                         case SemanticRuleOperatorEnum.InList:
                             return clauseObjectMultipleValues.Contains(subjectFirstValue);
                         case SemanticRuleOperatorEnum.NotInList:

@@ -12,7 +12,7 @@ namespace DaldeLio
         public List<SemanticRuleClause> Clauses { get; set; }
 
         /// <summary>
-        /// The engine reads only the first entry and applies it between every pair of clauses.
+        /// Operators[i] joins clause i to clause i+1; the engine applies them left to right.
         /// </summary>
         public List<SemanticRuleClauseChainOperatorEnum> Operators { get; set; }
     }

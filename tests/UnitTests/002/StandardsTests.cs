@@ -267,6 +267,30 @@ namespace UnitTests._002
             Assert.All(errors, e => Assert.Equal(3, e.Segment.LineNumber));
         }
 
+        [Theory]
+        [InlineData(SemanticRuleOperatorEnum.StartsWith, 0)]
+        [InlineData(SemanticRuleOperatorEnum.NotContains, 1)]
+        public void PremiseAppliesEachChainOperatorInTurnAndAnAbsentElementHasNoText(SemanticRuleOperatorEnum onNm103, int expected)
+        {
+            var ts = Claim;
+            var sbr = Seg("2000B", "SBR");
+            // If SBR01 = "S" And SBR02 = "18" Or NM103 (no 2010BA here) <onNm103> "DOE", then SBR09 must have a value.
+            var rule = new SemanticRule(sbr.Elements[8]) { ScopeId = Loop("2000B").UniqueId };
+            rule.Premise.Clauses.Add(new SemanticRuleClause(sbr.Elements[0]) { Operator = SemanticRuleOperatorEnum.Equal, Object = "S" });
+            rule.Premise.Clauses.Add(new SemanticRuleClause(sbr.Elements[1]) { Operator = SemanticRuleOperatorEnum.Equal, Object = "18" });
+            rule.Premise.Clauses.Add(new SemanticRuleClause(Seg("2010BA", "NM1").Elements[2]) { Operator = onNm103, Object = "DOE" });
+            rule.Premise.Operators.AddRange(new[] { SemanticRuleClauseChainOperatorEnum.And, SemanticRuleClauseChainOperatorEnum.Or });
+            rule.Conclusion.Clause.Operator = SemanticRuleOperatorEnum.HasValue;
+
+            var file = new LoopTreeRoot(ts, (':', '*', '^', '~'));
+            file.Root.TopLevelSegments.Add(Pair(ts.AllSegments[0], 1, "ST", "837", "0001"));
+            var subscriber = file.Root.AddChild(Loop("2000B"));
+            subscriber.TopLevelSegments.Add(Pair(Seg("2000B", "HL"), 2, "HL", "2", "1", "22", "0"));
+            subscriber.TopLevelSegments.Add(Pair(sbr, 3, "SBR", "P", "18"));
+
+            Assert.Equal(expected, rule.Evaluate(file).Count);
+        }
+
         [Fact]
         public void CodeSetsLoadFromEmbeddedCsvs()
         {
