@@ -87,17 +87,18 @@ namespace UnitTests._002
         [Fact]
         public void SplitOnLoopsNumbersEachPiecesHLsFromOneAndLeavesTheSourceAlone()
         {
-            // The 837P sample with a copy of its segments from index 'from' on (up to SE) appended,
-            // each HL of the copy given the numbers in 'hls' (HL01, HL02).
-            static Interchange Repeated(int from, params (string, string)[] hls)
+            // The sample (837P by default) with a copy of its segments from index 'from' on (up to
+            // SE) appended, each HL of the copy given the numbers in 'hls' (HL01, HL02).
+            static Interchange Repeated(int from, params (string, string)[] hls) => RepeatedIn(GuideSamples.Professional837, from, hls);
+            static Interchange RepeatedIn(GuideSample sample, int from, params (string, string)[] hls)
             {
-                var set = GuideSamples.Professional837.Set.ToList();
+                var set = sample.Set.ToList();
                 var copy = set.Skip(from).Take(set.Count - 1 - from).Select(s => (string[])s.Clone()).ToList();
                 foreach (var (hl, (hl01, hl02)) in copy.Where(s => s[0] == "HL").Zip(hls))
                     (hl[1], hl[2]) = (hl01, hl02);
                 set.InsertRange(set.Count - 1, copy);
                 set[^1][1] = set.Count.ToString();
-                var interchange = EdiBuilder.Build("HC", "005010X222A1", set.ToArray());
+                var interchange = EdiBuilder.Build(sample.Gs01, sample.Gs08, set.ToArray());
                 Validator.GetValidator(interchange).ValidateInterchange();
                 return interchange;
             }
@@ -113,6 +114,12 @@ namespace UnitTests._002
             Assert.Equal(2, pieces.Count);
             Assert.Contains("~HL*1**20*1~NM1*85*", pieces[1]);
             Assert.Contains("~HL*2*1*22*0~SBR*", pieces[1]);
+
+            // Two receivers, each with a subscriber: the second receiver hangs under the source again.
+            var twoReceivers = RepeatedIn(GuideSamples.EligibilityRequest270, 4, ("4", "1"), ("5", "4"));
+            var piece = FileSplitterLoopLevel.SplitOnLoops(twoReceivers, new[] { "2000A", "2000B", "2000C" }).Single();
+            Assert.Contains("~HL*3*2*22*0~TRN*", piece);
+            Assert.Contains("~HL*4*1*21*1~NM1*1P*2*CLINIC*****XX*1234567893~HL*5*4*22*0~", piece);
         }
 
         [Fact]

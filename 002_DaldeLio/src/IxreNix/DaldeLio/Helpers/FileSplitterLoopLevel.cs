@@ -206,6 +206,7 @@ namespace IxreNix.DaldeLio.Helpers
             
             // Without numbered HL segments in the header, numbering starts at 1 and the first HL
             // has no parent.
+            var newHlIds = new Dictionary<string, string>();
             for (int i = 0; i < group.Count; i++)
             {
                 if (group[i].ID != "HL")
@@ -213,12 +214,11 @@ namespace IxreNix.DaldeLio.Helpers
                 // The source interchange keeps its own HL segments.
                 var segment = group[i] = group[i].Clone();
                 
-                segment[1] = (++lastHlSeg).ToString();
-                segment[2] = lastPntSeg == 0 ? "" : lastPntSeg.ToString();
-
-                // An HL whose child code is 1 becomes the parent for the HLs after it.
-                if (segment[4] == "1")
-                    lastPntSeg = lastHlSeg;
+                newHlIds[segment[1]] = (++lastHlSeg).ToString();
+                segment[1] = lastHlSeg.ToString();
+                // An HL whose parent (HL02) is in the group gets that parent's new number; the
+                // others hang under the header's last parent HL.
+                segment[2] = newHlIds.TryGetValue(segment[2], out var parent) ? parent : lastPntSeg == 0 ? "" : lastPntSeg.ToString();
 
             }
         }
