@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DaldeLio;
 using IxreNix.DaldeLio.Helpers;
 using IxreNix.Licensing;
@@ -128,6 +130,28 @@ namespace UnitTests._002
             var refused = Assert.Throws<TypeInitializationException>(() =>
                 FileSplitter.ProcessAndValidateInterchanges(new List<Interchange> { Build(2) }, false, false, false));
             Assert.IsType<LicenseException>(refused.InnerException);
+        }
+
+        [Fact]
+        public async Task SplitToDirectoriesCreatesTheMissingFoldersBeforeTheRefusal()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
+            {
+                var refused = Assert.Throws<TypeInitializationException>(() => FileSplitter.ProcessAndValidateInterchangesToDirectories(
+                    new List<Interchange> { Build(1) }, Path.Combine(root, "accepted"), Path.Combine(root, "rejected"), "in.edi", false, false, false));
+                Assert.IsType<LicenseException>(refused.InnerException);
+                var refusedAsync = await Assert.ThrowsAsync<AggregateException>(() => FileSplitter.ProcessAndValidateInterchangesToDirectoriesAsync(
+                    new List<Interchange> { Build(1) }, Path.Combine(root, "a", "accepted"), Path.Combine(root, "a", "rejected"), "in.edi", false, false, false));
+                Assert.IsType<LicenseException>(refusedAsync.InnerException.InnerException);
+
+                Assert.All(new[] { "accepted", "rejected", "a/accepted", "a/rejected" }, d => Assert.True(Directory.Exists(Path.Combine(root, d)), d));
+            }
+            finally
+            {
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
+            }
         }
     }
 }

@@ -433,10 +433,9 @@ namespace IxreNix.DaldeLio.Helpers
             List<Interchange> incomingInterchanges, string goodDirectoryPath, string badDirectoryPath, string fileName,
             bool updateInterchangeControlNumber, bool updateGroupControlNumber, bool updateTransactionSetControlNumber)
         {
-            // EnsureDirectoryExists creates the folder that contains the given path, not the path
-            // itself.
-            EnsureDirectoryExists(goodDirectoryPath);
-            EnsureDirectoryExists(badDirectoryPath);
+            // The paths are folders, so the folders themselves are created.
+            Directory.CreateDirectory(goodDirectoryPath);
+            Directory.CreateDirectory(badDirectoryPath);
 
             var goodFilePaths = new ConcurrentBag<string>();
             var badFilePaths = new ConcurrentBag<string>();
@@ -486,8 +485,8 @@ namespace IxreNix.DaldeLio.Helpers
             List<Interchange> incomingInterchanges, string goodDirectoryPath, string badDirectoryPath, string fileName,
             bool updateInterchangeControlNumber, bool updateGroupControlNumber, bool updateTransactionSetControlNumber)
         {
-            EnsureDirectoryExists(goodDirectoryPath);
-            EnsureDirectoryExists(badDirectoryPath);
+            Directory.CreateDirectory(goodDirectoryPath);
+            Directory.CreateDirectory(badDirectoryPath);
 
             var goodFilePaths = new List<string>();
             var badFilePaths = new List<string>();
