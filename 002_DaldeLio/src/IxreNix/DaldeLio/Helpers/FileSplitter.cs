@@ -510,12 +510,15 @@ namespace IxreNix.DaldeLio.Helpers
        bool updateInterchangeControlNumber = false, bool updateGroupControlNumber = false, bool updateTransactionSetControlNumber = false)
         {
             if (incomingInterchanges == null) throw new ArgumentNullException(nameof(incomingInterchanges), "Incoming interchanges list cannot be null.");
+            // Files left by an earlier call are removed, since each interchange appends to them.
+            if (File.Exists(goodFilePath)) File.Delete(goodFilePath);
+            if (File.Exists(badFilePath)) File.Delete(badFilePath);
             foreach (var incomingInterchange in incomingInterchanges)
             {
                 try
                 {
-                    // Every interchange writes to the same two file paths, and File.WriteAllText
-                    // replaces any existing file.
+                    // Every interchange writes to the same two file paths, each appending its
+                    // rebuilt interchange after those of the interchanges before it.
                     ProcessSingleInterchangeToDirectoriesWithGrouping(incomingInterchange, goodFilePath, badFilePath, fileName,
                         updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
                 }
@@ -652,13 +655,13 @@ namespace IxreNix.DaldeLio.Helpers
                 if (GoodTsGroup.Any())
                 {
                     var goodFile = BuildTransactionSets(GoodTsGroup, incomingInterchange, updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
-                    File.WriteAllText(goodFilePath, goodFile);
+                    File.AppendAllText(goodFilePath, goodFile);
                 }
 
                 if (BadTsGroup.Any())
                 {
                     var badFile = BuildTransactionSets(BadTsGroup, incomingInterchange, updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
-                    File.WriteAllText(badFilePath, badFile);
+                    File.AppendAllText(badFilePath, badFile);
                 }
             }
             catch (IOException ioEx)
