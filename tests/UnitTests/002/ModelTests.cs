@@ -127,6 +127,26 @@ namespace UnitTests._002
         }
 
         [Fact]
+        public void FindISASegmentsTakesNoHeaderFromAValueEndingInIsa()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                // One line, with the subscriber's first name LISA.
+                File.WriteAllText(path,
+                    "ISA*00*          *00*          *ZZ*SUBMITTER      *ZZ*PAYER          *240101*1200*^*00501*000000001*0*T*:~" +
+                    "GS*HC*SUBMITTER*PAYER*20240101*1200*1*X*005010X222A1~ST*837*0001*005010X222A1~NM1*IL*1*DOE*LISA****MI*123456789~" +
+                    "N3*1 ELM ST~N4*MIAMI*FL*33111~DMG*D8*19700101*M~NM1*PR*2*PAYER*****PI*12345~SE*7*0001~GE*1*1~IEA*1*000000001~");
+
+                Assert.Equal(new[] { "000000001" }, ISASegmentsFinder.FindISASegments(path).Select(isa => isa.InterchangeControlNumber));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void ControlNumberGeneratorsIssueRisingNumbers()
         {
             string first = TimeBasedControlNumberGenerator.GenerateInterchangeControlNumber();

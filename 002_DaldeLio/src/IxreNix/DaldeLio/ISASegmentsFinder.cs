@@ -141,9 +141,11 @@ public static class ISASegmentsFinder
         break;
       }
 
-      // Check if there is a potential element separator after "ISA"
+      // Check if there is a potential element separator after "ISA", and that "ISA" starts a
+      // segment rather than ends a value such as the name "LISA*"
       if (isaIndex + 3 < content.Length &&
-          PotentialElementSeparators.Contains(content[isaIndex + 3]))
+          PotentialElementSeparators.Contains(content[isaIndex + 3]) &&
+          (isaIndex == 0 || !char.IsLetterOrDigit(content[isaIndex - 1]) && content[isaIndex - 1] != content[isaIndex + 3]))
       {
         // A candidate running past the end of the buffer stops the scan. The text from this "ISA"
         // onward, including any later matches, is scanned again once more data arrives.
