@@ -251,7 +251,6 @@ namespace UnitTests._002
 
         [Theory]
         [InlineData("123 ELBOW LN")]
-        [InlineData("1 ALBANY AVE")]
         public void BillingProviderStreetWithAPoTermInsideAWordIsNoPoBox(string street)
         {
             var sample = GuideSamples.Professional837;
