@@ -1,6 +1,3 @@
-using System.Collections.Concurrent;
-using IxreNix.AuroraStandardsEditor.Helpers;
-
 namespace IxreNix.AuroraStandardsEditor
 {
     /// <summary>
