@@ -32,9 +32,7 @@ namespace IxreNix.Deidentifier.Generators
             var last = DeidentifierCatalog.ValueLists.FirstOrDefault(l => l.Key == "person.last_names")?.Values
                        ?? new[] { "Smith", "Johnson", "Davis" };
 
-            string f = Pick(first);
-            string l = Pick(last);
-            return $"{f} {l}";
+            return $"{Pick(first)} {Pick(last)}";
         }
 
         /// <summary>
