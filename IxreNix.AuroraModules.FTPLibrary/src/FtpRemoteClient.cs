@@ -309,8 +309,8 @@ namespace IxreNix.AuroraModules.FTPLibrary
             try
             {
                 // Errors from the size lookup are ignored, and only the -1 total reflects them.
-                var info0 = client!.GetObjectInfo(remotePath, false);
-                totalBytes = info0?.Size ?? -1;
+                var remoteItem = client!.GetObjectInfo(remotePath, false);
+                totalBytes = remoteItem?.Size ?? -1;
             }
             catch { }
 
