@@ -198,12 +198,10 @@ namespace IxreNix.AuroraModules.FTPLibrary
             {
                 try
                 {
-                    var result = client!.ListDirectory(path)
+                    return client!.ListDirectory(path)
                         .Where(f => f.Name != "." && f.Name != "..")
                         .Select(f => (IRemoteClientObject)new SftpClientObject(f))
                         .ToList();
-
-                    return result;
                 }
                 catch (Exception ex)
                 {
