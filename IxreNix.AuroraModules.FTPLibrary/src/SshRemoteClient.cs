@@ -41,7 +41,7 @@ namespace IxreNix.AuroraModules.FTPLibrary
 
         private void LogError(string message, Exception? exception = null)
         {
-            logger?.LogError(message, exception!);
+            logger?.LogError(message, exception);
         }
 
         // -------------------
