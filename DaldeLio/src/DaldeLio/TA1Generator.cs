@@ -135,18 +135,18 @@ namespace DaldeLio
                         var relevantErrors = (errors ?? Enumerable.Empty<IPositionalEDIError>())
                             .Where(e => e != null && e.Segment != null && (e.Segment.ID == "ISA" || e.Segment.ID == "IEA"))
                             .ToList();
-                        var errorCountExcludingISAIEA = relevantErrors.Count;
+                        var isaIeaErrorCount = relevantErrors.Count;
                         bool isAccepted;
                         // With a positive threshold, acceptance requires fewer errors than the
                         // threshold, so a threshold of 1 accepts only zero errors. The 999 instead
                         // uses less-than-or-equal.
                         if (MaximumAllowedErrorsCount > 0)
                         {
-                            isAccepted = errorCountExcludingISAIEA < MaximumAllowedErrorsCount;
+                            isAccepted = isaIeaErrorCount < MaximumAllowedErrorsCount;
                         }
                         else
                         {
-                            isAccepted = errorCountExcludingISAIEA == 0;
+                            isAccepted = isaIeaErrorCount == 0;
                         }
                         if (isAccepted)
                         {
