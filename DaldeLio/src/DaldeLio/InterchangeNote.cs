@@ -116,7 +116,7 @@ namespace DaldeLio
         /// Each value is a zero-padded three-digit string, so "7" would not match "007"; a new enum
         /// member also needs an entry here or lookups fall back to the unknown text.
         /// </summary>
-        private static readonly Dictionary<InterchangeNoteCodeEnum, string> _noteCodeDescriptions
+        private static readonly Dictionary<InterchangeNoteCodeEnum, string> _noteCodes
             = new Dictionary<InterchangeNoteCodeEnum, string>
         {
             { InterchangeNoteCodeEnum.NoError, "000" },
@@ -160,8 +160,8 @@ namespace DaldeLio
         {
             // Values outside the table, such as an int cast to the enum, give "Unknown code"
             // instead of throwing.
-            return _noteCodeDescriptions.TryGetValue(code, out var description)
-                ? description
+            return _noteCodes.TryGetValue(code, out var noteCode)
+                ? noteCode
                 : "Unknown code";
         }
     }
