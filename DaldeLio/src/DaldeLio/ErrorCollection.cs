@@ -201,8 +201,8 @@ namespace DaldeLio
             {
                 // Matches are copied into a list first because removing while enumerating errors
                 // would throw.
-                var codes = errors.Where(e => e != null && e.ComputeErrorCode() == code).ToList();
-                foreach (var e in codes)
+                var matches = errors.Where(e => e != null && e.ComputeErrorCode() == code).ToList();
+                foreach (var e in matches)
                 {
                     this.Remove(e);
                 }
