@@ -151,10 +151,10 @@ namespace DaldeLio
                     {
                         // Trim removes the separator only at the ends, so "3::" becomes "3". A "0"
                         // component or repetition, as the generator passes them, is kept: "3:0:0".
-                        var elementPositionInSegment_s = string.Join(CompositeSeparator, new string[] { ElementPositionInSegment, ComponentDataElementPositionInComposite, RepeatingDataElementPosition}).Trim(CompositeSeparator.ToCharArray());
+                        var position = string.Join(CompositeSeparator, new string[] { ElementPositionInSegment, ComponentDataElementPositionInComposite, RepeatingDataElementPosition}).Trim(CompositeSeparator.ToCharArray());
                         return GenerateSegment(new string[] {
                                                         this.SegmentID,
-                                                        elementPositionInSegment_s,
+                                                        position,
                                                         this.DataElementReferenceNumber,
                                                         ImplementationDataElementSyntaxErrorCodeDictionary[this.ImplementationDataElementSyntaxErrorCode],
                                                         this.CopyOfBadDataElement});
