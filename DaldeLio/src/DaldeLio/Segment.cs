@@ -60,8 +60,8 @@ namespace DaldeLio
         /// </summary>
         public override string ToString()
         {
-            string delim2 = "*";
-            int totalCapacity = Elements.Sum(e => e.Length) + Math.Max(Elements.Count - 1, 0) * delim2.Length + 2 + LineNumber.ToString().Length; // Adding brackets and line number
+            string delimiter = "*";
+            int totalCapacity = Elements.Sum(e => e.Length) + Math.Max(Elements.Count - 1, 0) * delimiter.Length + 2 + LineNumber.ToString().Length; // Adding brackets and line number
             var combined = new char[totalCapacity];
 
             unsafe
@@ -95,9 +95,9 @@ namespace DaldeLio
 
                         if (i < Elements.Count - 1) // Add delimiter between elements
                         {
-                            fixed (char* pDelim = delim2)
+                            fixed (char* pDelim = delimiter)
                             {
-                                for (int j = 0; j < delim2.Length; j++)
+                                for (int j = 0; j < delimiter.Length; j++)
                                 {
                                     *pCur = pDelim[j];
                                     pCur++;
@@ -160,8 +160,8 @@ namespace DaldeLio
         public string Line()
         {
             // Interchange must be set. Elements are joined with the file's element separator.
-            string delim2 = this.Interchange.ES.ToString();
-            int totalCapacity = Elements.Sum(e => e.Length) + Math.Max(Elements.Count - 1, 0) * delim2.Length;
+            string delimiter = this.Interchange.ES.ToString();
+            int totalCapacity = Elements.Sum(e => e.Length) + Math.Max(Elements.Count - 1, 0) * delimiter.Length;
             var combined = new char[totalCapacity];
 
             unsafe
@@ -182,11 +182,11 @@ namespace DaldeLio
                             }
                         }
 
-                        if (i < Elements.Count - 1) // Add delimiter2 between elements
+                        if (i < Elements.Count - 1) // Add delimiter between elements
                         {
-                            fixed (char* pDelim = delim2)
+                            fixed (char* pDelim = delimiter)
                             {
-                                for (int j = 0; j < delim2.Length; j++)
+                                for (int j = 0; j < delimiter.Length; j++)
                                 {
                                     *pCur = pDelim[j];
                                     pCur++;
