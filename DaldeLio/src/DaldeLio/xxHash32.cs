@@ -82,12 +82,12 @@ namespace DaldeLio
             return hash;
         }
 
-        private static uint Round(uint seed, uint input)
+        private static uint Round(uint acc, uint input)
         {
-            seed += input * PRIME32_2;
-            seed = RotateLeft(seed, 13);
-            seed *= PRIME32_1;
-            return seed;
+            acc += input * PRIME32_2;
+            acc = RotateLeft(acc, 13);
+            acc *= PRIME32_1;
+            return acc;
         }
 
         private static uint RotateLeft(uint value, int count)
