@@ -43,9 +43,7 @@ namespace DaldeLio.CommonSegments
         /// </summary>
         public override Segment Clone()
         {
-            GE_Segment newSegment = new GE_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
-
-            return newSegment;
+            return new GE_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
         }
 
     }

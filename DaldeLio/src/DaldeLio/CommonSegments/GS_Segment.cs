@@ -95,9 +95,7 @@ namespace DaldeLio.CommonSegments
         /// </summary>
         public override Segment Clone()
         {
-            GS_Segment newSegment = new GS_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
-
-            return newSegment;
+            return new GS_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
         }
 
     }

@@ -63,9 +63,7 @@ namespace DaldeLio.CommonSegments
         /// </summary>
         public override Segment Clone()
         {
-            IEA_Segment newSegment = new IEA_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
-
-            return newSegment;
+            return new IEA_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
         }
 
 

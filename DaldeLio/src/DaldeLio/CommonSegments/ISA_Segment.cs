@@ -147,9 +147,7 @@ namespace DaldeLio.CommonSegments
         /// </summary>
         public override Segment Clone()
         {
-            ISA_Segment newSegment = new ISA_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
-
-            return newSegment;
+            return new ISA_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
         }
 
     }

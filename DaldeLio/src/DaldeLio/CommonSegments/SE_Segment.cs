@@ -55,9 +55,7 @@ namespace DaldeLio.CommonSegments
         /// </summary>
         public override Segment Clone()
         {
-            SE_Segment newSegment = new SE_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
-
-            return newSegment;
+            return new SE_Segment(this.Elements.ToArray(), this.LineNumber, this.SegmentOffset, this.Interchange, this.FunctionalGroup, this.TransactionSet, this.SegmentStandard);
         }
 
     }
