@@ -54,13 +54,11 @@ namespace DaldeLio
             }
 
             // Compose final code
-            var finalCode = EdiErrorCodeComposer.Compose(
+            return EdiErrorCodeComposer.Compose(
                 SegmentStandard.TransactionSet.ID,
                 SNIPLevel,
                 this.ErrorCodeEnum
             );
-
-            return finalCode;
         }
 
 
