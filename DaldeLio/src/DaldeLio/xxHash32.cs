@@ -101,8 +101,7 @@ namespace DaldeLio
         {
             // Encodes as UTF-8, so equal strings always give equal hashes; a null input is not
             // handled here.
-            byte[] bytes = Encoding.UTF8.GetBytes(input);
-            return ComputeHash(bytes, seed);
+            return ComputeHash(Encoding.UTF8.GetBytes(input), seed);
         }
     }
 }
