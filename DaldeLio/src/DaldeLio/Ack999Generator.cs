@@ -244,8 +244,8 @@ namespace DaldeLio
                     /// </summary>
                     public IK3 GenerateIK3(IPositionalEDIError error)
                     {
-                        var Seg = (Segment)error.Segment;
-                        var response = new IK3(Fg.Interchange.Delimiters.ElementSeparator.ToString(), Seg.ID, Seg.Position.ToString(), ImplementationSegmentSyntaxErrorCodeEnum.SegmentNotInProperSequence, Seg.GetLoopId());
+                        var segment = (Segment)error.Segment;
+                        var response = new IK3(Fg.Interchange.Delimiters.ElementSeparator.ToString(), segment.ID, segment.Position.ToString(), ImplementationSegmentSyntaxErrorCodeEnum.SegmentNotInProperSequence, segment.GetLoopId());
                         string code = string.Empty;
                         switch (error)
                         {
@@ -336,10 +336,10 @@ namespace DaldeLio
                     {
                         int MAC = transactionSet.ST.TrailerMAC ?? 0;
                         int count = transactionSet.Segments.Count(s => (s != transactionSet.ST) && (s.ID != "SE")) + 2; int SECount = ((InterchangeNumberOfSegments)(((SE_Segment)transactionSet.SE).NumberOfIncludedSegments)).value;
-                        UInt32? SE01 = ((InterchangeControlNumber_SE)(((SE_Segment)transactionSet.SE).TransactionSetControlNumber))?.value;
-                        string TK = ((InterchangeControlNumber_ST)transactionSet.ST.Elements[2]).value;
-                        // STC is null for a transaction set without MAC data.
-                        string STC = ((InterchangeControlNumber_ST)transactionSet.MAC?.DecryptedMACFieldSegment?.Elements[0])?.value;
+                        UInt32? seControlNumber = ((InterchangeControlNumber_SE)(((SE_Segment)transactionSet.SE).TransactionSetControlNumber))?.value;
+                        string stControlNumberText = ((InterchangeControlNumber_ST)transactionSet.ST.Elements[2]).value;
+                        // macControlNumberText is null for a transaction set without MAC data.
+                        string macControlNumberText = ((InterchangeControlNumber_ST)transactionSet.MAC?.DecryptedMACFieldSegment?.Elements[0])?.value;
 
                         IK5.TransactionSetAcknowledgmentCodeEnum code;
                         if (errors.Any(e => e.Segment.TransactionSet == transactionSet))
@@ -352,20 +352,20 @@ namespace DaldeLio
                         // Collects mismatch markers as a string, which are then tested with
                         // Contains. The marker "16" also contains no "3" or "4", so each check
                         // stays separate.
-                        string err="";
+                        string mismatches="";
                         if(count != SECount)
                         {
-                            err = "4";
+                            mismatches = "4";
                         }
 
-                        if(!UInt32.TryParse(TK, out var stControlNumber) || stControlNumber != SE01)
+                        if(!UInt32.TryParse(stControlNumberText, out var stControlNumber) || stControlNumber != seControlNumber)
                         {
-                            err += "3";
+                            mismatches += "3";
                         }
 
-                        if (STC != null && (!int.TryParse(STC, out var macControlNumber) || macControlNumber != MAC))
+                        if (macControlNumberText != null && (!int.TryParse(macControlNumberText, out var macControlNumber) || macControlNumber != MAC))
                         {
-                            err += "16";
+                            mismatches += "16";
                         }
 
                         // accept when the remaining errors are ignored or within the allowed count
@@ -374,15 +374,15 @@ namespace DaldeLio
                             // Rejection is overridden only when the remaining errors for this set,
                             // segment errors included, are within MaximumAllowedErrorsCount. With 0,
                             // only an empty remainder is accepted.
-                            var nonStruct = FilterErrorsByIgnoredCodes(errors)
+                            var remaining = FilterErrorsByIgnoredCodes(errors)
                                              .Where(e => e.Segment?.TransactionSet == transactionSet)
                                              .ToList();
                             // IgnoredErrorCodes is never null after construction, so this
                             // condition is always true.
                             if (IgnoredErrorCodes != null || MaximumAllowedErrorsCount > 0)
                             {
-                                bool _ok = nonStruct.Count <= (MaximumAllowedErrorsCount > 0 ? MaximumAllowedErrorsCount : 0);
-                                if (_ok)
+                                bool withinAllowed = remaining.Count <= (MaximumAllowedErrorsCount > 0 ? MaximumAllowedErrorsCount : 0);
+                                if (withinAllowed)
                                     code = IK5.TransactionSetAcknowledgmentCodeEnum.Accepted;
                             }
                         }
@@ -391,13 +391,13 @@ namespace DaldeLio
                         // accepted by its errors carries the code none, which serializes to an
                         // empty element; the mismatch codes go in elements 2–4.
                         var response = new IK5(Fg.Interchange.Delimiters.ElementSeparator.ToString(),
-                                               err != "" ? IK5.TransactionSetAcknowledgmentCodeEnum.Rejected : code,
+                                               mismatches != "" ? IK5.TransactionSetAcknowledgmentCodeEnum.Rejected : code,
                                                code == IK5.TransactionSetAcknowledgmentCodeEnum.Accepted ? IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.none : IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.SegmentsInError);
-                        if (err.Contains("4"))
+                        if (mismatches.Contains("4"))
                             response.ImplementationTransactionSetSyntaxErrorCode2 = IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.SegmentCountMismatch;
-                        if (err.Contains("3"))
+                        if (mismatches.Contains("3"))
                             response.ImplementationTransactionSetSyntaxErrorCode3 = IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.TransactionSetControlNumberMismatch;
-                        if (err.Contains("16"))
+                        if (mismatches.Contains("16"))
                             response.ImplementationTransactionSetSyntaxErrorCode4 = IK5.ImplementationTransactionSetSyntaxErrorCodeEnum.MessageAuthenticationCodeFailed;
                         return response;
                     }
@@ -408,16 +408,16 @@ namespace DaldeLio
                     /// </summary>
                     public AK9 GenerateAK9Segment(FunctionalGroup transactionSet, List<IPositionalEDIError> errors)
                     {
-                        string CpE = transactionSet.Interchange.Delimiters.ElementSeparator.ToString();
-                        var FG = transactionSet.Interchange.FunctionalGroups.Where(f => f.GS.Elements[1] == transactionSet.GS.Elements[1]);
-                        int TSCount = transactionSet.TransactionSets.Count; int?[] GECounts = FG.Select(f => ((InterchangeNumberOfTransactionSets)((GE_Segment)f.GE).NumberOfTransactionSetsIncluded).value).ToArray();
+                        string elementSeparator = transactionSet.Interchange.Delimiters.ElementSeparator.ToString();
+                        var sameCodeGroups = transactionSet.Interchange.FunctionalGroups.Where(f => f.GS.Elements[1] == transactionSet.GS.Elements[1]);
+                        int TSCount = transactionSet.TransactionSets.Count; int?[] GECounts = sameCodeGroups.Select(f => ((InterchangeNumberOfTransactionSets)((GE_Segment)f.GE).NumberOfTransactionSetsIncluded).value).ToArray();
                         int count = TSCount;
                         int GECount = GECounts.Where(i => count == i).Count();
                         FunctionalGroupSyntaxErrorCodeEnum FunctionalGroupSyntaxError;
                         FunctionalGroupAcknowledgmentCodeEnum code = FunctionalGroupAcknowledgmentCodeEnum.Rejected;
-                        var MAC = errors.Where(e => e.Segment == transactionSet.MAC && e.GetType() != typeof(SegmentError));
-                        var MACm = MAC.Where(e => e is MACFieldValueMismatchError);
-                        IEnumerable<IPositionalEDIError> ste = Enumerable.Empty<IPositionalEDIError>();
+                        var macErrors = errors.Where(e => e.Segment == transactionSet.MAC && e.GetType() != typeof(SegmentError));
+                        var macMismatchErrors = macErrors.Where(e => e is MACFieldValueMismatchError);
+                        IEnumerable<IPositionalEDIError> segmentErrors = Enumerable.Empty<IPositionalEDIError>();
                         bool neverRejected = false;
                         // The group is accepted outright when no error belongs to any of its
                         // transaction sets.
@@ -431,15 +431,15 @@ namespace DaldeLio
                             FunctionalGroupSyntaxError = FunctionalGroupSyntaxErrorCodeEnum.GroupControlNumberViolatesSyntax;
                             // Errors on the MAC segment do not reject the group when every one of
                             // them is a MACFieldValueMismatchError.
-                            neverRejected = MACm.Count() != 0 && (MAC.Count() == MACm.Count());
-                            if ((ste = errors.Where(e => e.GetType() == typeof(SegmentError))).Count() != 0)
+                            neverRejected = macMismatchErrors.Count() != 0 && (macErrors.Count() == macMismatchErrors.Count());
+                            if ((segmentErrors = errors.Where(e => e.GetType() == typeof(SegmentError))).Count() != 0)
                             {
                                 // A missing anchor segment returns a rejection at once with zero
                                 // received and zero accepted, skipping the GE checks and the
                                 // tolerance override.
-                                if (ste.Any(e => e is MissingSegmentErrorAnchor || e is SegmentNotReceivedError && ((SegmentNotReceivedError)e).IsAnchorError))
+                                if (segmentErrors.Any(e => e is MissingSegmentErrorAnchor || e is SegmentNotReceivedError && ((SegmentNotReceivedError)e).IsAnchorError))
                                 {
-                                    return new AK9(CpE,
+                                    return new AK9(elementSeparator,
                                                FunctionalGroupAcknowledgmentCodeEnum.Rejected,
                                                count,
                                                0,
@@ -505,8 +505,8 @@ namespace DaldeLio
                                                    .ToList();
                                 if (IgnoredErrorCodes != null || MaximumAllowedErrorsCount > 0)
                                 {
-                                    bool _ok = remaining.Count <= (MaximumAllowedErrorsCount > 0 ? MaximumAllowedErrorsCount : 0);
-                                    if (_ok)
+                                    bool withinAllowed = remaining.Count <= (MaximumAllowedErrorsCount > 0 ? MaximumAllowedErrorsCount : 0);
+                                    if (withinAllowed)
                                     {
                                         code = FunctionalGroupAcknowledgmentCodeEnum.Accepted;
                                         FunctionalGroupSyntaxError = FunctionalGroupSyntaxErrorCodeEnum.None;
@@ -520,7 +520,7 @@ namespace DaldeLio
                         // The accepted sets are those of this group whose IK5 is Accepted.
                         NumberOfAcceptedTransactionSets = transactionSet.TransactionSets.Count(ts => GenerateIK5(ts, errors).TransactionSetAcknowledgmentCode == IK5.TransactionSetAcknowledgmentCodeEnum.Accepted);
 
-                        var response = new AK9(CpE,
+                        var response = new AK9(elementSeparator,
                                                code,
                                                NumberOfTransactionSetsIncluded,
                                                NumberOfReceivedTransactionSets,
