@@ -187,7 +187,7 @@ namespace DaldeLio
                         // only to the second.
                         ResponseControlNumber = ("999" + DateTime.Now.ToString("HHmmss"));
                         var GS = transactionSet.GS;
-                        var response = new GS_Segment(GS.Elements.ToArray(),
+                        return new GS_Segment(GS.Elements.ToArray(),
                                                         1,
                                                         7,
                                                         1,
@@ -200,7 +200,6 @@ namespace DaldeLio
                                                         ResponseControlNumber,
                                                         GS.ResponsibleAgencyCode,
                                                         GS.VersionReleaseIndustryIdentifierCode);
-                        return response;
                     }
 
                     public AK1 GenerateAK1Segment(FunctionalGroup transactionSet, string GS_ID, List<IPositionalEDIError> errors, InterchangeNoteCodeEnum defaultRejectionNoteCode = InterchangeNoteCodeEnum.InvalidInterchangeContent)
@@ -225,8 +224,7 @@ namespace DaldeLio
 
                     public AK2 GenerateAK2(TransactionSet transactionSet)
                     {
-                        var response = new AK2(Fg.Interchange.Delimiters.ElementSeparator.ToString(), transactionSet.ST.TransactionSetIdentifierCode.ToString(), ((InterchangeControlNumber_ST)transactionSet.ST.Elements[2]).value);
-                        return response;
+                        return new AK2(Fg.Interchange.Delimiters.ElementSeparator.ToString(), transactionSet.ST.TransactionSetIdentifierCode.ToString(), ((InterchangeControlNumber_ST)transactionSet.ST.Elements[2]).value);
                     }
 
                     public Loop2100 GenerateLoop2100(IPositionalEDIError error, string ElementSeparator)
@@ -520,13 +518,12 @@ namespace DaldeLio
                         // The accepted sets are those of this group whose IK5 is Accepted.
                         NumberOfAcceptedTransactionSets = transactionSet.TransactionSets.Count(ts => GenerateIK5(ts, errors).TransactionSetAcknowledgmentCode == IK5.TransactionSetAcknowledgmentCodeEnum.Accepted);
 
-                        var response = new AK9(elementSeparator,
+                        return new AK9(elementSeparator,
                                                code,
                                                NumberOfTransactionSetsIncluded,
                                                NumberOfReceivedTransactionSets,
                                                NumberOfAcceptedTransactionSets,
                                                FunctionalGroupSyntaxError);
-                        return response;
                     }
                     public IEA_Segment GenerateIEASegment(FunctionalGroup transactionSet, ISA_Segment ISA)
                     {
