@@ -155,10 +155,10 @@ namespace DaldeLio
                     /// Writes the delimiters onto the input ISA object before copying its elements,
                     /// so the input interchange is changed too.
                     /// </summary>
-                    public ISA_Segment GenerateISASegment(FunctionalGroup transactionSet, out string ResponseControlNumber)
+                    public ISA_Segment GenerateISASegment(FunctionalGroup functionalGroup, out string ResponseControlNumber)
                     {
-                        var ISA = transactionSet.Interchange.ISA;
-                        ISA.Sep = transactionSet.Interchange.Delimiters;
+                        var ISA = functionalGroup.Interchange.ISA;
+                        ISA.Sep = functionalGroup.Interchange.Delimiters;
                         ISA_Segment response;
                         response = new ISA_Segment(ISA.Elements.ToArray(),
                                                     9,
@@ -181,12 +181,12 @@ namespace DaldeLio
                         return response;
                     }
 
-                    public GS_Segment GenerateGSSegment(FunctionalGroup transactionSet, out string ResponseControlNumber, string InterchangeControlNumber = "0001")
+                    public GS_Segment GenerateGSSegment(FunctionalGroup functionalGroup, out string ResponseControlNumber, string InterchangeControlNumber = "0001")
                     {
                         // The group control number is "999" followed by HHmmss, so it is unique
                         // only to the second.
                         ResponseControlNumber = ("999" + DateTime.Now.ToString("HHmmss"));
-                        var GS = transactionSet.GS;
+                        var GS = functionalGroup.GS;
                         return new GS_Segment(GS.Elements.ToArray(),
                                                         1,
                                                         7,
@@ -202,12 +202,12 @@ namespace DaldeLio
                                                         GS.VersionReleaseIndustryIdentifierCode);
                     }
 
-                    public AK1 GenerateAK1Segment(FunctionalGroup transactionSet, string GS_ID, List<IPositionalEDIError> errors, InterchangeNoteCodeEnum defaultRejectionNoteCode = InterchangeNoteCodeEnum.InvalidInterchangeContent)
+                    public AK1 GenerateAK1Segment(FunctionalGroup functionalGroup, string GS_ID, List<IPositionalEDIError> errors, InterchangeNoteCodeEnum defaultRejectionNoteCode = InterchangeNoteCodeEnum.InvalidInterchangeContent)
                     {
-                        return new AK1(transactionSet.Interchange.ES.ToString(),
-                                        transactionSet.GS.Elements[1],
-                                        transactionSet.GS.Elements[6],
-                                        transactionSet.GS.VersionReleaseIndustryIdentifierCode);
+                        return new AK1(functionalGroup.Interchange.ES.ToString(),
+                                        functionalGroup.GS.Elements[1],
+                                        functionalGroup.GS.Elements[6],
+                                        functionalGroup.GS.VersionReleaseIndustryIdentifierCode);
                     }
                     /// <summary>
                     /// The list is filtered again here, so a caller passing raw errors still has
@@ -404,22 +404,22 @@ namespace DaldeLio
                     /// Counts the transaction sets of this group, and compares its GE01 with that
                     /// count.
                     /// </summary>
-                    public AK9 GenerateAK9Segment(FunctionalGroup transactionSet, List<IPositionalEDIError> errors)
+                    public AK9 GenerateAK9Segment(FunctionalGroup functionalGroup, List<IPositionalEDIError> errors)
                     {
-                        string elementSeparator = transactionSet.Interchange.Delimiters.ElementSeparator.ToString();
-                        var sameCodeGroups = transactionSet.Interchange.FunctionalGroups.Where(f => f.GS.Elements[1] == transactionSet.GS.Elements[1]);
-                        int TSCount = transactionSet.TransactionSets.Count; int?[] GECounts = sameCodeGroups.Select(f => ((InterchangeNumberOfTransactionSets)((GE_Segment)f.GE).NumberOfTransactionSetsIncluded).value).ToArray();
+                        string elementSeparator = functionalGroup.Interchange.Delimiters.ElementSeparator.ToString();
+                        var sameCodeGroups = functionalGroup.Interchange.FunctionalGroups.Where(f => f.GS.Elements[1] == functionalGroup.GS.Elements[1]);
+                        int TSCount = functionalGroup.TransactionSets.Count; int?[] GECounts = sameCodeGroups.Select(f => ((InterchangeNumberOfTransactionSets)((GE_Segment)f.GE).NumberOfTransactionSetsIncluded).value).ToArray();
                         int count = TSCount;
                         int GECount = GECounts.Where(i => count == i).Count();
                         FunctionalGroupSyntaxErrorCodeEnum FunctionalGroupSyntaxError;
                         FunctionalGroupAcknowledgmentCodeEnum code = FunctionalGroupAcknowledgmentCodeEnum.Rejected;
-                        var macErrors = errors.Where(e => e.Segment == transactionSet.MAC && e.GetType() != typeof(SegmentError));
+                        var macErrors = errors.Where(e => e.Segment == functionalGroup.MAC && e.GetType() != typeof(SegmentError));
                         var macMismatchErrors = macErrors.Where(e => e is MACFieldValueMismatchError);
                         IEnumerable<IPositionalEDIError> segmentErrors = Enumerable.Empty<IPositionalEDIError>();
                         bool neverRejected = false;
                         // The group is accepted outright when no error belongs to any of its
                         // transaction sets.
-                        if (!errors.Any(e => transactionSet.TransactionSets.Contains(e.Segment.TransactionSet)))
+                        if (!errors.Any(e => functionalGroup.TransactionSets.Contains(e.Segment.TransactionSet)))
                         {
                             code = FunctionalGroupAcknowledgmentCodeEnum.Accepted;
                             FunctionalGroupSyntaxError = FunctionalGroupSyntaxErrorCodeEnum.None;
@@ -458,11 +458,11 @@ namespace DaldeLio
                         }
                         string GE01_Matches = "n";
                         bool GE02_Matches = false;
-                        if (transactionSet.GE != null)
+                        if (functionalGroup.GE != null)
                         {
-                            var geCount = ((InterchangeNumberOfTransactionSets)((GE_Segment)transactionSet.GE).NumberOfTransactionSetsIncluded).value;
-                            var geControl = ((GSNumber_GE)((GE_Segment)transactionSet.GE).FunctionGroupControlNumber).value;
-                            var gsControl = ((GSNumber_GS)transactionSet.GS.Elements[6]).value;
+                            var geCount = ((InterchangeNumberOfTransactionSets)((GE_Segment)functionalGroup.GE).NumberOfTransactionSetsIncluded).value;
+                            var geControl = ((GSNumber_GE)((GE_Segment)functionalGroup.GE).FunctionGroupControlNumber).value;
+                            var gsControl = ((GSNumber_GS)functionalGroup.GS.Elements[6]).value;
                             if (geCount == count)
                                 GE01_Matches = "y";
                             if (geControl == gsControl)
@@ -499,7 +499,7 @@ namespace DaldeLio
                                 // The remainder is counted over this group's transaction sets,
                                 // segment errors included.
                                 var remaining = FilterErrorsByIgnoredCodes(errors)
-                                                   .Where(e => transactionSet.TransactionSets.Contains(e.Segment.TransactionSet))
+                                                   .Where(e => functionalGroup.TransactionSets.Contains(e.Segment.TransactionSet))
                                                    .ToList();
                                 if (IgnoredErrorCodes != null || MaximumAllowedErrorsCount > 0)
                                 {
@@ -516,7 +516,7 @@ namespace DaldeLio
                         NumberOfTransactionSetsIncluded = TSCount;
                         NumberOfReceivedTransactionSets = TSCount;
                         // The accepted sets are those of this group whose IK5 is Accepted.
-                        NumberOfAcceptedTransactionSets = transactionSet.TransactionSets.Count(ts => GenerateIK5(ts, errors).TransactionSetAcknowledgmentCode == IK5.TransactionSetAcknowledgmentCodeEnum.Accepted);
+                        NumberOfAcceptedTransactionSets = functionalGroup.TransactionSets.Count(ts => GenerateIK5(ts, errors).TransactionSetAcknowledgmentCode == IK5.TransactionSetAcknowledgmentCodeEnum.Accepted);
 
                         return new AK9(elementSeparator,
                                                code,
@@ -525,7 +525,7 @@ namespace DaldeLio
                                                NumberOfAcceptedTransactionSets,
                                                FunctionalGroupSyntaxError);
                     }
-                    public IEA_Segment GenerateIEASegment(FunctionalGroup transactionSet, ISA_Segment ISA)
+                    public IEA_Segment GenerateIEASegment(FunctionalGroup functionalGroup, ISA_Segment ISA)
                     {
                         return new IEA_Segment(new string[]{
                                                             "IEA",
