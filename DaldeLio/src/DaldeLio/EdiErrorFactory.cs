@@ -275,12 +275,12 @@ namespace DaldeLio
                                 $"{element.ToString("seg-index-f")} with value \"{value}\" has invalid value!\r\n" +
                                 $"Allowed values are {string.Join(", ", element.AllowedValues)}!", fieldIndex, subFieldIndex, EDIGenerator.Ack999Line.Components.IK4.ImplementationDataElementSyntaxErrorCodeEnum.InvalidCodeValue, errorCodeEnum: ErrorCodeEnum.SubFieldHasInvalidValue);
             /// <summary>
-            /// The maxRep parameter holds the occurrence count actually found. The limit printed
-            /// comes from segment.SegmentStandard.MaxRepetition, so SegmentStandard must be set.
+            /// The limit printed comes from segment.SegmentStandard.MaxRepetition, so SegmentStandard
+            /// must be set.
             /// </summary>
-            public static EdiError CreateSegmentExceededMaxRepetitionError(Segment segment, int maxRep) =>
+            public static EdiError CreateSegmentExceededMaxRepetitionError(Segment segment, int occurrences) =>
                EdiSegmentErrorInitializer(segment, $"Segment {segment.ToString()} exceeded maximum repetition of " +
-               $"{segment.SegmentStandard.MaxRepetition} and was found to exist {maxRep} times!", EDIGenerator.Ack999Line.Components.IK3.ImplementationSegmentSyntaxErrorCodeEnum.SegmentExceedsMaximumUse, errorCodeEnum: ErrorCodeEnum.SegmentExceededMaxRepetition);
+               $"{segment.SegmentStandard.MaxRepetition} and was found to exist {occurrences} times!", EDIGenerator.Ack999Line.Components.IK3.ImplementationSegmentSyntaxErrorCodeEnum.SegmentExceedsMaximumUse, errorCodeEnum: ErrorCodeEnum.SegmentExceededMaxRepetition);
             /// <summary>
             /// This bypasses the initializer and sets no InterchangeNoteCode. The error is anchored
             /// to nearSegment, because a missing loop has no segment of its own. location is
