@@ -321,7 +321,7 @@ namespace IxreNix.DaldeLio.CodeSets
 				var parts = range.Split(':');
 				// A piece with any letter is taken as a Canadian code and is not parsed as a
 				// number.
-				if (IsAlphanumeric(parts[0]))
+				if (ContainsLetter(parts[0]))
 				{
 					// Handle Canadian postal codes
 					if (parts.Length == 2)
@@ -359,7 +359,7 @@ namespace IxreNix.DaldeLio.CodeSets
 			return zipCodes;
 		}
 
-		private bool IsAlphanumeric(string value)
+		private bool ContainsLetter(string value)
 		{
 			foreach (char c in value)
 			{
