@@ -58,10 +58,10 @@ public static class ISASegmentsFinder
         char[] buffer = new char[BufferSize];
         while (!sr.EndOfStream)
         {
-          int bytesRead;
+          int charsRead;
           try
           {
-            bytesRead = sr.Read(buffer, 0, buffer.Length);
+            charsRead = sr.Read(buffer, 0, buffer.Length);
           }
           catch (IOException ioEx)
           {
@@ -69,12 +69,12 @@ public static class ISASegmentsFinder
             continue;
           }
 
-          if (bytesRead == 0)
+          if (charsRead == 0)
           {
             break;
           }
 
-          accumulatedContent.Append(buffer, 0, bytesRead);
+          accumulatedContent.Append(buffer, 0, charsRead);
 
           // The carried-over tail is rescanned together with the new chunk, so an "ISA" split
           // across two 4096-character reads is still found.
@@ -196,9 +196,9 @@ public static class ISASegmentsFinder
     {
       // Null characters are removed after cutting, so a candidate containing them becomes shorter
       // than 105 characters.
-      foreach (char teststring in BytesBlockTrash)
+      foreach (char trashChar in BytesBlockTrash)
       {
-        input = input.Replace(teststring.ToString(), string.Empty);
+        input = input.Replace(trashChar.ToString(), string.Empty);
       }
       return input;
     }
