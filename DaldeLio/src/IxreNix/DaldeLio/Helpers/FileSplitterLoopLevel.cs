@@ -198,11 +198,11 @@ namespace IxreNix.DaldeLio.Helpers
         private static void HandleHLIndexing(List<Segment> segmentsBefore, List<Segment> group)
         {
             // Element 4 is the child code; a value other than 0 marks an HL that can be a parent.
-            var lastPnt = segmentsBefore.LastOrDefault(s => s.ID == "HL" && s[4] != "0");
-            _ = int.TryParse(lastPnt?.Elements[1], out var lastPntSeg);
+            var lastParentHl = segmentsBefore.LastOrDefault(s => s.ID == "HL" && s[4] != "0");
+            _ = int.TryParse(lastParentHl?.Elements[1], out var lastParentHlNumber);
             
             var lastHl = segmentsBefore.LastOrDefault(s => s.ID == "HL");
-            _ = int.TryParse(lastHl?.Elements[1], out var lastHlSeg);
+            _ = int.TryParse(lastHl?.Elements[1], out var lastHlNumber);
             
             // Without numbered HL segments in the header, numbering starts at 1 and the first HL
             // has no parent.
@@ -214,11 +214,11 @@ namespace IxreNix.DaldeLio.Helpers
                 // The source interchange keeps its own HL segments.
                 var segment = group[i] = group[i].Clone();
                 
-                newHlIds[segment[1]] = (++lastHlSeg).ToString();
-                segment[1] = lastHlSeg.ToString();
+                newHlIds[segment[1]] = (++lastHlNumber).ToString();
+                segment[1] = lastHlNumber.ToString();
                 // An HL whose parent (HL02) is in the group gets that parent's new number; the
                 // others hang under the header's last parent HL.
-                segment[2] = newHlIds.TryGetValue(segment[2], out var parent) ? parent : lastPntSeg == 0 ? "" : lastPntSeg.ToString();
+                segment[2] = newHlIds.TryGetValue(segment[2], out var parent) ? parent : lastParentHlNumber == 0 ? "" : lastParentHlNumber.ToString();
 
             }
         }
