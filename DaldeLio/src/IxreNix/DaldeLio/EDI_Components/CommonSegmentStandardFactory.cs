@@ -44,10 +44,10 @@ namespace IxreNix.DaldeLio.EDI_Components
         /// transaction types share SegmentStandard instances. Changing a standard for one type
         /// cannot change another.
         /// </summary>
-        static void InitializeCommonSegments(CommonSegmentStandardTypeEnum t)
+        static void InitializeCommonSegments(CommonSegmentStandardTypeEnum segmentType)
         {
             var isa = ISASegmentStandardGenerator();
-            var gs = GSSegmentStandardGenerator(t);
+            var gs = GSSegmentStandardGenerator(segmentType);
             var ge = GESegmentStandardGenerator();
             var iea = IEASegmentStandardGenerator();
 
@@ -71,7 +71,7 @@ namespace IxreNix.DaldeLio.EDI_Components
 
             // Dictionary.Add throws ArgumentException if the same type is initialized twice. Each
             // type must therefore appear only once in the static constructor.
-            SegmentStandards.Add(t, new Dictionary<CommonSegmentEnum, SegmentStandard>()
+            SegmentStandards.Add(segmentType, new Dictionary<CommonSegmentEnum, SegmentStandard>()
             {
                 { CommonSegmentEnum.ISA, isa },
                 { CommonSegmentEnum.GS, gs },
