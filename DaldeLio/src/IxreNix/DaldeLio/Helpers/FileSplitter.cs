@@ -204,9 +204,9 @@ namespace IxreNix.DaldeLio.Helpers
                 // Iterate through each transaction set within the functional group.
                 foreach (var ts in fg.TransactionSets)
                 {
-                    var ts_ = BuildTransactionSet(ts, fg, interchange,
+                    var tsWithMetadata = BuildTransactionSet(ts, fg, interchange,
                         updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
-                    results.Add(ts_);
+                    results.Add(tsWithMetadata);
                 }
             }
 
@@ -233,9 +233,9 @@ namespace IxreNix.DaldeLio.Helpers
                     // Sequential processing of Transaction Sets within each Functional Group
                     foreach (var ts in fg.TransactionSets)
                     {
-                        var ts_ = BuildTransactionSet(ts, fg, interchange,
+                        var tsWithMetadata = BuildTransactionSet(ts, fg, interchange,
                             updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
-                        results.Add(ts_);
+                        results.Add(tsWithMetadata);
                     }
                 });
             });
@@ -254,9 +254,9 @@ namespace IxreNix.DaldeLio.Helpers
                 // Iterate through each transaction set within the functional group.
                 foreach (var ts in fg.TransactionSets)
                 {
-                    var ts_ = BuildTransactionSet(ts, fg, interchange,
+                    var tsWithMetadata = BuildTransactionSet(ts, fg, interchange,
                         updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
-                    results.Add(ts_.TransactionSetString);
+                    results.Add(tsWithMetadata.TransactionSetString);
                 }
             }
 
@@ -308,14 +308,14 @@ namespace IxreNix.DaldeLio.Helpers
                     var unfoldedInterchanges = SplitInterchangeToTransactionsets(incomingInterchange,
                         updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
 
-                    foreach (var metadata in unfoldedInterchanges)
+                    foreach (var tsWithMetadata in unfoldedInterchanges)
                     {
                         // A new handler and parser are created for each piece, so state is never
                         // shared across threads or between sets.
                         using (var contentHandler = new CommonEDIHandler())
                         using (var parser = new LazyParserLite(contentHandler, 512))
                         {
-                            var result = parser.ParseString(metadata.TransactionSetString); //Returns bool
+                            var result = parser.ParseString(tsWithMetadata.TransactionSetString); //Returns bool
                             var interchange = contentHandler.Interchanges.FirstOrDefault();
                             // A piece that yields no interchange is dropped from both lists
                             // without any record.
@@ -449,12 +449,12 @@ namespace IxreNix.DaldeLio.Helpers
                     var unfoldedInterchanges = SplitInterchangeToTransactionsets(incomingInterchange,
                         updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
 
-                    foreach (var metadata in unfoldedInterchanges)
+                    foreach (var tsWithMetadata in unfoldedInterchanges)
                     {
                         using (var contentHandler = new CommonEDIHandler())
                         using (var parser = new LazyParserLite(contentHandler, 512))
                         {
-                            var result = parser.ParseString(metadata.TransactionSetString, fileName);
+                            var result = parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
                             var interchange = contentHandler.Interchanges.FirstOrDefault();
                             if (interchange == null)
                                 continue;
@@ -466,12 +466,12 @@ namespace IxreNix.DaldeLio.Helpers
                             {
                                 // Files are written from the split string that was validated,
                                 // including any renumbered control numbers.
-                                var badFilePath = WriteInterchangeToFile(metadata, badDirectoryPath);
+                                var badFilePath = WriteInterchangeToFile(tsWithMetadata, badDirectoryPath);
                                 badFilePaths.Add(badFilePath);
                             }
                             else
                             {
-                                var goodFilePath = WriteInterchangeToFile(metadata, goodDirectoryPath);
+                                var goodFilePath = WriteInterchangeToFile(tsWithMetadata, goodDirectoryPath);
                                 goodFilePaths.Add(goodFilePath);
                             }
                         }
@@ -551,12 +551,12 @@ namespace IxreNix.DaldeLio.Helpers
                 var GoodTsGroup = new List<TransactionSet>();
                 var BadTsGroup = new List<TransactionSet>();
 
-                foreach (var metadata in unfoldedInterchanges)
+                foreach (var tsWithMetadata in unfoldedInterchanges)
                 {
                     using (var contentHandler = new CommonEDIHandler())
                     using (var parser = new LazyParserLite(contentHandler, 512))
                     {
-                        var result = await parser.ParseStringAsync(metadata.TransactionSetString, fileName);
+                        var result = await parser.ParseStringAsync(tsWithMetadata.TransactionSetString, fileName);
                         var interchange = contentHandler.Interchanges.FirstOrDefault();
                         if (interchange == null)
                             continue;
@@ -567,9 +567,9 @@ namespace IxreNix.DaldeLio.Helpers
                         // Stores the original set, not the re-parsed one, so the grouped file is
                         // rebuilt from the source segments.
                         if (validator.Errors.Any())
-                            BadTsGroup.Add(metadata.Metadata.OriginalTransactionSet);
+                            BadTsGroup.Add(tsWithMetadata.Metadata.OriginalTransactionSet);
                         else
-                            GoodTsGroup.Add(metadata.Metadata.OriginalTransactionSet);
+                            GoodTsGroup.Add(tsWithMetadata.Metadata.OriginalTransactionSet);
                     }
                 }
 
@@ -625,12 +625,12 @@ namespace IxreNix.DaldeLio.Helpers
                 var GoodTsGroup = new List<TransactionSet>();
                 var BadTsGroup = new List<TransactionSet>();
 
-                foreach (var metadata in unfoldedInterchanges)
+                foreach (var tsWithMetadata in unfoldedInterchanges)
                 {
                     using (var contentHandler = new CommonEDIHandler())
                     using (var parser = new LazyParserLite(contentHandler, 512))
                     {
-                        var result = parser.ParseString(metadata.TransactionSetString, fileName);
+                        var result = parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
                         var interchange = contentHandler.Interchanges.FirstOrDefault();
                         if (interchange == null)
                             continue;
@@ -641,9 +641,9 @@ namespace IxreNix.DaldeLio.Helpers
                         // Validation errors move the original set to the rejected group, and the
                         // rest go to the accepted group.
                         if (validator.Errors.Any())
-                            BadTsGroup.Add(metadata.Metadata.OriginalTransactionSet);
+                            BadTsGroup.Add(tsWithMetadata.Metadata.OriginalTransactionSet);
                         else
-                            GoodTsGroup.Add(metadata.Metadata.OriginalTransactionSet);
+                            GoodTsGroup.Add(tsWithMetadata.Metadata.OriginalTransactionSet);
                     }
                 }
 
@@ -704,12 +704,12 @@ namespace IxreNix.DaldeLio.Helpers
             // Uses the parallel split, so the file write order is not fixed.
             var unfoldedInterchanges = await SplitInterchangeToTransactionsetsAsync(incomingInterchange, updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
 
-            foreach (var metadata in unfoldedInterchanges)
+            foreach (var tsWithMetadata in unfoldedInterchanges)
             {
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = await parser.ParseStringAsync(metadata.TransactionSetString, fileName);
+                    var result = await parser.ParseStringAsync(tsWithMetadata.TransactionSetString, fileName);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
@@ -722,12 +722,12 @@ namespace IxreNix.DaldeLio.Helpers
                         // The provider is resolved here but not passed to WriteInterchangeToFile,
                         // which picks its own default.
                         fileNameProvider = fileNameProvider ?? new DefaultFileNameProvider();
-                        var badFilePath = WriteInterchangeToFile(metadata, badDirectoryPath);
+                        var badFilePath = WriteInterchangeToFile(tsWithMetadata, badDirectoryPath);
                         lock (badFilePaths) { badFilePaths.Add(badFilePath); }
                     }
                     else
                     {
-                        var goodFilePath = WriteInterchangeToFile(metadata, goodDirectoryPath);
+                        var goodFilePath = WriteInterchangeToFile(tsWithMetadata, goodDirectoryPath);
                         lock (goodFilePaths) { goodFilePaths.Add(goodFilePath); }
                     }
                 }
@@ -742,12 +742,12 @@ namespace IxreNix.DaldeLio.Helpers
             var unfoldedInterchanges = incomingInterchange.SplitInterchangeToTransactionsets(
                 updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
 
-            foreach (var metadata in unfoldedInterchanges)
+            foreach (var tsWithMetadata in unfoldedInterchanges)
             {
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = parser.ParseString(metadata.TransactionSetString, fileName);
+                    var result = parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
@@ -758,12 +758,12 @@ namespace IxreNix.DaldeLio.Helpers
                     if (validator.Errors.Any())
                     {
                         fileNameProvider = fileNameProvider ?? new DefaultFileNameProvider();
-                        var badFilePath = WriteInterchangeToFile(metadata, badDirectoryPath);
+                        var badFilePath = WriteInterchangeToFile(tsWithMetadata, badDirectoryPath);
                         lock (badFilePaths) { badFilePaths.Add(badFilePath); }
                     }
                     else
                     {
-                        var goodFilePath = WriteInterchangeToFile(metadata, goodDirectoryPath);
+                        var goodFilePath = WriteInterchangeToFile(tsWithMetadata, goodDirectoryPath);
                         lock (goodFilePaths) { goodFilePaths.Add(goodFilePath); }
                     }
                 }
