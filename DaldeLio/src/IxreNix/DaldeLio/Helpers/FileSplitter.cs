@@ -274,9 +274,8 @@ namespace IxreNix.DaldeLio.Helpers
             var tasks = interchange.FunctionalGroups
                 .SelectMany(fg => fg.TransactionSets.Select(ts => Task.Run(async () =>
                 {
-                    string transactionSetStr = BuildTransactionSetStr(ts, fg, interchange,
+                    return BuildTransactionSetStr(ts, fg, interchange,
                         updateInterchangeControlNumber, updateGroupControlNumber, updateTransactionSetControlNumber);
-                    return transactionSetStr;
                 })))
                 .ToList();
 
@@ -315,7 +314,7 @@ namespace IxreNix.DaldeLio.Helpers
                         using (var contentHandler = new CommonEDIHandler())
                         using (var parser = new LazyParserLite(contentHandler, 512))
                         {
-                            var result = parser.ParseString(tsWithMetadata.TransactionSetString); //Returns bool
+                            parser.ParseString(tsWithMetadata.TransactionSetString); //Returns bool
                             var interchange = contentHandler.Interchanges.FirstOrDefault();
                             // A piece that yields no interchange is dropped from both lists
                             // without any record.
@@ -376,7 +375,7 @@ namespace IxreNix.DaldeLio.Helpers
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = await parser.ParseStringAsync(interchangeStr);
+                    await parser.ParseStringAsync(interchangeStr);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
@@ -408,7 +407,7 @@ namespace IxreNix.DaldeLio.Helpers
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = parser.ParseString(interchangeStr);
+                    parser.ParseString(interchangeStr);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
@@ -454,7 +453,7 @@ namespace IxreNix.DaldeLio.Helpers
                         using (var contentHandler = new CommonEDIHandler())
                         using (var parser = new LazyParserLite(contentHandler, 512))
                         {
-                            var result = parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
+                            parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
                             var interchange = contentHandler.Interchanges.FirstOrDefault();
                             if (interchange == null)
                                 continue;
@@ -556,7 +555,7 @@ namespace IxreNix.DaldeLio.Helpers
                     using (var contentHandler = new CommonEDIHandler())
                     using (var parser = new LazyParserLite(contentHandler, 512))
                     {
-                        var result = await parser.ParseStringAsync(tsWithMetadata.TransactionSetString, fileName);
+                        await parser.ParseStringAsync(tsWithMetadata.TransactionSetString, fileName);
                         var interchange = contentHandler.Interchanges.FirstOrDefault();
                         if (interchange == null)
                             continue;
@@ -630,7 +629,7 @@ namespace IxreNix.DaldeLio.Helpers
                     using (var contentHandler = new CommonEDIHandler())
                     using (var parser = new LazyParserLite(contentHandler, 512))
                     {
-                        var result = parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
+                        parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
                         var interchange = contentHandler.Interchanges.FirstOrDefault();
                         if (interchange == null)
                             continue;
@@ -709,7 +708,7 @@ namespace IxreNix.DaldeLio.Helpers
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = await parser.ParseStringAsync(tsWithMetadata.TransactionSetString, fileName);
+                    await parser.ParseStringAsync(tsWithMetadata.TransactionSetString, fileName);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
@@ -747,7 +746,7 @@ namespace IxreNix.DaldeLio.Helpers
                 using (var contentHandler = new CommonEDIHandler())
                 using (var parser = new LazyParserLite(contentHandler, 512))
                 {
-                    var result = parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
+                    parser.ParseString(tsWithMetadata.TransactionSetString, fileName);
                     var interchange = contentHandler.Interchanges.FirstOrDefault();
                     if (interchange == null)
                         continue;
