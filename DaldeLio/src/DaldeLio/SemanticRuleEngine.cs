@@ -84,12 +84,12 @@ namespace DaldeLio
                 // points at whichever side is present in the file.
                 if (locationSegment == null)
                 {
-                    if (rule.Conclusion.Clause.Object is ElementStandard smth)
-                        locationSegment = scopeNode.GetElementsWithSegments(smth).FirstOrDefault().Key;
-                    else if (rule.Conclusion.Clause.Object is SegmentStandard smth1)
-                        locationSegment = scopeNode.GetSegments(smth1).FirstOrDefault().Value;
-                    else if (rule.Conclusion.Clause.Object is LoopStandard smth2 && scopeNode.GetLoops(smth2).Any())
-                        locationSegment = scopeNode.GetLoops(smth2).FirstOrDefault().AllSegments.FirstOrDefault().Value;
+                    if (rule.Conclusion.Clause.Object is ElementStandard objectElement)
+                        locationSegment = scopeNode.GetElementsWithSegments(objectElement).FirstOrDefault().Key;
+                    else if (rule.Conclusion.Clause.Object is SegmentStandard objectSegment)
+                        locationSegment = scopeNode.GetSegments(objectSegment).FirstOrDefault().Value;
+                    else if (rule.Conclusion.Clause.Object is LoopStandard objectLoop && scopeNode.GetLoops(objectLoop).Any())
+                        locationSegment = scopeNode.GetLoops(objectLoop).FirstOrDefault().AllSegments.FirstOrDefault().Value;
                 }
 
                 if (!conclusion)
