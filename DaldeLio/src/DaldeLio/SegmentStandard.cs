@@ -272,9 +272,9 @@ namespace DaldeLio
             if (UniqueId == uniqueId) return this;
             if (Elements != null)
                 foreach (var element in Elements)
-                    if (element is CompositeElement xL)
+                    if (element is CompositeElement composite)
                     {
-                        var ret = xL.Find(uniqueId);
+                        var ret = composite.Find(uniqueId);
                         if (ret != null) return ret;
                     }
                     else
@@ -305,8 +305,8 @@ namespace DaldeLio
             if (UniqueId == uniqueId) ret.Add(this);
             if (Elements != null)
                 foreach (var element in Elements)
-                    if (element is CompositeElement xL)
-                        ret.AddRange(xL.FindAll(uniqueId));
+                    if (element is CompositeElement composite)
+                        ret.AddRange(composite.FindAll(uniqueId));
                     else
                         ret.AddRange(element.FindAll(uniqueId));
 
