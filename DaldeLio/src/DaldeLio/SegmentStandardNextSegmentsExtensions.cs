@@ -192,11 +192,11 @@ namespace DaldeLio
             if (loop == null || loop.Children == null || !loop.Children.Any())
                 return list;
 
-            var vertex_Selected_Index = loop.Children.IndexOf(completedChild);
-            if (vertex_Selected_Index < 0)
+            var completedIndex = loop.Children.IndexOf(completedChild);
+            if (completedIndex < 0)
                 return list;
 
-            for (int i = vertex_Selected_Index + 1; i < loop.Children.Count; i++)
+            for (int i = completedIndex + 1; i < loop.Children.Count; i++)
             {
                 var next = loop.Children[i];
                 if (next is null) continue;
@@ -259,15 +259,15 @@ namespace DaldeLio
             var allSegs = tsContainer?.AllSegments;
             if (allSegs == null || allSegs.Count == 0) return candidates;
 
-            int vertex_Selected_Index = allSegs.IndexOf(current);
-            if (vertex_Selected_Index < 0) return candidates;
+            int currentIndex = allSegs.IndexOf(current);
+            if (currentIndex < 0) return candidates;
 
             // Walk forward until we hit the FIRST required element:
             // - required segment OR required loop header (loop is required if it has any required segment)
             var alreadyEnqueuedTopLevelLoops = new HashSet<LoopStandard>();
             // For example, after top-level BHT, optional REF is added and the scan continues; a
             // required NM1 is added and the scan stops.
-            for (int i = vertex_Selected_Index + 1; i < allSegs.Count; i++)
+            for (int i = currentIndex + 1; i < allSegs.Count; i++)
             {
                 var next = allSegs[i];
                 if (next is null || next.NotUsed) continue;
