@@ -177,7 +177,7 @@ namespace DaldeLio
         }
 
         // ---------------------------
-        // Helper A: in-loop sibling scanning that STOPS at required element
+        // In-loop sibling scanning that STOPS at required element
         // ---------------------------
         private static IList<SegmentStandard> GetNextSiblingsInLoopUntilRequired(
             LoopStandard loop,
@@ -242,7 +242,7 @@ namespace DaldeLio
         }
 
         // ---------------------------
-        // Helper B: top-level scanning after a TOP-LEVEL segment, using Transaction master list (flat read)
+        // Top-level scanning after a TOP-LEVEL segment, using Transaction master list (flat read)
         // IMPORTANT: even though NM1 has ParentLoop == null, it still has neighbors that are loops (2010BA/2010BB, ST_ loops).
         // ---------------------------
         private static IList<SegmentStandard> GetNextTopLevelAfterSegmentFromAllSegments(
@@ -313,7 +313,7 @@ namespace DaldeLio
             return candidates;
         }
         // ---------------------------
-        // Helper B2b: top-level scanning after ANY nested loop exit, but skip siblings of that nested loop.
+        // Top-level scanning after ANY nested loop exit, but skip siblings of that nested loop.
         //
         // Example: exiting nested loop 2100C via LX->2100C should see NEXT top-level loops (2300) and NOT PER/2100C again.
         // ---------------------------
@@ -468,7 +468,7 @@ namespace DaldeLio
             => segments.Where(s => s != null).Distinct().ToList();
 
         // ---------------------------
-        // Extra: walk the logical HL parent chain (e.g., 2000C parent = 2000B) when metadata misses the link
+        // Walk the logical HL parent chain (e.g., 2000C parent = 2000B) when metadata misses the link
         // This is a heuristic: it resolves parent HL loops by loop ID within the transaction.
         // ---------------------------
         private static void AddHlHierarchyCandidates(LoopStandard exitedTopLevelLoop, List<SegmentStandard> candidates)
