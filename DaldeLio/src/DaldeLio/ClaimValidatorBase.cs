@@ -173,16 +173,16 @@ public abstract class ClaimValidatorBase : Validator
             // transaction sets.
             Boolean seen20 = false;
             List<string> ids20 = new List<string>();
-            string hl1 = "";
-            string hl2 = "";
-            string hl3 = "";
-            string hl4 = "";
-            string hl20 = "";
-            string hl20ID = "";
-            string hl20Code = "";
-            string hl20Subordinate = "";
-            // HL segments are read in file order. The hl1 to hl4 variables hold the previous HL's
-            // elements, and hl20 and its companions hold the most recent HL whose HL04 is 1.
+            string prevHL01 = "";
+            string prevHL02 = "";
+            string prevHL03 = "";
+            string prevHL04 = "";
+            string parentHL01 = "";
+            string parentHL02 = "";
+            string parentHL03 = "";
+            string parentHL04 = "";
+            // HL segments are read in file order. The prevHL01 to prevHL04 variables hold the previous
+            // HL's elements, and the parentHL variables hold the most recent HL whose HL04 is 1.
             foreach (var hlSegment in tset.Segments.Where(s => s.ID == "HL"))
             {
                 string hl01 = hlSegment[1].ToString();
@@ -194,15 +194,15 @@ public abstract class ClaimValidatorBase : Validator
                 // following 23 level is compared against.
                 if (hl04 == "1")
                 {
-                    hl20 = hl01;
-                    hl20ID = hl02;
-                    hl20Code = hl03;
-                    hl20Subordinate = hl04;
+                    parentHL01 = hl01;
+                    parentHL02 = hl02;
+                    parentHL03 = hl03;
+                    parentHL04 = hl04;
                 }
                 
-                // HL01 must be "1" on the first HL and only there. An empty hl1 means no HL has
+                // HL01 must be "1" on the first HL and only there. An empty prevHL01 means no HL has
                 // been seen yet in this set.
-                if ((hl01 == "1" && hl1 != "") || (hl01 != "1" && hl1 == ""))
+                if ((hl01 == "1" && prevHL01 != "") || (hl01 != "1" && prevHL01 == ""))
                 {
                     Errors.Add(EdiErrorFactory.Snip4Line.CreateFirstHL01DoesntStartAtOneViolation(hlSegment));
                 }
@@ -224,7 +224,7 @@ public abstract class ClaimValidatorBase : Validator
                         // Apart from the first, HL01 must be the previous HL01 plus one. For
                         // example, 1, 2, 3 passes, while 1, 3 fails, as does any HL after a
                         // previous HL01 that is non-numeric.
-                        if (hlNum != 1 && (!Int32.TryParse(hl1, out prevNum) || hlNum - prevNum != 1))
+                        if (hlNum != 1 && (!Int32.TryParse(prevHL01, out prevNum) || hlNum - prevNum != 1))
                         {
                             Errors.Add(EdiErrorFactory.Snip4Line.CreateHL01NotInSequenceViolation(hlSegment));
                         }
@@ -242,7 +242,7 @@ public abstract class ClaimValidatorBase : Validator
                     case "22":
                         // A 22 that follows a 22 which declared children means the expected
                         // dependent 23 never came.
-                        if (hl3 == "22" && hl4 == "1")
+                        if (prevHL03 == "22" && prevHL04 == "1")
                         {
                             Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL03ExpectedDependent(hlSegment));
                         }
@@ -254,7 +254,7 @@ public abstract class ClaimValidatorBase : Validator
                     case "23":
                         // A dependent 23 must follow a 22 parent that has children, it must have
                         // none of its own, and its HL02 must equal that parent's HL01.
-                        if (hl20Code != "22")
+                        if (parentHL03 != "22")
                         {
                             Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL03OrphanDependent(hlSegment));
                         }
@@ -262,7 +262,7 @@ public abstract class ClaimValidatorBase : Validator
                         {
                             Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL04DependentCantHaveSubordinates(hlSegment));
                         }
-                        if (hl02 != hl20)
+                        if (hl02 != parentHL01)
                         {
                             Errors.Add(EdiErrorFactory.Snip4Line.CreateInvalidHL02DependentMustReferenceParent(hlSegment));
                         }
@@ -273,10 +273,10 @@ public abstract class ClaimValidatorBase : Validator
                 }
                 
                 // Update tracking variables
-                hl1 = hl01;
-                hl2 = hl02;
-                hl3 = hl03;
-                hl4 = hl04;
+                prevHL01 = hl01;
+                prevHL02 = hl02;
+                prevHL03 = hl03;
+                prevHL04 = hl04;
             }
         }
         
@@ -285,7 +285,7 @@ public abstract class ClaimValidatorBase : Validator
         {
             bool hasClaim = false;
             string prevLevel = "";
-            bool prevSeen20 = false;
+            bool prevWasSubscriber = false;
         
             foreach (var segment in tset.Segments)
             {
@@ -297,7 +297,7 @@ public abstract class ClaimValidatorBase : Validator
                     // The previous HL was a subscriber (22). Moving to another 22 without a CLM in
                     // between means the subscriber had no claim. Moving to a 23 after a claim
                     // means a claim came before the dependent.
-                    if (prevSeen20)
+                    if (prevWasSubscriber)
                     {
                         // If moving from a subscriber to another subscriber without a claim, mark error
                         if (hl03 == "22" && !hasClaim)
@@ -317,7 +317,7 @@ public abstract class ClaimValidatorBase : Validator
                     // Reset claim flag at each new HL segment
                     hasClaim = false;
                     prevLevel = hl03;
-                    prevSeen20 = (hl03 == "22");
+                    prevWasSubscriber = (hl03 == "22");
                 }
                 else if (segment.ID == "CLM")
                 {
