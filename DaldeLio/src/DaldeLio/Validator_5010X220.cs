@@ -116,21 +116,21 @@ public class Validator_5010X220 : Validator
                     }  
                     case "ET":
                     {
-                        var dtCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "Y");
-                        if (qty02 != dtCounts)
+                        var etCounts = set.Segments.Count(s => s.ID == "INS" && s[1] == "Y");
+                        if (qty02 != etCounts)
                         {
-                            Errors.Add(EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfEmployeesError(QTY, qty02, dtCounts));
+                            Errors.Add(EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfEmployeesError(QTY, qty02, etCounts));
                         }
                         break;
                     }  
                     case "TO":
                     {
-                        var dtCounts = set.Segments.Count(s => s.ID == "INS");
-                        if (qty02 != dtCounts)
+                        var toCounts = set.Segments.Count(s => s.ID == "INS");
+                        if (qty02 != toCounts)
                         {
                             Errors.Add(
                                 EdiErrorFactory.Snip3Line.Enrollments.CreateQTYIncorrectNumberOfMembersError(QTY,
-                                    qty02, dtCounts));
+                                    qty02, toCounts));
                         }
                         break;
                     }  
