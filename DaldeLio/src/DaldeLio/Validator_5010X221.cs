@@ -61,7 +61,7 @@ namespace DaldeLio
         public Validator_5010X221(Interchange interchange, IEnumerable<string> ignoredErrorCodes)
         {
             LastSegmentIndex = 0;
-            Errors = (ErrorCollection)new List<EdiError>();
+            Errors = new List<EdiError>();
             ProcessedCounts = new Dictionary<string, int>();
             Interchange = interchange;
             LastLx = 0;

@@ -49,7 +49,7 @@ namespace DaldeLio
         public Validator_5010X222(Interchange interchange, IEnumerable<string> ignoredErrorCodes)
         {
             LastSegmentIndex = 0;
-            Errors = (ErrorCollection)new List<EdiError>();
+            Errors = new List<EdiError>();
             ProcessedCounts = new Dictionary<string, int>();
             Interchange = interchange;
             LastLx = 0;
