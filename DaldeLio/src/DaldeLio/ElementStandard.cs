@@ -209,8 +209,7 @@ namespace DaldeLio
                     // Segment ID plus the two-digit 1-based position, and for a component a "-"
                     // plus its unpadded position. The third element of NM1 gives "NM103", and the
                     // second component of the first element of SV1 gives "SV101-2".
-                    var label = ParentElement != null ? $"{ParentSegment.ID}{((ParentSegment.Elements.IndexOf(ParentElement)) + 1).ToString().PadLeft(2, '0')}-{ParentElement.Elements.IndexOf(this) + 1}" : $"{ParentSegment.ID}{(ParentSegment.Elements.IndexOf(this) + 1).ToString().PadLeft(2, '0')}";
-                    return label;
+                    return ParentElement != null ? $"{ParentSegment.ID}{((ParentSegment.Elements.IndexOf(ParentElement)) + 1).ToString().PadLeft(2, '0')}-{ParentElement.Elements.IndexOf(this) + 1}" : $"{ParentSegment.ID}{(ParentSegment.Elements.IndexOf(this) + 1).ToString().PadLeft(2, '0')}";
                 case "seg-index-f":
                     string segIndex = ToString("seg-index");
                     string seperator = " ";

@@ -48,8 +48,7 @@ namespace DaldeLio
                 }
                 // Sorted by line number so that segments taken from children fall back into
                 // document order.
-                var orderedList = _AllSegments.OrderBy(s => s.Value.LineNumber).ToList();
-                return orderedList;
+                return _AllSegments.OrderBy(s => s.Value.LineNumber).ToList();
             } }
         /// <summary>
         /// Initializes a new instance of the <see cref="LoopTreeNode"/> class.
@@ -133,11 +132,9 @@ namespace DaldeLio
                             repeatingList = elementValue.Split(delims.repetition).ToList().Select(i => i.Trim()).ToList();
                         }
 
-                        var list = repeatingList;
-
 
                         // Each repeat gives this component's piece, or an empty string when it is absent.
-                        return list.Select(v => new KeyValuePair<Segment, string>(s.Value, v.Split(delims.subelement).ElementAtOrDefault(element.Ordinal - 1) ?? string.Empty));
+                        return repeatingList.Select(v => new KeyValuePair<Segment, string>(s.Value, v.Split(delims.subelement).ElementAtOrDefault(element.Ordinal - 1) ?? string.Empty));
                     }
                     else
                     {

@@ -662,15 +662,13 @@ namespace DaldeLio
                 }
             }
 
-            var hlChildren = candidateLoops
+            return candidateLoops
                 .Where(l => IsHlLoop(l))
                 .Where(l => ReferenceEquals(TryGetHlLogicalParentLoop(l), hlParent))
                 .Select(l => new { Loop = l, Start = GetLoopStartIndex(l, allSegs) })
                 .OrderBy(x => x.Start)
                 .Select(x => x.Loop)
                 .ToList();
-
-            return hlChildren;
         }
 
         private static int GetLoopStartIndex(LoopStandard loop, IList<SegmentStandard> allSegs)
