@@ -201,10 +201,10 @@ namespace DaldeLio
             switch (format)
             {
                 case "long":
-                    var pal = ParentSegment?.ParentLoop?.ToString("long");
+                    var loopLabel = ParentSegment?.ParentLoop?.ToString("long");
                     // The "long" label is prefixed with the loop's long label and " -> " only when
                     // that label is non-empty.
-                    return string.IsNullOrEmpty(pal) ? $"{this:seg-index}" : $"{ParentSegment.ParentLoop:long} -> {this:seg-index}";
+                    return string.IsNullOrEmpty(loopLabel) ? $"{this:seg-index}" : $"{ParentSegment.ParentLoop:long} -> {this:seg-index}";
                 case "seg-index":
                     // Segment ID plus the two-digit 1-based position, and for a component a "-"
                     // plus its unpadded position. The third element of NM1 gives "NM103", and the
@@ -214,8 +214,8 @@ namespace DaldeLio
                     string segIndex = ToString("seg-index");
                     string seperator = " ";
                     // Leading spaces are trimmed, and Name wins over ID.
-                    var _name = Name?.TrimStart() ?? ID?.TrimStart();
-                    return $"{segIndex}{seperator}{_name}";
+                    var name = Name?.TrimStart() ?? ID?.TrimStart();
+                    return $"{segIndex}{seperator}{name}";
 
                 case "name":
                     return Name;

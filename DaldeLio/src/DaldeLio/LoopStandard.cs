@@ -459,7 +459,7 @@ namespace DaldeLio
 
         public override bool Equals(object obj)
         {
-            return obj is LoopStandard lhs && this.UniqueId == lhs?.UniqueId;
+            return obj is LoopStandard other && this.UniqueId == other?.UniqueId;
         }
 
         public static bool operator ==(LoopStandard lhs, LoopStandard rhs) => lhs?.UniqueId == rhs?.UniqueId;

@@ -86,17 +86,17 @@ namespace DaldeLio
             // segment lists as well.
             if (recalculate == true || AllSegments == null || !AllSegments.Any())
             {
-                var temp = new List<SegmentStandard>();
+                var segments = new List<SegmentStandard>();
                 foreach (var part in Parts)
                 {
                     // Null parts are skipped so a partly filled list still flattens.
                     if (part == null) continue;
                     if (part is SegmentStandard s)
-                        temp.Add(s);
+                        segments.Add(s);
                     else if (part is LoopStandard l)
-                        temp.AddRange(l.GetAllSegments(recalculate));
+                        segments.AddRange(l.GetAllSegments(recalculate));
                 }
-                return temp;
+                return segments;
             }
 
             return AllSegments;
@@ -106,14 +106,14 @@ namespace DaldeLio
         {
             if (recalculate == true || AllLoops == null || !AllLoops.Any())
             {
-                var temp = new List<LoopStandard>();
+                var loops = new List<LoopStandard>();
                 foreach (var loop in Parts.OfType<LoopStandard>())
                 {
-                    temp.Add(loop);
+                    loops.Add(loop);
                     // Each loop comes before its nested loops, giving a depth-first order.
-                    temp.AddRange(loop.GetLoops());
+                    loops.AddRange(loop.GetLoops());
                 }
-                return temp;
+                return loops;
             }
 
             return AllLoops;
