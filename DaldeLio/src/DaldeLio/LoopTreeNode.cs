@@ -1,9 +1,6 @@
-using IxreNix;
 using System;
-using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security;
 
 namespace DaldeLio
 {
