@@ -63,7 +63,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             TreeNode transactionSetBuilder = null;
             TreeNode loopBuilder = null;
             LoopStandard lastLoopCreated = null;
-            var topLevelNodes = new Dictionary<LoopStandard, TreeNode>();
+            var loopNodes = new Dictionary<LoopStandard, TreeNode>();
 
             // Processing in line order is required: each header sets the builder that the
             // following segments attach to.
@@ -111,7 +111,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                         lastLoopCreated = null;
                         // Loop parents are tracked per transaction set; clearing here keeps loops
                         // from a previous interchange from being picked as parents.
-                        topLevelNodes.Clear();
+                        loopNodes.Clear();
                         break;
 
                     case "GS":
@@ -143,7 +143,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                         transactionSetBuilder = null;
                         loopBuilder = null;
                         lastLoopCreated = null;
-                        topLevelNodes.Clear();
+                        loopNodes.Clear();
                         break;
 
                     case "ST":
@@ -171,11 +171,11 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                         functionGroupBuilder?.Nodes.Add(transactionSetBuilder);
                         loopBuilder = null;
                         lastLoopCreated = null;
-                        topLevelNodes.Clear();
+                        loopNodes.Clear();
                         break;
 
                     case "SE":
-                        var header = new TreeNode($@"Transaction Set Trailer (SE)")
+                        var transactionSetTrailer = new TreeNode($@"Transaction Set Trailer (SE)")
                         {
                             Tag = new NodeTagWrapper
                             {
@@ -195,13 +195,13 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             NodeFont = new Font(SystemFonts.DefaultFont, FontStyle.Bold)
                         };
                         if (displayValidationErrors)
-                            StructureGeneratorHelper.AttachValidationErrors(header, segment, validator);
+                            StructureGeneratorHelper.AttachValidationErrors(transactionSetTrailer, segment, validator);
                         // The SE trailer becomes the last child of its transaction set.
-                        transactionSetBuilder?.Nodes.Add(header);
+                        transactionSetBuilder?.Nodes.Add(transactionSetTrailer);
                         break;
 
                     case "GE":
-                        var footer = new TreeNode($@"Functional Group Trailer (GE)")
+                        var groupTrailer = new TreeNode($@"Functional Group Trailer (GE)")
                         {
                             Tag = new NodeTagWrapper
                             {
@@ -220,14 +220,14 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             NodeFont = new Font(SystemFonts.DefaultFont, FontStyle.Bold)
                         };
                         if (displayValidationErrors)
-                            StructureGeneratorHelper.AttachValidationErrors(footer, segment, validator);
+                            StructureGeneratorHelper.AttachValidationErrors(groupTrailer, segment, validator);
                         // The GE trailer is a child of its functional group, after that group's
                         // transaction sets.
-                        functionGroupBuilder?.Nodes.Add(footer);
+                        functionGroupBuilder?.Nodes.Add(groupTrailer);
                         break;
 
                     case "IEA":
-                        var bottom = new TreeNode($@"Interchange Control Trailer (IEA)")
+                        var interchangeTrailer = new TreeNode($@"Interchange Control Trailer (IEA)")
                         {
                             Tag = new NodeTagWrapper
                             {
@@ -246,10 +246,10 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             NodeFont = new Font(SystemFonts.DefaultFont, FontStyle.Bold)
                         };
                         if (displayValidationErrors)
-                            StructureGeneratorHelper.AttachValidationErrors(bottom, segment, validator);
+                            StructureGeneratorHelper.AttachValidationErrors(interchangeTrailer, segment, validator);
                         // The IEA trailer sits under the interchange node, after the functional
                         // groups.
-                        interchangeBuilder?.Nodes.Add(bottom);
+                        interchangeBuilder?.Nodes.Add(interchangeTrailer);
                         break;
 
                     default:
@@ -269,7 +269,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                         }
                         else
                         {
-                            var correctParent = StructureGeneratorHelper.FindCorrectParentNode(loopStandard, topLevelNodes, transactionSetBuilder);
+                            var correctParent = StructureGeneratorHelper.FindCorrectParentNode(loopStandard, loopNodes, transactionSetBuilder);
                             // A segment whose loop differs from the last one, or that opens a new
                             // instance of it, starts a new loop node; the parent is chosen from
                             // loops already opened in this transaction set, falling back to the
@@ -290,7 +290,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             // Later segments of the same loop standard overwrite this entry, so
                             // nested loops attach to the most recent instance of their parent
                             // loop.
-                            topLevelNodes[loopStandard] = loopBuilder;
+                            loopNodes[loopStandard] = loopBuilder;
                             var openingNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyingNode);
                             if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(openingNode, segment, validator);
                             if (openingNode.Parent == null) loopBuilder.Nodes.Add(openingNode);
