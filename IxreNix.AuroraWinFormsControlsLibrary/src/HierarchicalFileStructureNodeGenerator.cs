@@ -16,7 +16,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
         private static int _claimCounter;
         private static bool _searchForSegment;
         private static TreeNode _enrollmentNode;
-        private static TreeNode _hierarchyingNode;
+        private static TreeNode _hierarchyLevelNode;
 
         internal static TreeNode GenerateTreeView(Validator validator, bool displayLoops, bool displaySegments, bool displayValidationErrors)
         {
@@ -26,7 +26,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             _claimCounter = 0; // Reset for each tree generation
             _searchForSegment = false;
             _enrollmentNode = null;
-            _hierarchyingNode = null;
+            _hierarchyLevelNode = null;
 
             var interchange = validator.Interchange;
             // The displayLoops and displaySegments flags are passed through but not read while the
@@ -257,13 +257,13 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                         // set, or are dropped if no ST has been seen yet.
                         if (loopStandard == null)
                         {
-                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyingNode);
+                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyLevelNode);
                             if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(segmentNode, segment, validator);
                             if (segmentNode.Parent == null) transactionSetBuilder?.Nodes.Add(segmentNode);
                         }
                         else if (loopStandard == lastLoopCreated && loopStandard.AllSegments.FirstOrDefault() != segment.Key)
                         {
-                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyingNode);
+                            var segmentNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyLevelNode);
                             if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(segmentNode, segment, validator);
                             if (segmentNode.Parent == null) loopBuilder?.Nodes.Add(segmentNode);
                         }
@@ -291,7 +291,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                             // nested loops attach to the most recent instance of their parent
                             // loop.
                             loopNodes[loopStandard] = loopBuilder;
-                            var openingNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyingNode);
+                            var openingNode = StructureGeneratorHelper.CreateSegmentNode(interchange, segment, ref _claimCounter, ref _searchForSegment, ref _enrollmentNode, ref _hierarchyLevelNode);
                             if (displayValidationErrors) StructureGeneratorHelper.AttachValidationErrors(openingNode, segment, validator);
                             if (openingNode.Parent == null) loopBuilder.Nodes.Add(openingNode);
                             lastLoopCreated = loopStandard;

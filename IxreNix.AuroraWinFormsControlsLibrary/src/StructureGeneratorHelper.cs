@@ -122,7 +122,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 		}
 
 		public static TreeNode CreateSegmentNode(Interchange interchange, KeyValuePair<SegmentStandard, Segment> segment,
-			ref int claimCounter, ref bool searchForSegment, ref TreeNode enrollmentNode, ref TreeNode hierarchyingNode)
+			ref int claimCounter, ref bool searchForSegment, ref TreeNode enrollmentNode, ref TreeNode hierarchyLevelNode)
 		{
 			var segmentStandardID = segment.Key.ID;
 			var segmentLineNumber = segment.Value.LineNumber;
@@ -268,7 +268,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 							// searchForSegment outlives this call through ref. It stays set until
 							// a TRN is attached under the level node.
 							searchForSegment = true;
-							hierarchyingNode = newNode;
+							hierarchyLevelNode = newNode;
 						}
 					}
 
@@ -291,9 +291,9 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 							SelectedImageIndex = SegmentClickedImageIndex,
 							NodeFont = new Font(SystemFonts.DefaultFont, FontStyle.Bold)
 						};
-						if (searchForSegment && hierarchyingNode != null)
+						if (searchForSegment && hierarchyLevelNode != null)
 						{
-							hierarchyingNode.Nodes.Add(newNode);
+							hierarchyLevelNode.Nodes.Add(newNode);
 							// The flag is cleared so that only the first TRN after the level is
 							// nested.
 							searchForSegment = false;
