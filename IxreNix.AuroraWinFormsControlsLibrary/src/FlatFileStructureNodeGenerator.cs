@@ -256,8 +256,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                         NodeTag = segmentKvp,
                                         NodeType = NodeType.Segment
                                     },
-                                    ImageIndex = 16,
-                                    SelectedImageIndex = 18
+                                    ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                    SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex
                                 };
                                 if (displayValidationErrors)
                                 {
@@ -282,8 +282,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                             NodeTag = segmentKvp,
                                             NodeType = NodeType.Segment
                                         },
-                                        ImageIndex = 16,
-                                        SelectedImageIndex = 18
+                                        ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                        SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex
                                     };
                                     if (displayValidationErrors)
                                     {
@@ -315,8 +315,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                     NodeTag = parentLoop,
                                     NodeType = NodeType.Loop
                                 },
-                                ImageIndex = 8,
-                                SelectedImageIndex = 10
+                                ImageIndex = (int)Common.FileImageType.Folder_Inactive,
+                                SelectedImageIndex = (int)Common.FileImageType.FolderOpen
                             };
                             if (displayLoops)
                             {
@@ -344,8 +344,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                                 NodeTag = segmentKvp,
                                                 NodeType = NodeType.Segment
                                             },
-                                            ImageIndex = 16,
-                                            SelectedImageIndex = 18,
+                                            ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                            SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex,
                                             NodeFont = new System.Drawing.Font(SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold)
                                         };
                                         break;
@@ -361,8 +361,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                                 NodeTag = segmentKvp,
                                                 NodeType = NodeType.Segment
                                             },
-                                            ImageIndex = 16,
-                                            SelectedImageIndex = 18,
+                                            ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                            SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex,
                                             NodeFont = new System.Drawing.Font(SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold)
                                         };
                                         break;
@@ -380,8 +380,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                                     NodeTag = segmentKvp,
                                                     NodeType = NodeType.Segment
                                                 },
-                                                ImageIndex = 16,
-                                                SelectedImageIndex = 18,
+                                                ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                                SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex,
                                                 NodeFont = new System.Drawing.Font(SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold)
                                             };
                                             enrollmentNode = typeNode;
@@ -414,8 +414,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                                     NodeTag = segmentKvp,
                                                     NodeType = NodeType.Segment
                                                 },
-                                                ImageIndex = 16,
-                                                SelectedImageIndex = 18,
+                                                ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                                SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex,
                                                 NodeFont = new System.Drawing.Font(SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold)
                                             };
                                         }
@@ -434,8 +434,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                                     NodeTag = segmentKvp,
                                                     NodeType = NodeType.Segment
                                                 },
-                                                ImageIndex = 16,
-                                                SelectedImageIndex = 18,
+                                                ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                                SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex,
                                                 NodeFont = new System.Drawing.Font(SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold)
                                             };
                                         }
@@ -456,8 +456,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                                     NodeTag = segmentKvp,
                                                     NodeType = NodeType.Segment
                                                 },
-                                                ImageIndex = 16,
-                                                SelectedImageIndex = 18,
+                                                ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                                SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex,
                                                 NodeFont = new System.Drawing.Font(SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold)
                                             };
 
@@ -486,8 +486,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                                     NodeTag = segmentKvp,
                                                     NodeType = NodeType.Segment
                                                 },
-                                                ImageIndex = 16,
-                                                SelectedImageIndex = 18,
+                                                ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                                SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex,
                                                 NodeFont = new System.Drawing.Font(SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold)
                                             };
 
@@ -517,8 +517,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
                                             NodeTag = segmentKvp,
                                             NodeType = NodeType.Segment
                                         },
-                                        ImageIndex = 16,
-                                        SelectedImageIndex = 18
+                                        ImageIndex = StructureGeneratorHelper.SegmentImageIndex,
+                                        SelectedImageIndex = StructureGeneratorHelper.SegmentClickedImageIndex
                                     };
                                 }
 

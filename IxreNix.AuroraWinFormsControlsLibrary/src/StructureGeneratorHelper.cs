@@ -13,8 +13,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 		/// must match that list's order.
 		/// </summary>
 		private const int ErrorImageIndex = 29;
-		private const int SegmentImageIndex = 16;
-		private const int SegmentClickedImageIndex = 18;
+		internal const int SegmentImageIndex = 16;
+		internal const int SegmentClickedImageIndex = 18;
 
 		/// <summary>
 		/// HL03 codes not listed here, such as "PT", are returned unchanged, so the caller always
