@@ -35,9 +35,8 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             _searchForSegment = false;
             Interchange interchangeInstance = validator.Interchange;
 
-            TreeNode baseNode = GenerateFlatTreeFromSegments(validator.FileLoopTreeRoot.Root, interchangeInstance,
+            return GenerateFlatTreeFromSegments(validator.FileLoopTreeRoot.Root, interchangeInstance,
                 validator, displayLoops, displaySegments, displayValidationErrors, displaySpacer);
-            return baseNode;
         }
 
         /// <summary>

@@ -142,8 +142,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.FileSummaryControl
         private void copyBtn_Click(object sender, EventArgs e)
         {
             // Copies the labels shown, which an empty or null interchanges list leaves in place.
-            var labelsData = _labelsData;
-            var textToCopy = string.Join(Environment.NewLine, labelsData.Select(l => $"{l.Item1}{l.Item2}"));
+            var textToCopy = string.Join(Environment.NewLine, _labelsData.Select(l => $"{l.Item1}{l.Item2}"));
             Clipboard.SetText(textToCopy);
             MessageBox.Show($@"Data copied to clipboard!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }

@@ -230,8 +230,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.InformationPanelControl {
             var columnName = dataGridView1.Columns[e.ColumnIndex].DataPropertyName;
             // If no property has that name, the cell is left null.
             var prop = item.GetType().GetProperty(columnName);
-            var value = prop?.GetValue(item, null);
-            e.Value = value;
+            e.Value = prop?.GetValue(item, null);
         }
 
         /// <summary>
