@@ -127,10 +127,10 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
             // such as the placeholder text, stay selectable.
             this.MainTreeView.BeforeSelect += (s, e) =>
             {
-                var NodeTag = ((NodeTagWrapper)e.Node.Tag);
-                if (NodeTag == null)
+                var tagWrapper = ((NodeTagWrapper)e.Node.Tag);
+                if (tagWrapper == null)
                     return;
-                if(NodeTag.NodeType == NodeType.Spacer)
+                if(tagWrapper.NodeType == NodeType.Spacer)
                     e.Cancel = true;
 
             };
@@ -375,10 +375,10 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
         /// </summary>
         private TreeNode FindNodeByTag(TreeNode treeNode, int lineNumber)
         {
-            var nodesIWant = treeNode.Nodes.Cast<TreeNode>().
+            var segmentAndLoopNodes = treeNode.Nodes.Cast<TreeNode>().
                              Where(n => (n.Tag as NodeTagWrapper).NodeType == NodeType.Segment || (n.Tag as NodeTagWrapper).NodeType == NodeType.Loop);
 
-            foreach (TreeNode node in nodesIWant)
+            foreach (TreeNode node in segmentAndLoopNodes)
             {
                 NodeTagWrapper tag = (NodeTagWrapper)node.Tag;
                 if (tag.LineNumber == lineNumber)
