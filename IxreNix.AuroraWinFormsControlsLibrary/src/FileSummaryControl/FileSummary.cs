@@ -220,10 +220,10 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.FileSummaryControl
             }
 
             // Bring copy button to front and show it
-            PositionCopyButton(currentY);
+            ShowCopyButton(currentY);
         }
 
-        private void PositionCopyButton(int lastLabelY)
+        private void ShowCopyButton(int lastLabelY)
         {
             // Labels are added after the button, so it is brought to the front to stay on top of
             // them.
