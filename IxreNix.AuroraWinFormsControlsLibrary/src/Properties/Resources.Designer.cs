@@ -10,7 +10,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.Properties
 
 		private static System.Globalization.CultureInfo resourceCulture;
 
-		[global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:GlyphParserProperties", Justification = "Strongly typed resource reflection.")]
+		[global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode", Justification = "Strongly typed resource reflection.")]
 		internal Resources()
 		{
 		}
