@@ -106,7 +106,7 @@ namespace IxreNix.AuroraWinFormsControlsLibrary.FileSummaryControl
                                       $"RS {interchanges.First().RS}, CS {interchanges.First().CS}"));
             // Element 8 of the first group's GS segment. First() throws if the first interchange
             // has no functional groups.
-            labels.Add(("Version: ", ((Segment)interchanges.First().FunctionalGroups.First().GS)[8]));
+            labels.Add(("Version: ", interchanges.First().FunctionalGroups.First().GS[8]));
             labels.Add(("", "")); // Spacer
 
             // Interchange-level summary
