@@ -125,8 +125,6 @@ namespace IxreNix.AuroraWinFormsControlsLibrary
 			ref int claimCounter, ref bool searchForSegment, ref TreeNode enrollmentNode, ref TreeNode hierarchyLevelNode)
 		{
 			var segmentStandardID = segment.Key.ID;
-			var segmentLineNumber = segment.Value.LineNumber;
-			var parentLoop = segment.Key.ParentLoop;
 			// The whole interchange is labelled by the ID (ST01) of its first transaction set. An
 			// interchange with no functional groups or transaction sets throws here.
 			var transactionType = interchange.FunctionalGroups[0].TransactionSets[0].ST.TransactionSetIdentifierCode;
